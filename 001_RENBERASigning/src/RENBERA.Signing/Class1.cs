@@ -1,0 +1,6 @@
+namespace RENBERA.Signing
+{
+    public class Class1
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace RENBERA.SQLiteDatabase
+{
+    public class Class1
+    {
+    }
+}

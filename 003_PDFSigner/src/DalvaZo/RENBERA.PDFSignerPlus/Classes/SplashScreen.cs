@@ -1,0 +1,23 @@
+using System;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace RENBERA.PDFSignerPlus.Classes;
+
+internal static class SplashScreen
+{
+    private static System.Windows.SplashScreen? _ss = default; 
+    public static void Show()
+    {
+        var imageName = "images/nacitani-obrazovky_smaller.png";
+
+        _ss = new System.Windows.SplashScreen(typeof(SplashScreen).Assembly, imageName);
+        _ss.Show(autoClose: true, topMost: true);
+
+    }
+
+    public static void Hide()
+    {
+        _ss?.Close(new TimeSpan(0));
+    }
+}

@@ -1,0 +1,9 @@
+using RENBERA.PDFSignerPlus.Enums;
+
+namespace RENBERA.PDFSignerPlus
+{
+    internal interface ISettingsAppFeatures
+    {
+        bool HasFeature(eFeatureType type);
+    }
+}

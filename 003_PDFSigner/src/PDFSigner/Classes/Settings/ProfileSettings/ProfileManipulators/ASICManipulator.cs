@@ -1,0 +1,95 @@
+using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC;
+using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.CAdES;
+using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES;
+using RENBERA.Shared.Helpers;
+using System;
+using System.Linq;
+
+namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileManipulators
+{
+    public struct ASICManipulator
+    {
+        private ProfileSettingsWraper _settings;
+
+        public int Count => _settings.Data.ASICProfiles.Count;
+
+        public ASICManipulator(ProfileSettingsWraper settings)
+        {
+            _settings = settings;
+        }
+
+        public RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC.ProfileASICVO Get(Guid profileId)
+        {
+            return _settings.Data.ASICProfiles.FirstOrDefault(x => x.ProfileId == profileId);
+        }
+
+        public RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC.ProfileASICVO Get(string profileName)
+        {
+            return _settings.Data.ASICProfiles.FirstOrDefault(x => string.Compare(x.Name, profileName, true) == 0);
+        }
+
+        public bool Exist(Guid profileId)
+        {
+            return _settings.Data.ASICProfiles.Any(x => x.ProfileId == profileId);
+        }
+
+        public void Add(RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC.ProfileASICVO data)
+        {
+            if (Exist(data.ProfileId)) throw new Exception($"Profile {data.ProfileId} exist");
+
+            _settings.Data.ASICProfiles.Add(data);
+        }
+
+        public Guid Add_NewProfile(string name)
+        {
+            RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC.ProfileASICVO profile = new RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC.ProfileASICVO();
+            profile.ProfileId = SequenceGuid.Generate();
+            profile.Name = name;
+            profile.TimestampLastChangeUtc = DateTime.UtcNow;
+            _settings.Data.ASICProfiles.Add(profile);
+            return profile.ProfileId;
+        }
+
+        public void DeleteProfile(Guid profileId)
+        {
+            if (ProfileSettings.ProfileIsActive(_settings.Data, profileId)) return;
+
+            var delete = _settings.Data.ASICProfiles.FirstOrDefault(x => x.ProfileId == profileId);
+            if (delete != null)
+                _settings.Data.ASICProfiles.Remove(delete);
+        }
+
+        public void UpdateProfile(RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC.ProfileASICVO profile)
+        {
+            var item = _settings.Data.ASICProfiles.FirstOrDefault(x => x.ProfileId == profile.ProfileId);
+            if (item == null) return;
+
+            item.Fill_From(profile);
+            item.TimestampLastChangeUtc = DateTime.UtcNow;
+        }
+
+        public Guid AddDefaultProfile(DateTime? timestamp = null)
+        {
+            var profile = new RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC.ProfileASICVO();
+            profile.ProfileId = SequenceGuid.Generate();
+
+            profile.Name = SettingsManager.MapDefaultProfileTitle[ProfileHelper.ProfileType.ASiCE_CAdES_BES];
+            profile.IsDefault = true;
+
+            profile.SignSettings.CreateBackupBeforeSign = true;
+            profile.SignSettings.HashAlgorithm = RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC.SignSettingsVO.eHashAlgorithm.SHA256;
+            profile.SignSettings.ASiCESigType = RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC.SignSettingsVO.eASiCEType.CAdES;
+            profile.SignSettings.TSP_Settings.IncludeTSP = false;
+
+            profile.Note = SettingsManager.MapDefaultProfileNote[ProfileHelper.ProfileType.ASiCE_CAdES_BES];
+            profile.TimestampLastChangeUtc = DateTime.UtcNow;
+
+            if (timestamp.HasValue) profile.TimestampLastChangeUtc = timestamp.Value;
+
+            _settings.Data.ASICProfiles.Add(profile);
+            return profile.ProfileId;
+        }
+
+
+    }
+}

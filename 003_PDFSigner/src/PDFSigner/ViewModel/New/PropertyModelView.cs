@@ -1,0 +1,67 @@
+using RENBERA.PDFSignerPlus.Model;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+
+namespace RENBERA.PDFSignerPlus.ViewModel
+{
+    public class PropertyModelView<T> : DependencyObject, INotifyPropertyChanged
+    {
+
+        #region DEPENDENCY PROPERTIES
+
+        public static readonly DependencyProperty TestProperty =
+            DependencyProperty.Register("Value", typeof(T), typeof(PropertyModelView<T>), new PropertyMetadata(default(T), (d, e) =>
+
+            // On property changed
+            ((PropertyModelView<T>)d).TestChanged((T)e.OldValue, (T)e.NewValue)));
+
+        private void TestChanged(T oldValue, T newValue)
+        {
+            _Value = newValue;
+        }
+        #endregion
+
+        public event PropertyChangedEventHandler PropertyChanged = delegate { };
+
+        private T _Value;
+
+        public T Value
+        {
+            get { return (T)GetValue(TestProperty); }
+            set
+            {
+                if (EqualityComparer<T>.Default.Equals(_Value, value))
+                {
+                    return;
+                }
+
+
+                SetValue(TestProperty, value);
+                Refresh();
+
+                Action_WasSet?.Invoke();
+
+              
+
+            }
+
+        }
+
+        public System.Action Action_WasSet;
+
+        public void Refresh()
+        {
+            RaisePropertyChanged(nameof(Value));
+        }
+
+
+
+        private void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+    }
+}

@@ -1,0 +1,5 @@
+namespace RENBERA.PDFSignerPlus.Classes.ViewModelBOs {
+    class MainViewModelBO {
+
+    }
+}

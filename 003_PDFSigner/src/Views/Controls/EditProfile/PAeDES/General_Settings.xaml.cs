@@ -1,0 +1,25 @@
+using RENBERA.PDFSignerPlus.Data.Abstract.Service;
+using RENBERA.PDFSignerPlus.Data.Sourcecode;
+using RENBERA.PDFSignerPlus.Style;
+using RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.PAdES;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace RENBERA.PDFSignerPlus.Views.Controls.EditProfile.PAeDES
+{
+    /// <summary>
+    /// Logik für General_Settings.xaml
+    /// </summary>
+    public partial class GeneralSettings : UserControl
+    {
+        /// <summary>
+        /// constructor of General_Settings
+        /// </summary>
+        public GeneralSettings()
+        {
+            InitializeComponent();
+            this.DataContext = new GeneralSettings_ViewModel();
+        }
+
+    }
+}
