@@ -11,7 +11,6 @@ using RENBERA.SQLiteDatabase.Helpers;
 using RENBERA.SQLiteDatabase.Helpers.DapperHelpers;
 using RENBERA.SQLiteDatabase.Layer.VO.FileProcessingVOs;
 using Dapper;
-using Dapper.Contrib.Extensions;
 
 #endregion
 

@@ -1,5 +1,4 @@
 using RENBERA.SQLiteDatabase.Entity;
-using RENBERA.SQLiteDatabase.EntityForSelect.FileProcessingEntities;
 using RENBERA.SQLiteDatabase.Helpers;
 using System;
 

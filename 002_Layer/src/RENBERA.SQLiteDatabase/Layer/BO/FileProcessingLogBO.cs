@@ -114,6 +114,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
     public static void Update(DBContext db, FileProcessingLogVO data, IDbTransaction trans = null)
     {
       var entity = new FileProcessingLogEntity();
+      entity.Id = data.Id;
       data.FillTo(entity);
 
       var allowedColumns = new List<string>();
@@ -311,7 +312,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
       }
       if (skip != null)
       {
-        sLimit += " OFFSET " + skip.Value;
+        sLimit += (take == null ? "LIMIT -1" : "") + " OFFSET " + skip.Value;
       }
 
       string sWhere = string.Empty;
@@ -595,7 +596,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
       }
       if (skip != null)
       {
-        sLimit += " OFFSET " + skip.Value;
+        sLimit += (take == null ? "LIMIT -1" : "") + " OFFSET " + skip.Value;
       }
 
       string sWhere = string.Empty;

@@ -94,31 +94,32 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.ArchivationLT
         {
             Filter_TaskState_SourceData.Add(new WpfComboSourceItem<int>(-1, "Vyberte"));
 
-            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.Created);
-            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.Naleza);
-            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.Selhani);
-            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.Cekajici);
-            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.Rozpracovano);
-            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.ZpracovaniDokonceno);
-            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.Zruseno);
-            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.CasoveRazitko_OVÚ);
-            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.CasoveRazitko_NIA);
+            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.Init);
+            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.Conversion);
+            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.SignCMSWithoutProfile);
+            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.Validating);
+            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.FillTSPFile);
+            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.FillOCSPCRLInfoFile);
+            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.DocumentTSP);
+            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.Archivation);
+            Helper_Add_State(SQLiteDatabase.Layer.eFileProcessingLogState.CanceledByUser);
         }
 
         private void Init_ComboCurrentTaskState()
         {
             Filter_CurrentTaskState_SourceData.Add(new WpfComboSourceItem<int>(-1, "Vyberte"));
 
-            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.Created);
-            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.Naleza);
-            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.Selhani);
-            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.Cekajici);
-            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.Rozpracovano);
-            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.ZpracovaniDokonceno);
-            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.Zruseno);
-            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.CekaNaZasah);
-            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.CasoveRazitko_Ovu);
-            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.CasoveRazitko_NIA);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.New);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.FileLoaded);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.ConvertedToPdfA);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.SignedPAdES_BT);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.Conflict);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.FilledTSPFile);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.SignedPAdES_LT);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.SignedPAdES_LTA);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.Archived);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.Error);
+            Helper_Add_State_Current(SQLiteDatabase.Layer.eFileProcessingState.CanceledByUser);
         }
 
         public ICommand Command_LogListItemDoubleClick { get; private set; }

@@ -1,0 +1,19 @@
+using System;
+using System.Linq.Expressions;
+using System.Reflection;
+
+namespace RENBERA.Shared.Helpers;
+
+public static class AnonymeTypeHelper
+{
+    /// <summary>Projekce entity na anonymni objekt (parametry pro Dapper).</summary>
+    public static TResult ToAnonymeObject<T, TResult>(this T source, Func<T, TResult> selector) => selector(source);
+}
+
+public static class ReflexionHelper
+{
+    public static PropertyInfo GetPropertyInfo<T, TProp>(Expression<Func<T, TProp>> selector)
+    {
+        return (PropertyInfo)((MemberExpression)selector.Body).Member;
+    }
+}
