@@ -51,18 +51,18 @@ namespace RENBERA.Signing.Tools
             [Description("Maďarsko")]
             HU,
             [Description("Island")]
-            IC,
+            IS,
             [Description("Irsko")]
             IE,
             [Description("Itálie")]
             IT,
             [Description("Lichtenštejnsko")]
             LI,
-            [Description("Lotyšsko")]
+            [Description("Litva")]
             LT,
             [Description("Lucembursko")]
             LU,
-            [Description("Litva")]
+            [Description("Lotyšsko")]
             LV,
             [Description("Malta")]
             MT,
@@ -88,13 +88,13 @@ namespace RENBERA.Signing.Tools
 
         private string GetCertUrlForTerritory(EUTerritoryCode territory)
         {
-            string url = null;
+            string url = "https://ec.europa.eu/tools/lotl/eu-lotl.xml";
             try
             {
                 using (StringReader s = new StringReader(url))
                 {
                     var xmldoc = new XmlDocument();
-                    xmldoc.Load(s);
+                    xmldoc.Load(url);
                     var nsManager = new XmlNamespaceManager(xmldoc.NameTable);
                     nsManager.AddNamespace("ds", "http://www.w3.org/2000/09/xmldsig#");
                     nsManager.AddNamespace("tsl", "http://uri.etsi.org/02231/v2#");

@@ -266,7 +266,7 @@ namespace RENBERA.Signing.PDF.Tools.Signature
             
             TextArea = new Area_TD(
                 0,
-                0,
+                ifit.Height,
                 _textAreaDimension.Width,
                 _textAreaDimension.Height);
             
@@ -294,7 +294,7 @@ namespace RENBERA.Signing.PDF.Tools.Signature
             
             TextArea = new Area_TD(
                 0,
-                ifit.Height,
+                0,
                 _textAreaDimension.Width,
                 _textAreaDimension.Height);
             

@@ -396,6 +396,7 @@ namespace RENBERA.Signing.Sign.Cades
             {
                 signer.SigningCertificate = cert;
                 signer.InputStream = cadesInput;
+                signer.DataStream = origInput;
                 signer.OutputStream = output;
                 
                 signer.NewSignature.ClaimedSigningTime = DateTime.UtcNow.ToString("o");

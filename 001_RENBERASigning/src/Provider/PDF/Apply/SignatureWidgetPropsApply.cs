@@ -4,7 +4,7 @@ using System.Linq;
 using RENBERA.Signing.Classes.Primitives;
 using RENBERA.Signing.PDF.Settings;
 using RENBERA.Signing.PDF.Tools;
-using RENBERA.Signing.PDF.Tools.Others;
+using static RENBERA.Signing.PDF.Tools.Others;
 using RENBERA.Signing.PDF.Tools.Signature;
 using RENBERA.Signing.PDF.WidgetSignature;
 using RENBERA.Signing.Tools;

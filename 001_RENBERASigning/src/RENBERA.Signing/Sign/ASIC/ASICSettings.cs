@@ -1,5 +1,6 @@
 using RENBERA.Signing.Sign.Common.Settings;
 using nsoftware.SecureBlackbox;
+using ProxySettings = RENBERA.Signing.Sign.Common.Settings.ProxySettings;
 
 namespace RENBERA.Signing.Sign.ASIC.Settings
 {

@@ -132,7 +132,7 @@ namespace RENBERA.Signing.Sign.ASIC
                 signer.OnNotification += Mts_OnNotification;
                 signer.Extended = true;
 
-                if (signInputStrem)
+                if (!signInputStrem)
                 {
                     Fill_AddXMLReference(sourceFiles);
                 }

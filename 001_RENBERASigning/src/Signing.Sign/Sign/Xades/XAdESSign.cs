@@ -595,7 +595,7 @@ namespace RENBERA.Signing.Sign.Xades
         private string Helper_GetMimeType(string fileName)
         {
 
-            IEnumerable<string> mimeTypes = MimeTypeMap.GetMimeType(Path.GetExtension(fileName));
+            IEnumerable<string> mimeTypes = MimeTypeMap.List.MimeTypeMap.GetMimeType(Path.GetExtension(fileName));
             string defaultValue = "application/octet-stream";
 
             if (mimeTypes.Count() > 0)

@@ -246,6 +246,7 @@ namespace RENBERA.Signing.Tools.CertTypeDetector
                 Has_SubjectPseudonym = false;
                 return;
             }
+            Has_SubjectPseudonym = CertIssuerSubjectDecoder.Decode(_sourceCrt.SubjectRDN).Any(x => x.Item1 == "2.5.4.65");
         }
 
         private bool Check_CertPolicyOID(string[] certPolicy, byte[] oid)

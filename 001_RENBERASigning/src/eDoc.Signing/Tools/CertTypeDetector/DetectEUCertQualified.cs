@@ -2,6 +2,7 @@ using RENBERA.Signing.Sign.Common;
 using RENBERA.Signing.Sign.Common.Settings;
 using nsoftware.SecureBlackbox;
 using System;
+using ProxySettings = RENBERA.Signing.Sign.Common.Settings.ProxySettings;
 
 namespace RENBERA.Signing.Tools.CertTypeDetector
 {

@@ -2,7 +2,6 @@ using RENBERA.Shared.Helpers;
 using RENBERA.Signing.Sign.Common.Settings;
 using RENBERA.Signing.Sign.Tools.NewAPI;
 using RENBERA.Signing.Sign.Xades.Settings;
-using RENBERA.Signing.Store;
 using nsoftware.SecureBlackbox;
 using System;
 

@@ -8,15 +8,11 @@ using RENBERA.Signing.Sign.Common;
 using RENBERA.Signing.Sign.Common.Settings;
 using RENBERA.Signing.Sign.Tools.NewAPI;
 using RENBERA.Shared.Helpers;
-using RENBERA.Signing.Store;
 using System.Security.Cryptography;
 using RENBERA.Signing.Logs;
 using RENBERA.Signing.Sign.Tools;
 using RENBERA.Signing.Tools;
-using RENBERA.Signing.Tools.Extension;
-using RENBERA.Shared.Extension;
 using RENBERA.Signing.Sign.Cades.Settings;
-using RENBERA.Signing.Sign.Cades.Tools;
 
 namespace RENBERA.Signing.Sign.MessageTimestamper
 {

@@ -71,7 +71,7 @@ namespace RENBERA.Signing.Sign.Tools
         {
             hc.OnHeadersPrepared += (sender, hea) =>
             {
-                hc.RequestHeaders.Add(new StringNameValuePair("ContentType", "application/timestamp-query"));
+                hc.RequestHeaders.Add(new StringNameValuePair("Content-Type", "application/timestamp-query"));
             };
         }
 
@@ -82,7 +82,7 @@ namespace RENBERA.Signing.Sign.Tools
                 HTTPClient httpClient = sender as HTTPClient;
                 string _base64 = "Basic " + System.Convert.ToBase64String(Encoding.ASCII.GetBytes(login + ":" + password));
                 httpClient.RequestHeaders.Add(new StringNameValuePair("Authorization", _base64));
-                httpClient.RequestHeaders.Add(new StringNameValuePair("ContentType", "application/timestamp-query"));
+                httpClient.RequestHeaders.Add(new StringNameValuePair("Content-Type", "application/timestamp-query"));
 
             };
         }

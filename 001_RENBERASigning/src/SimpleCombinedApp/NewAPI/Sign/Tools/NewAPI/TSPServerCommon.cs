@@ -1,8 +1,6 @@
 using RENBERA.Signing.Logs;
 using RENBERA.Signing.Sign.Common.Settings;
 using RENBERA.Signing.Tools;
-using RENBERA.Signing.Tools.Extension;
-using RENBERA.Shared.Extension;
 using System;
 using System.Linq;
 using System.Text;
