@@ -50,7 +50,7 @@ namespace RENBERA.PDFSignerPlus.Classes.GlobalSettings
 
         public static string Get_Default_FileForSave()
         {
-            string dir = Path.Combine(_defaultRootFolder, "Renbera\\PDFSigner+");
+            string dir = Path.Combine(_defaultRootFolder, "Renbera/PDFSigner+");
             Directory.CreateDirectory(dir);
             return Path.Combine(dir, "GlobalSettings.cfg");
         }
@@ -115,7 +115,7 @@ namespace RENBERA.PDFSignerPlus.Classes.GlobalSettings
 
         private void UpdateVersionNumber()
         {
-            _Settings.SaveByVersionApp = new VersionNumber(VersionManager.Current.AppVersion.Major, VersionManager.Current.AppVersion.Minor, VersionManager.Current.AppVersion.Build);
+            _Settings.SaveByVersionApp = new VOs.VersionNumber(VersionManager.Current.AppVersion.Major, VersionManager.Current.AppVersion.Minor, VersionManager.Current.AppVersion.Build);
         }
 
         public void Update_Proxy(ProxySettingsVO data)

@@ -26,18 +26,19 @@ namespace RENBERA.PDFSignerPlus.Classes.GlobalSettings
         private static void Init_CAdES_ProxyAuthType()
         {
             _Common_proxyAuthTypeMap.Add(ProxySettingsVO.eAuthType.NoAuth, RENBERA.Signing.Sign.Common.Settings.ProxySettings.eAuthMode.NoAuth);
-            _Common_proxyAuthTypeMap.Add(ProxySettingsVO.eAuthType.BasicAuth, RENBERA.Signing.Sign.Common.Settings.ProxySettings.eAuthMode.BasicAuth);
+            _Common_proxyAuthTypeMap.Add(ProxySettingsVO.eAuthType.BasicAuth, RENBERA.Signing.Sign.Common.Settings.ProxySettings.eAuthMode.Basic);
         }
 
         private static void Init_ASIC_ProxyAuthType()
         {
             _ASIC_proxyAuthTypeMap.Add(ProxySettingsVO.eAuthType.NoAuth, RENBERA.Signing.Sign.Common.Settings.ProxySettings.eAuthMode.NoAuth);
-            _ASIC_proxyAuthTypeMap.Add(ProxySettingsVO.eAuthType.BasicAuth, RENBERA.Signing.Sign.Common.Settings.ProxySettings.eAuthMode.BasicAuth);
+            _ASIC_proxyAuthTypeMap.Add(ProxySettingsVO.eAuthType.BasicAuth, RENBERA.Signing.Sign.Common.Settings.ProxySettings.eAuthMode.Basic);
         }
 
         public static void Map(ProxySettingsVO from, ProxySettings to)
         {
             to.Enable = from.Enable;
+            to.UserName = from.UserName;
             to.Password = from.Password;
             to.Port = from.Port;
             to.Host = from.Host;
@@ -47,6 +48,7 @@ namespace RENBERA.PDFSignerPlus.Classes.GlobalSettings
         public static void Map(ProxySettingsVO from, RENBERA.Signing.Sign.Common.Settings.ProxySettings to)
         {
             to.Enable = from.Enable;
+            to.UserName = from.UserName;
             to.Password = from.Password;
             to.Port = from.Port;
             to.Host = from.Host;

@@ -88,7 +88,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
 
         public static string Get_Default_FileForSave()
         {
-            string appPath = Path.Combine(_defaultRootProfileFolder, @"Renbera\PDFSigner+");
+            string appPath = Path.Combine(_defaultRootProfileFolder, "Renbera/PDFSigner+");
             Directory.CreateDirectory(appPath);
             return Path.Combine(appPath, "profileSettings.cfg");
 
@@ -260,13 +260,20 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
                     return new ProfileWrapper(profile, ProfileWrapper.ProfileType.ABOK, profile.ProfileId, profile.Name);
                 }
             }
+            {
+                ProfileZPMZVO profile = this.ZPMZManipulator.Get(profileName);
+                if (profile != null)
+                {
+                    return new ProfileWrapper(profile, ProfileWrapper.ProfileType.ZPMZ, profile.ProfileId, profile.Name);
+                }
+            }
 
 
 
             return null;
         }
 
-        public IEnumerable<(string name, string note, Guid profileId, ProfileWrapper.ProfileType type, DateTime dateLastChange)> Get_Profiles()
+        public IEnumerable<(string profileName, string Note, Guid profileId, ProfileWrapper.ProfileType pType, DateTime LastUpdateTimestamp)> Get_Profiles()
         {
 
 
@@ -353,7 +360,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
 
         void UpdateVersionNumber()
         {
-            this._settings.Data.SaveByVersionApp = new VersionNumber(
+            this._settings.Data.SaveByVersionApp = new ProfileVOs.VersionNumber(
                 VersionManager.Current.AppVersion.Major,
                 VersionManager.Current.AppVersion.Minor,
                 VersionManager.Current.AppVersion.Build);

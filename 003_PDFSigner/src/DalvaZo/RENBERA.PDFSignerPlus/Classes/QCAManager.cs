@@ -1,5 +1,4 @@
 using RENBERA.PDFSignerPlus.Properties;
-using RENBERA.Signing.DbRows;
 using RENBERA.Signing.Tools;
 using SBX509;
 using System;

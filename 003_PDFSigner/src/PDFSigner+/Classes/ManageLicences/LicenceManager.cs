@@ -1,7 +1,4 @@
 using CommunityToolkit.Mvvm.Messaging;
-using RENBERA.PDFSigner.Helpers.Classes;
-using RENBERA.PDFSigner.Helpers.Helpers;
-using RENBERA.PDFSignerPlus.Classes.Model;
 using RENBERA.Shared.Helpers;
 using log4net;
 using nsoftware.SecureBlackbox;

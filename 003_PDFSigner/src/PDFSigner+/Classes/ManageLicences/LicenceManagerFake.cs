@@ -1,4 +1,3 @@
-using RENBERA.PDFSignerPlus.Classes.Model;
 using nsoftware.SecureBlackbox;
 using System;
 using System.IO;

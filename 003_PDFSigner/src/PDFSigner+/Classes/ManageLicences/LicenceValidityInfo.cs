@@ -1,5 +1,3 @@
-using RENBERA.PDFSigner.Helpers.Classes;
-using RENBERA.PDFSigner.Helpers.Helpers;
 using log4net;
 using nsoftware.SecureBlackbox;
 using System;

@@ -127,7 +127,7 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
                     return;
                 }
 
-                if (_settings.SignKind == eSignKind.Detached)
+                if (_settings.SignKind == eSignKind.External)
                 {
                     // pro detached nepotrebuji docasnou kopii ktera se prejmenova na tu ktera obsahuje puvodni name
                     // pouze xades verzi umistim do stejne slozky jako je puvodni + XadesNameExtension

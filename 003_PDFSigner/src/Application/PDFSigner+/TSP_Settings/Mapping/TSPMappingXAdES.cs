@@ -30,7 +30,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings
         private static void Init_TSPLoginType()
         {
             mapTSPLoginType.Add(TSPDataVO.eTSPLoginType.Certificate, Signing.Sign.Common.Settings.TSP_Settings.eTSPLoginType.Certificate);
-            mapTSPLoginType.Add(TSPDataVO.eTSPLoginType.LoginPass, Signing.Sign.Common.Settings.TSP_Settings.eTSPLoginType.LoginPass);
+            mapTSPLoginType.Add(TSPDataVO.eTSPLoginType.LoginPass, Signing.Sign.Common.Settings.TSP_Settings.eTSPLoginType.NamePass);
             mapTSPLoginType.Add(TSPDataVO.eTSPLoginType.None, Signing.Sign.Common.Settings.TSP_Settings.eTSPLoginType.None);
         }
 

@@ -1,4 +1,3 @@
-using RENBERA.PDFSignerPlus.Classes.Helpers.DISStorage.DTO;
 using Newtonsoft.Json;
 using System;
 

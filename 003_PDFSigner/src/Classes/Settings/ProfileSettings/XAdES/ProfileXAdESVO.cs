@@ -1,4 +1,3 @@
-using RENBERA.PDFSignerPlus.Classes.XMLSecurity.XMLSign;
 using nsoftware.SecureBlackbox;
 using System;
 using Newtonsoft.Json;

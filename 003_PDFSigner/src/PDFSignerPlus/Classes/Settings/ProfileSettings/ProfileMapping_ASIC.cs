@@ -24,10 +24,10 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
 
         private static void Init_HashAlgorithm()
         {
-            MapHashAlgorithm.Add(ASICSettings.eHashAlgorithm.Sha1, ASIC.SignSettingsVO.eHashAlgorithm.SHA1);
-            MapHashAlgorithm.Add(ASICSettings.eHashAlgorithm.Sha256, ASIC.SignSettingsVO.eHashAlgorithm.SHA256);
-            MapHashAlgorithm.Add(ASICSettings.eHashAlgorithm.Sha384, ASIC.SignSettingsVO.eHashAlgorithm.SHA384);
-            MapHashAlgorithm.Add(ASICSettings.eHashAlgorithm.Sha512, ASIC.SignSettingsVO.eHashAlgorithm.SHA512);
+            MapHashAlgorithm.Add(ASICSettings.eHashAlgorithm.SHA1, ASIC.SignSettingsVO.eHashAlgorithm.SHA1);
+            MapHashAlgorithm.Add(ASICSettings.eHashAlgorithm.SHA256, ASIC.SignSettingsVO.eHashAlgorithm.SHA256);
+            MapHashAlgorithm.Add(ASICSettings.eHashAlgorithm.SHA384, ASIC.SignSettingsVO.eHashAlgorithm.SHA384);
+            MapHashAlgorithm.Add(ASICSettings.eHashAlgorithm.SHA512, ASIC.SignSettingsVO.eHashAlgorithm.SHA512);
         }
 
         private static void Init_MapAsiceType()

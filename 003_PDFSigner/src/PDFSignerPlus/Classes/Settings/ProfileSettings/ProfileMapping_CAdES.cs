@@ -21,10 +21,10 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
 
         private static void Init_HashAlgorithm()
         {
-            HashAlgorithmMap.Add(CadesSettings.eHashAlgorithm.Sha1, CAdES.SignSettingsVO.eHashAlgorithm.SHA1);
-            HashAlgorithmMap.Add(CadesSettings.eHashAlgorithm.Sha256, CAdES.SignSettingsVO.eHashAlgorithm.SHA256);
-            HashAlgorithmMap.Add(CadesSettings.eHashAlgorithm.Sha384, CAdES.SignSettingsVO.eHashAlgorithm.SHA384);
-            HashAlgorithmMap.Add(CadesSettings.eHashAlgorithm.Sha512, CAdES.SignSettingsVO.eHashAlgorithm.SHA512);
+            HashAlgorithmMap.Add(CadesSettings.eHashAlgorithm.SHA1, CAdES.SignSettingsVO.eHashAlgorithm.SHA1);
+            HashAlgorithmMap.Add(CadesSettings.eHashAlgorithm.SHA256, CAdES.SignSettingsVO.eHashAlgorithm.SHA256);
+            HashAlgorithmMap.Add(CadesSettings.eHashAlgorithm.SHA384, CAdES.SignSettingsVO.eHashAlgorithm.SHA384);
+            HashAlgorithmMap.Add(CadesSettings.eHashAlgorithm.SHA512, CAdES.SignSettingsVO.eHashAlgorithm.SHA512);
         }
 
         #endregion INIT

@@ -70,7 +70,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings
 
         public static string Get_Default_FileForSave()
         {
-            string path = System.IO.Path.Combine(_defaultRootProfileFolder, @"Renbera\PDFSigner+");
+            string path = System.IO.Path.Combine(_defaultRootProfileFolder, "Renbera/PDFSigner+");
             System.IO.Directory.CreateDirectory(path);
             return System.IO.Path.Combine(path, "TSPSettings.cfg");
         }
@@ -86,7 +86,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings
 
         public readonly Guid DefaultTspId = new Guid("57c10b8e-6378-4c69-b34b-b4ed329c6a3d");
 
-        public IEnumerable<(string, Guid)> Get_TSPs()
+        public IEnumerable<(string tspTitle, Guid tspId)> Get_TSPs()
         {
             foreach (TSPVO tsp in _Settings.TSPs)
             {
@@ -180,7 +180,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings
 
         private void UpdateVersionNumber()
         {
-            _Settings.SaveByVersionApp = new VersionNumber(VersionManager.Current.AppVersion.Major, VersionManager.Current.AppVersion.Minor, VersionManager.Current.AppVersion.Build);
+            _Settings.SaveByVersionApp = new TSPVOs.VersionNumber(VersionManager.Current.AppVersion.Major, VersionManager.Current.AppVersion.Minor, VersionManager.Current.AppVersion.Build);
         }
 
         #endregion

@@ -1,5 +1,3 @@
-using RENBERA.PDFSignerPlus.Classes.Globalization;
-using RENBERA.Shared.Extensions;
 using Newtonsoft.Json;
 
 namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES
