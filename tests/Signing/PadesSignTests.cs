@@ -3,11 +3,14 @@ using System.IO;
 using System.Linq;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using RENBERA.Signing.Classes.Primitives;
+using RENBERA.Signing.Enums.PDFSign;
 using RENBERA.Signing.Logs;
 using RENBERA.Signing.PDF;
 using RENBERA.Signing.PDF.Logs;
 using RENBERA.Signing.PDF.Settings;
 using RENBERA.Signing.PDF.Tools;
+using RENBERA.Signing.PDF.Tools.Signature;
 using SBX509;
 using Xunit;
 
@@ -81,6 +84,14 @@ internal static class PadesEnv
             Position = { AutomaticWidth = true, AutomaticHeight = true, PositionRelativeTo = corner, RelativePositionXMM = x, RelativePositionYMM = y },
             Texts = new[] { new SignLook_Text { Key = SignLook_Text.eKey.CN, FontSize = 10 }, new SignLook_Text { Key = SignLook_Text.eKey.Organization, FontSize = 8, UseTitle = true } },
         };
+    }
+
+    /// <summary>Změní jeden bajt podepsaných dat (v Producer).</summary>
+    public static void ChangeByte(string file)
+    {
+        byte[] data = File.ReadAllBytes(file);
+        data[data.AsSpan().IndexOf(System.Text.Encoding.ASCII.GetBytes("iTextSharp"))] = (byte)'X';
+        File.WriteAllBytes(file, data);
     }
 
     public static double[] WidgetRect(string file, int index)
@@ -157,19 +168,117 @@ public class PadesSignTests
         Assert.True(doc.DSS.Certificates.Count >= 3);
     }
 
-    [Fact]
-    public void Sign_AlreadySigned_BothVerify()
+    /// <summary>Druhý podpis na stejné místo se posune dolů (ve směru čtení), mimo první a uvnitř stránky.</summary>
+    [Theory]
+    [InlineData(595, 842, 0)]
+    [InlineData(595, 842, 90)]
+    public void Sign_AlreadySigned_BothVerify(float w, float h, int rotate)
     {
         using var pki = PkiServer.PkiServer.Start();
-        string pdf = PadesEnv.MakePdf((595, 842, 0));
+        string pdf = PadesEnv.MakePdf((w, h, rotate));
         var settings = PadesEnv.Settings();
-        settings.SignLook = PadesEnv.Visible(SignLook_Position.RelativeCorner.LeftBottom, 10, 10);
+        settings.SignLook = PadesEnv.Visible(SignLook_Position.RelativeCorner.LeftTop, 10, 10);
 
         PadesEnv.Signer(settings).Sign(pdf, PadesEnv.Cert(pki));
         PadesEnv.Signer(settings).Sign(pdf, PadesEnv.Cert(pki, "CN=Druhý"), true);
 
         Assert.Equal(new[] { (false, true, false), (true, true, false) }, PadesEnv.Read(pdf));
         double[] first = PadesEnv.WidgetRect(pdf, 0), second = PadesEnv.WidgetRect(pdf, 1);
-        Assert.True(second[1] >= first[3] || second[3] <= first[1], "druhý podpis nepřekrývá první");
+        // dolů na zobrazené stránce: bez otočení menší y, otočené o 90° větší x
+        Assert.True(rotate == 0 ? second[3] <= first[1] : second[0] >= first[2], "druhý podpis pod prvním");
+        Assert.True(second[0] >= 0 && second[1] >= 0 && second[2] <= w && second[3] <= h, "uvnitř stránky");
+    }
+
+    /// <summary>Roh LeftTop (20 mm, 30 mm) tak, jak stránku vidí čtenář, na stránkách různých rozměrů a otočení.</summary>
+    [Theory]
+    [InlineData(595, 842, 0)]
+    [InlineData(420, 595, 90)]
+    [InlineData(595, 842, 180)]
+    [InlineData(842, 595, 270)]
+    public void Sign_Visible_CornerOnRotatedPage(float w, float h, int rotate)
+    {
+        using var pki = PkiServer.PkiServer.Start();
+        string pdf = PadesEnv.MakePdf((w, h, rotate));
+        var settings = PadesEnv.Settings();
+        settings.SignLook = PadesEnv.Visible(SignLook_Position.RelativeCorner.LeftTop, 20, 30);
+
+        PadesEnv.Signer(settings).Sign(pdf, PadesEnv.Cert(pki));
+
+        double x = 20 * 72 / 25.4, y = 30 * 72 / 25.4;
+        double[] r = PadesEnv.WidgetRect(pdf, 0);
+        // (levý okraj, horní okraj) podpisu v neotočených souřadnicích stránky
+        var expected = rotate switch { 0 => (r[0], r[3], x, h - y), 90 => (r[1], r[0], x, y), 180 => (r[2], r[1], w - x, y), _ => (r[3], r[2], h - x, w - y) };
+        Assert.Equal(expected.Item3, expected.Item1, 1);
+        Assert.Equal(expected.Item4, expected.Item2, 1);
+    }
+
+    /// <summary>Obrázek a text se nepřekrývají a oba leží v rozměru podpisu.</summary>
+    [Theory]
+    [InlineData(SignatureSizeCalculator.eImagePosition.Top)]
+    [InlineData(SignatureSizeCalculator.eImagePosition.Down)]
+    [InlineData(SignatureSizeCalculator.eImagePosition.Left)]
+    [InlineData(SignatureSizeCalculator.eImagePosition.Right)]
+    public void SignatureSizeCalculator_ImageBesideText(SignatureSizeCalculator.eImagePosition position)
+    {
+        var sc = SignatureSizeCalculator.Compute(true, new TextAreaDimension(new Dimension_TD(120, 40), true, true), new Dimension_TD(100, 100), position);
+
+        Area_TD t = sc.TextArea, i = sc.ImageArea;
+        bool overlap = t.OffsetX < i.OffsetX + i.Width && i.OffsetX < t.OffsetX + t.Width && t.OffsetY < i.OffsetY + i.Height && i.OffsetY < t.OffsetY + t.Height;
+        Assert.False(overlap);
+        foreach (Area_TD a in new[] { t, i })
+        {
+            Assert.InRange(a.OffsetX + a.Width, 0, sc.SignatureDimension.Width);
+            Assert.InRange(a.OffsetY + a.Height, 0, sc.SignatureDimension.Height);
+        }
+    }
+
+    /// <summary>Data pro ověření: bez razítka nikdy, s razítkem až po minimálním odstupu.</summary>
+    [Theory]
+    [InlineData(false, 0, CanFillOcspCRL.NotEligible_MissingTSP)]
+    [InlineData(true, 1, CanFillOcspCRL.NotEligible_TooEarly)]
+    [InlineData(true, -1, CanFillOcspCRL.Eligible)]
+    public void CanFillRevocationData_ByTimestampAge(bool withTsa, int minDistanceHours, CanFillOcspCRL expected)
+    {
+        using var pki = PkiServer.PkiServer.Start();
+        string pdf = PadesEnv.MakePdf((595, 842, 0));
+        var sign = PadesEnv.Signer(PadesEnv.Settings(withTsa ? pki.TsaUrl : null));
+        sign.Sign(pdf, PadesEnv.Cert(pki));
+
+        Assert.Equal(expected, sign.CanFillRevocationData(pdf, DateTime.UtcNow, TimeSpan.FromHours(minDistanceHours)));
+    }
+
+    /// <summary>Platnost dokumentu: bez podpisu žádná, jinak certifikát posledního razítka (bez razítka podpisu) minus tolerance.</summary>
+    [Theory]
+    [InlineData(false, false)]
+    [InlineData(true, false)]
+    [InlineData(true, true)]
+    public void Get_ValidTo_DateTime_FromLastTimestamp(bool signed, bool withTsa)
+    {
+        using var pki = PkiServer.PkiServer.Start();
+        string pdf = PadesEnv.MakePdf((595, 842, 0));
+        var sign = PadesEnv.Signer(PadesEnv.Settings(withTsa ? pki.TsaUrl : null));
+        var cert = PadesEnv.Cert(pki);
+        if (signed)
+            sign.Sign(pdf, cert);
+
+        DateTime? validTo = sign.Get_ValidTo_DateTime(pdf, DateTime.UtcNow, TimeSpan.FromDays(1));
+
+        DateTime? expected = !signed ? null : (withTsa ? pki.TsaCert.NotAfter.ToUniversalTime() : cert.ValidTo) - TimeSpan.FromDays(1);
+        Assert.Equal(expected.HasValue, validTo.HasValue);
+        if (expected.HasValue)
+            Assert.Equal(expected.Value, validTo.Value, TimeSpan.FromSeconds(1));
+    }
+
+    /// <summary>Data pro ověření do nepodepsaného souboru: trvalá chyba, soubor beze změny.</summary>
+    [Fact]
+    public void AddRevocationData_Unsigned_PermanentError()
+    {
+        string pdf = PadesEnv.MakePdf((595, 842, 0));
+        byte[] before = File.ReadAllBytes(pdf);
+
+        var ex = Assert.Throws<PDFSignException>(() => PadesEnv.Signer(PadesEnv.Settings()).AddRevocationData(pdf, true, true));
+
+        Assert.True(ex.IsPermanentException);
+        Assert.Equal(before, File.ReadAllBytes(pdf));
     }
 }

@@ -145,7 +145,7 @@ namespace SBCertValidator
     {
         private static readonly HttpClient _http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
-        private readonly X509Certificate2Collection _extra = new X509Certificate2Collection();
+        internal readonly X509Certificate2Collection _extra = new X509Certificate2Collection();
         private readonly X509Certificate2Collection _trusted = new X509Certificate2Collection();
 
         public bool IgnoreSystemTrust { get; set; }

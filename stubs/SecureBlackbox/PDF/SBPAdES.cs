@@ -218,12 +218,10 @@ namespace SBPAdES
             return cms.Encode();
         }
 
-        // TODO(helper-6): až bude TElX509CertificateValidator.AddKnownCertificates, volat ji.
         private static void AddKnown(TElX509CertificateValidator validator, TElCustomCertStorage pool)
         {
-            var extra = (X509Certificate2Collection)typeof(TElX509CertificateValidator).GetField("_extra", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(validator);
             foreach (TElX509Certificate c in pool.Certificates)
-                extra.Add(c.X509);
+                validator._extra.Add(c.X509);
         }
 
         internal static string HashName(int algorithm)

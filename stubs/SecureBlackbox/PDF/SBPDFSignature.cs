@@ -55,7 +55,8 @@ namespace SBPDF
             Location = dict.GetAsString(PdfName.Location)?.ToUnicodeString();
             AcroFields.Item item = fields.GetFieldItem(fieldName);
             PdfArray rect = item.GetWidget(0).GetAsArray(PdfName.Rect);
-            WidgetRect = rect?.ArrayList.Select(x => ((PdfNumber)x).DoubleValue).ToArray() ?? new double[0];
+            Rectangle r = rect == null ? null : PdfReader.GetNormalizedRectangle(rect);
+            WidgetRect = r == null ? new double[0] : new double[] { r.Left, r.Bottom, r.Right, r.Top };
             WidgetPage = item.GetPage(0) - 1;
 
             int[] range = dict.GetAsArray(PdfName.Byterange).ArrayList.Select(x => ((PdfNumber)x).IntValue).ToArray();
@@ -88,8 +89,19 @@ namespace SBPDF
             {
                 int page = WidgetProps.Get_FirstPage();
                 var p = WidgetProps;
-                app.SetVisibleSignature(new Rectangle((float)p.OffsetXReal, (float)p.OffsetYReal, (float)(p.OffsetXReal + p.WidthReal), (float)(p.OffsetYReal + p.HeightReal)), page + 1, null);
-                p.Draw(app.GetLayer(2), (float)p.WidthReal, (float)p.HeightReal, reader.GetPageRotation(page + 1));
+                int rotation = reader.GetPageRotation(page + 1);
+                Rectangle size = reader.GetPageSize(page + 1);
+                float x1 = (float)p.OffsetXReal, y1 = (float)p.OffsetYReal, x2 = (float)(p.OffsetXReal + p.WidthReal), y2 = (float)(p.OffsetYReal + p.HeightReal);
+                // iText chce obdélník na zobrazené (otočené) stránce; /Rect i vzhled pak sám otočí se stránkou
+                Rectangle shown = rotation switch
+                {
+                    90 => new Rectangle(y1, size.Right - x2, y2, size.Right - x1),
+                    180 => new Rectangle(size.Right - x2, size.Top - y2, size.Right - x1, size.Top - y1),
+                    270 => new Rectangle(size.Top - y2, x1, size.Top - y1, x2),
+                    _ => new Rectangle(x1, y1, x2, y2),
+                };
+                app.SetVisibleSignature(shown, page + 1, null);
+                p.Draw(app.GetLayer(2), shown.Width, shown.Height, p.AutoRotate ? 0 : p.Rotate - rotation);
             }
             var dict = new PdfDictionary(docTimestamp ? new PdfName("DocTimeStamp") : PdfName.Sig);
             dict.Put(PdfName.Filter, PdfName.AdobePpklite);

@@ -120,10 +120,10 @@ namespace SBPDF
         public void ClearFonts() { _fonts.Clear(); }
         public void AddFont(TElPDFSimpleFont font) { _fonts.Add(font); }
 
-        /// <summary>Nakreslí pozadí a texty; se AutoRotate otočené tak, aby se na otočené stránce četly normálně.</summary>
-        internal void Draw(PdfTemplate t, float w, float h, int pageRotate)
+        /// <summary>Nakreslí pozadí a texty do vzhledu velikosti w x h na zobrazené stránce, otočené navíc o rotate.</summary>
+        internal void Draw(PdfTemplate t, float w, float h, int rotate)
         {
-            int rotate = ((AutoRotate ? pageRotate : Rotate) % 360 + 360) % 360;
+            rotate = (rotate % 360 + 360) % 360;
             bool swap = rotate == 90 || rotate == 270;
             float dw = swap ? h : w, dh = swap ? w : h;
             switch (rotate)
