@@ -99,4 +99,27 @@ public class AsicTests
 
         OpenAndVerify(second.ToArray(), 2);
     }
+
+    /// <summary>Vybraný .asice (SignFiles_ASIC.SignFile): vstupní kontejner dostane druhý podpis, nevloží se jako datový soubor.</summary>
+    [Theory]
+    [InlineData(SignatureType.XAdES)]
+    [InlineData(SignatureType.CAdES)]
+    public void Sign_SelectedContainer_AddsSignature(SignatureType type)
+    {
+        using var pki = PkiServer.PkiServer.Start();
+        string dir = Directory.CreateTempSubdirectory().FullName;
+        string[] files = { Path.Combine(dir, "a.txt"), Path.Combine(dir, "b.txt") };
+        foreach (string f in files)
+            File.WriteAllText(f, "obsah " + f);
+        string asice = Path.Combine(dir, "c.asice");
+        using (var first = File.Create(asice))
+            new ASICSign(Settings(pki, type, false), null).Sign(files, first, SigningPki.IssueCert(pki));
+        var second = new MemoryStream();
+
+        using (var input = File.OpenRead(asice))
+            new ASICSign(Settings(pki, type, false), null).Sign(input, second, SigningPki.IssueCert(pki, "CN=Second"));
+
+        List<string> names = OpenAndVerify(second.ToArray(), 2);
+        Assert.Equal(new[] { "a.txt", "b.txt" }, names.Where(n => n != "mimetype" && !n.StartsWith("META-INF/")).OrderBy(n => n));
+    }
 }

@@ -15,7 +15,13 @@ namespace RENBERA.Signing.PDF.Settings
             Top,
             Down,
             Left,
-            Right
+            Right,
+            BackgroundOver,
+            Both,
+            WholeSignature,
+            BackgroundUnder = Background,
+            OnLeft = Left,
+            OnRight = Right
         }
 
         public bool Visibility;

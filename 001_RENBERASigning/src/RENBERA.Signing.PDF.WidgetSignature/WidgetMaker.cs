@@ -152,7 +152,7 @@ namespace RENBERA.Signing.PDF.WidgetSignature
             }
             if (img != null)
             {
-                Set_Image(output.BGImage, img, size.ImageArea, w, h);
+                Set_Image(output.BGImage, img, size.ImageArea, w, h, imgPosition == SignatureSizeCalculator.eImagePosition.Both);
             }
             return output;
         }
@@ -180,9 +180,10 @@ namespace RENBERA.Signing.PDF.WidgetSignature
         }
 
         /// <summary>
-        /// JPEG jde přes celý podpis; PNG se vykreslí do plátna velikosti podpisu na místo obrázku (imageArea, od levého horního rohu).
+        /// JPEG jde přes celý podpis; PNG se vykreslí do plátna velikosti podpisu na místo obrázku (imageArea, od levého horního rohu),
+        /// u both ještě jednou k pravému okraji.
         /// </summary>
-        void Set_Image(WidgetOutput_Image bg, ImageData img, Area_TD imageArea, double w, double h)
+        void Set_Image(WidgetOutput_Image bg, ImageData img, Area_TD imageArea, double w, double h, bool both)
         {
             bg.HasImage = true;
             if (img.IsJpeg)
@@ -204,7 +205,8 @@ namespace RENBERA.Signing.PDF.WidgetSignature
             {
                 for (int x = 0; x < cw; x++)
                 {
-                    int sx = (int)((x / pxPerMM - imageArea.OffsetX) / imageArea.Width * img.Width);
+                    double mx = both && x / pxPerMM >= w - imageArea.Width ? x / pxPerMM - (w - imageArea.Width) : x / pxPerMM;
+                    int sx = (int)((mx - imageArea.OffsetX) / imageArea.Width * img.Width);
                     int sy = (int)((y / pxPerMM - imageArea.OffsetY) / imageArea.Height * img.Height);
                     if (sx < 0 || sy < 0 || sx >= img.Width || sy >= img.Height || img.Alpha[sy * img.Width + sx] < 128)
                     {

@@ -43,9 +43,14 @@ namespace nsoftware.SecureBlackbox
         /// <summary>Načte existující kontejner ze vstupu pro přidání podpisu.</summary>
         public void Open()
         {
+            Open(ReadInput());
+        }
+
+        private void Open(byte[] container)
+        {
             try
             {
-                using (var zip = new ZipArchive(new MemoryStream(ReadInput()), ZipArchiveMode.Read))
+                using (var zip = new ZipArchive(new MemoryStream(container), ZipArchiveMode.Read))
                 {
                     _entries = zip.Entries.Where(e => e.FullName != "mimetype" && !e.FullName.EndsWith("/"))
                         .Select(e => new KeyValuePair<string, byte[]>(e.FullName, ReadInput(e.Open()))).ToList();
@@ -69,10 +74,16 @@ namespace nsoftware.SecureBlackbox
         public void Sign()
         {
             bool opened = _entries != null;
-            if (!opened)
+            byte[] input = !opened && string.IsNullOrEmpty(SourceFiles) ? ReadInput() : null;
+            if (input != null && IsContainer(input))
             {
-                _entries = string.IsNullOrEmpty(SourceFiles)
-                    ? new List<KeyValuePair<string, byte[]>> { new KeyValuePair<string, byte[]>(Path.GetFileName((InputStream as FileStream)?.Name ?? "data.bin"), ReadInput()) }
+                // vstupem je kontejner ASiC-E: přidá se do něj další podpis
+                Open(input);
+            }
+            else if (!opened)
+            {
+                _entries = input != null
+                    ? new List<KeyValuePair<string, byte[]>> { new KeyValuePair<string, byte[]>(Path.GetFileName((InputStream as FileStream)?.Name ?? "data.bin"), input) }
                     : SourceFiles.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
                         .Select(f => new KeyValuePair<string, byte[]>(Path.GetFileName(f), File.ReadAllBytes(f))).ToList();
             }
@@ -103,6 +114,23 @@ namespace nsoftware.SecureBlackbox
             {
                 Save();
                 _entries = null;
+            }
+        }
+
+        /// <summary>Zip, jehož první položka je "mimetype" s typem ASiC-E.</summary>
+        private bool IsContainer(byte[] data)
+        {
+            try
+            {
+                using (var zip = new ZipArchive(new MemoryStream(data), ZipArchiveMode.Read))
+                {
+                    ZipArchiveEntry first = zip.Entries.FirstOrDefault();
+                    return first?.FullName == "mimetype" && Encoding.ASCII.GetString(ReadInput(first.Open())) == "application/vnd.etsi.asic-e+zip";
+                }
+            }
+            catch (InvalidDataException)
+            {
+                return false;
             }
         }
 

@@ -60,7 +60,13 @@ namespace RENBERA.Signing.PDF.Tools.Signature
             Top,
             Down,
             Left,
-            Right
+            Right,
+            BackgroundOver,
+            Both,
+            WholeSignature,
+            BackgroundUnder = Background,
+            OnLeft = Left,
+            OnRight = Right
         }
 
         //Pro vypocet se musi pust staticky constructor!
@@ -99,6 +105,7 @@ namespace RENBERA.Signing.PDF.Tools.Signature
                     Set_Variant_NoImage();
                     break;
                 case eImagePosition.Background:
+                case eImagePosition.BackgroundOver:
                     Set_Variant_Background();
                     break;
                 case eImagePosition.Top:
@@ -112,6 +119,12 @@ namespace RENBERA.Signing.PDF.Tools.Signature
                     break;
                 case eImagePosition.Right:
                     Set_Variant_Right();
+                    break;
+                case eImagePosition.Both:
+                    Set_Variant_Both();
+                    break;
+                case eImagePosition.WholeSignature:
+                    Set_Variant_WholeSignature();
                     break;
                 default:
                     Set_Variant_NoImage();
@@ -244,6 +257,24 @@ namespace RENBERA.Signing.PDF.Tools.Signature
             var w = _textAreaDimension.Width + ifit.Width;
             var h = Math.Max(_textAreaDimension.Height, ifit.Height);
             SignatureDimension = new Dimension_TD(w, h);
+        }
+
+        /// <summary>
+        /// Varianta image vlevo i vpravo, text uprostřed
+        /// </summary>
+        private void Set_Variant_Both()
+        {
+            Set_Variant_Left();
+            SignatureDimension = new Dimension_TD(SignatureDimension.Width + ImageArea.Width, SignatureDimension.Height);
+        }
+
+        /// <summary>
+        /// Varianta image roztažený přes celý podpis, text přes něj
+        /// </summary>
+        private void Set_Variant_WholeSignature()
+        {
+            Set_Variant_Background();
+            ImageArea = new Area_TD(0, 0, SignatureDimension.Width, SignatureDimension.Height);
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using RENBERA.Signing.PDF.Settings;
 using RENBERA.Signing.PDF.Tools;
 using RENBERA.Signing.PDF.Tools.Signature;
 using RENBERA.PDFSignerPlus.Classes.GlobalSettings;
-using RENBERA.PDFSignerPlus.Classes.Helpers;
 using RENBERA.PDFSignerPlus.Classes.Settings;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES;
@@ -21,10 +20,8 @@ using System.Net.Sockets;
 using System.Windows;
 using GemBox.Document;
 using RENBERA.Signing.PDF.WidgetSignature;
-using RENBERA.Shared.Helpers.Primitives;
 using RENBERA.PDFSignerPlus.ViewModel.Controls.Signing.PAdES;
 using RENBERA.PDFSignerPlus.Views.Windows.Signing.PAdES;
-using RENBERA.PDFSignerPlus.Helpers;
 using RENBERA.PDFSignerPlus.Classes.Tools;
 using RENBERA.Signing.Classes.Primitives;
 using RENBERA.Signing.Helpers;
@@ -32,6 +29,7 @@ using RENBERA.Signing.Tools;
 using static RENBERA.PDFSignerPlus.ViewModel.Controls.Signing.PAdES.SignaturePositionCanvasControl_ViewModel;
 using static RENBERA.Signing.PDF.Settings.SignLook;
 using static RENBERA.Signing.PDF.Settings.SignLook_Page;
+using SignLook_Position = RENBERA.Signing.PDF.Settings.SignLook_Position;
 
 namespace RENBERA.PDFSignerPlus.Classes.SignFiles
 {
@@ -75,6 +73,9 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
             _eImagePositionMap.Add(eImagePosition.OnRight, SignatureSizeCalculator.eImagePosition.OnRight);
             _eImagePositionMap.Add(eImagePosition.Both, SignatureSizeCalculator.eImagePosition.Both);
             _eImagePositionMap.Add(eImagePosition.WholeSignature, SignatureSizeCalculator.eImagePosition.WholeSignature);
+            _eImagePositionMap.Add(eImagePosition.None, SignatureSizeCalculator.eImagePosition.None);
+            _eImagePositionMap.Add(eImagePosition.Top, SignatureSizeCalculator.eImagePosition.Top);
+            _eImagePositionMap.Add(eImagePosition.Down, SignatureSizeCalculator.eImagePosition.Down);
         }
 
 
@@ -264,7 +265,7 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
             LogAppEvents.Get().LogInfo("Start signing file \"" + origFileName + "\"");
             try
             {
-                if(Helper_IsSignningForDumb())
+                if(!_isConsoleMode && Helper_IsSignningForDumb())
                 {
                     SignSettings settings_SignForDump = Create_PdfSignSettingsForDumb(file, certForSign);
                     if(settings_SignForDump== null)

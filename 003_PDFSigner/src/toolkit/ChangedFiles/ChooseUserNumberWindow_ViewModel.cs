@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using System.Windows;
 using System.Windows.Input;
 using RENBERA.PDFSignerPlus.ViewModel.New;
-using RENBERA.PDFSignerPlus.Logic.ZPMZ;
 using CommunityToolkit.Mvvm.Messaging;
 
 namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Signing.ZPMZ

@@ -244,6 +244,9 @@ namespace RENBERA.Signing.PDF
                 SignLook.eImagePosition.Down => SignatureSizeCalculator.eImagePosition.Down,
                 SignLook.eImagePosition.Left => SignatureSizeCalculator.eImagePosition.Left,
                 SignLook.eImagePosition.Right => SignatureSizeCalculator.eImagePosition.Right,
+                SignLook.eImagePosition.BackgroundOver => SignatureSizeCalculator.eImagePosition.BackgroundOver,
+                SignLook.eImagePosition.Both => SignatureSizeCalculator.eImagePosition.Both,
+                SignLook.eImagePosition.WholeSignature => SignatureSizeCalculator.eImagePosition.WholeSignature,
                 _ => throw new NotImplementedException(),
             };
         }

@@ -23,6 +23,7 @@ using RENBERA.Shared.Helpers;
 using nsoftware.SecureBlackbox;
 using SBBaseClasses;
 using MessageTimestampSettings = RENBERA.Signing.Sign.MessageTimestamper.Settings.Settings;
+using MessageTimestamper = RENBERA.Signing.Sign.MessageTimestamper.MessageTimestamper;
 
 namespace RENBERA.PDFSignerPlus.Classes.SignFiles
 {
@@ -425,7 +426,7 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
                     {
                         using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
                         {
-                            string hexHash = Other.ToHex(mng.ComputeHash(fs), string.Empty);
+                            string hexHash = RENBERA.Shared.Helpers.Other.ToHex(mng.ComputeHash(fs), string.Empty);
                             textW.WriteLine(fileName + ";" + hexHash);
                         }
                     }
@@ -459,7 +460,7 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
                 return (true, new List<(string s, string d)>(), string.Empty);
             }
 
-            ConvertorPDFToPdfA.DocumentTypeFromProfileZPMZMapper.MapByKey(_signProfile.SignSettings.ConversionPdfToPdfaType);
+            ConvertorPDFToPdfA.eDocumentType pdfaType = ConvertorPDFToPdfA.DocumentTypeFromProfileZPMZMapper.MapByKey(_signProfile.SignSettings.ConversionPdfToPdfaType);
 
             List<(string, string)> convertedPdfs = new List<(string, string)>();
 
@@ -480,7 +481,7 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
 
                 try
                 {
-                    convertorPdfToPdfA.Convert(file, destFileName, ConvertorPDFToPdfA.eDocumentType.pdfa_2b);
+                    convertorPdfToPdfA.Convert(file, destFileName, pdfaType);
                 }
                 catch (Exception e)
                 {

@@ -1,4 +1,3 @@
-using RENBERA.PDFSignerPlus.Model;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
 using System;
-using RENBERA.PDFSignerPlus.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace RENBERA.PDFSignerPlus.ViewModel

@@ -110,7 +110,7 @@ internal class SignFiles_ABOK : SignFiles_Base, ISignFiles
 
     private (string FileName, bool Exist) CreateDestFileName(string fileName)
     {
-        if (_signProfile.SignSettings.DestExtension == SignSettingsVO.eDestExtension.automatic)
+        if (_signProfile.SignSettings.DestExtension == SignSettingsVO.eDestExtension.Automatic)
         {
             return CreateDestFileName_Automatic(fileName);
         }

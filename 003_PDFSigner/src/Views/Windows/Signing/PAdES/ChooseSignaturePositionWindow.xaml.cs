@@ -1,4 +1,3 @@
-using RENBERA.PDFSignerPlus.View.Utils;
 
 namespace RENBERA.PDFSignerPlus.Views.Windows.Signing.PAdES
 {

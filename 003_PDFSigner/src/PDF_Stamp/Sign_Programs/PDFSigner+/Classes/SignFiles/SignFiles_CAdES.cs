@@ -67,6 +67,12 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
         }
 
         //-------------------------------------------------------------------------------------
+        public void SignFiles(string[] files)
+        {
+            throw new NotSupportedException();
+        }
+
+        //-------------------------------------------------------------------------------------
         /// <summary>
         /// Sign, podepisuje jako CAdES.
         /// </summary>

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.Collections;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using RENBERA.PDFSignerPlus.Classes.GemBox.PDF;
+using RENBERA.PDFSignerPlus.Classes.WPF;
 using RENBERA.PDFSignerPlus.Helpers;
 using RENBERA.PDFSignerPlus.Utils.Mvvm;
 using RENBERA.PDFSignerPlus.ViewModel.Controls.Signing.PAdES;
