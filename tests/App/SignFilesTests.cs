@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography.Xml;
 using System.Xml;
 using RENBERA.PDFSignerPlus.Classes.SignFiles;
 using RENBERA.PDFSignerPlus.Classes.Settings;
@@ -155,12 +153,9 @@ public class SignFilesTests : IDisposable
         // obalující podpis je v souboru, oddělený vedle něj a původní soubor zůstává
         bool detached = kind == XAdESKind.External;
         Assert.Equal(detached, File.ReadAllText(xml) == "<doc><a>1</a></doc>");
-        var doc = new XmlDocument();
+        var doc = new XmlDocument { PreserveWhitespace = true };
         doc.Load(detached ? xml + ".XAdES" : xml);
-        var reference = (XmlElement)doc.GetElementsByTagName("Reference", SignedXml.XmlDsigNamespaceUrl)[0];
-        Assert.Equal(detached ? "doc.xml" : "", reference.GetAttribute("URI"));
-        if (detached)
-            Assert.Equal(Convert.ToBase64String(SHA256.HashData(File.ReadAllBytes(xml))), reference["DigestValue", SignedXml.XmlDsigNamespaceUrl].InnerText);
+        Assert.Equal(1, XadesTests.VerifyAll(doc, uri => File.ReadAllBytes(Path.Combine(_dir, uri))));
     }
 
     [Fact]
