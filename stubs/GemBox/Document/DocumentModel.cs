@@ -17,7 +17,7 @@ namespace GemBox.Document
         public PdfConformanceLevel ConformanceLevel { get; set; }
     }
 
-    public class DocumentModel
+    public partial class DocumentModel
     {
         static readonly XNamespace W = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
 
@@ -44,18 +44,8 @@ namespace GemBox.Document
 
         public void Save(string path, PdfSaveOptions options)
         {
-            var font = new Font(BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1250, BaseFont.NOT_EMBEDDED), 11);
             using (var fs = new FileStream(path, FileMode.Create))
-            {
-                var doc = new iTextSharp.text.Document(PageSize.A4);
-                PdfWriter.GetInstance(doc, fs);
-                doc.Open();
-                foreach (var p in _paragraphs)
-                    doc.Add(new Paragraph(p.Length == 0 ? " " : p, font));
-                if (_paragraphs.Count == 0)
-                    doc.Add(new Paragraph(" ", font));
-                doc.Close();
-            }
+                Save(fs, options);
         }
     }
 }

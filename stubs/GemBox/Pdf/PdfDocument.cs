@@ -43,7 +43,7 @@ namespace GemBox.Pdf
         public double Top;
     }
 
-    public class PdfPage
+    public partial class PdfPage
     {
         public PdfRectangle MediaBox { get; internal set; }
         public PdfRectangle CropBox { get; internal set; }
@@ -51,7 +51,7 @@ namespace GemBox.Pdf
         public double UserUnit { get; internal set; }
     }
 
-    public class PdfPages
+    public partial class PdfPages
     {
         readonly List<PdfPage> _pages = new List<PdfPage>();
 
@@ -65,13 +65,14 @@ namespace GemBox.Pdf
         public PdfPage this[int index] => _pages[index];
     }
 
-    public class PdfDocument : IDisposable
+    public partial class PdfDocument : IDisposable
     {
         public PdfPages Pages { get; private set; }
 
         public static PdfDocument Load(string path, PdfLoadOptions options)
         {
             var pages = new List<PdfPage>();
+            var form = new Forms.PdfForm();
             using (var doc = PdfReader.Open(path, PdfDocumentOpenMode.Import))
             {
                 foreach (var p in doc.Pages)
@@ -86,8 +87,9 @@ namespace GemBox.Pdf
                         UserUnit = unit > 0 ? unit : 1,
                     });
                 }
+                form.Read(doc);
             }
-            return new PdfDocument { Pages = new PdfPages(pages) };
+            return new PdfDocument { Pages = new PdfPages(pages), Form = form };
         }
 
         static PdfRectangle Box(PdfSharp.Pdf.PdfRectangle r)

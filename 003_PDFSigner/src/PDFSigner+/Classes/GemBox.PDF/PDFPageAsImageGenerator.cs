@@ -285,8 +285,8 @@ namespace RENBERA.PDFSignerPlus.Classes.GemBox.PDF
 
             if ((int)w_crop != 0 && (int)h_crop != 0)
             {
-                double low_x = Math.Max(cleft, 0);
-                double low_y = Math.Max(cbottom, 0);
+                double low_x = Math.Max(cleft, mleft);
+                double low_y = Math.Max(cbottom, mbottom);
                 double up_x = Math.Min(cright, mright);
                 double up_y = Math.Min(ctop, mtop);
 

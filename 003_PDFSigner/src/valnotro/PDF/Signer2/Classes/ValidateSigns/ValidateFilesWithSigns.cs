@@ -100,7 +100,7 @@ namespace RENBERA.PDFSignerPlus.Classes.ValidateSigns
                     foreach (var data in results.ValidResults) //každý podpis
                     {
                         ValidateSignature_Model signature = new ValidateSignature_Model();
-                        signature.ValidationResult = data.IsValid ? ValidateSignature_Model.eValidationResult.Success : ValidateSignature_Model.eValidationResult.Fail;
+                        signature.ValidationResult = data.IsValid ? ValidateSignature_Model.eValidationResult.Valid : ValidateSignature_Model.eValidationResult.Invalid;
 
                         signature.Pseudonym = IsPseudonym(data);
                         signature.SignatureName = GetSigTitle(data);
