@@ -94,11 +94,43 @@ namespace RENBERA.PDFSignerPlus
             return 0;
         }
 
-        static int RunArchService()
+        internal static int RunArchService()
         {
-            // krok 6: new Classes.LTService.LTService().Run() pod mutexem LTService.MutexName_LTService
-            System.Console.Error.WriteLine("archService is not in this build yet.");
-            return 1;
+            // jeden beh archivace pod mutexem sluzby; drzi-li ho jiny proces (beh nebo zruseni souboru z okna), nic nedela
+            using (var mutex = new System.Threading.Mutex(false, Classes.LTService.LTService.MutexName_LTService))
+            {
+                bool owned;
+                try { owned = mutex.WaitOne(0, false); }
+                catch (System.Threading.AbandonedMutexException) { owned = true; }
+                if (!owned)
+                {
+                    System.Console.Error.WriteLine("Archivation is already running.");
+                    return 2;
+                }
+
+                try
+                {
+                    TSPSettings.Current.Set_FileNameForSave(TSPSettings.Get_Default_FileForSave());
+                    TSPSettings.Current.LoadSettings();
+                    ProfileSettings.Current.Set_FileNameForSave(ProfileSettings.Get_Default_FileForSave());
+                    ProfileSettings.Current.LoadSettings();
+                    GlobalSettings.Current.Set_FileNameForSave(GlobalSettings.Get_Default_FileForSave());
+                    GlobalSettings.Current.LoadSettings();
+
+                    new Classes.LTService.LTService().Run();
+                }
+                catch (Exception ex)
+                {
+                    LogServiceLT.Get().LogError("archService", ex);
+                    System.Console.Error.WriteLine(ex.Message);
+                    return 1;
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
+            }
+            return 0;
         }
 
         /// <summary>

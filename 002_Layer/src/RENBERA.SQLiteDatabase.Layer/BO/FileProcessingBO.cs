@@ -72,7 +72,7 @@ public static class FileProcessingBO
         Dictionary<string, object> parameters = new Dictionary<string, object>();
 
         List<string> conditions = new List<string>();
-        conditions.Add($@"(fp.[{ColId_State}]!=@{ColId_State} AND fp.[{ColId_State}]!=@{ColId_State2} AND fp.[{ColId_State}]!=@{ColId_State3})");
+        conditions.Add($@"(fp.[{ColId_State}]!=@{ColId_State} AND fp.[{ColId_State}]!=@{ColId_State2} AND fp.[{ColId_State}]!=@{ColId_State3} AND fp.[{ColId_State}]!={(byte)eFileProcessingState.Canceled})");
         parameters.Add(ColId_State, state_Waiting);
         parameters.Add(ColId_State2, state_Error);
         parameters.Add(ColId_State3, state_Done);
@@ -115,7 +115,7 @@ public static class FileProcessingBO
         Dictionary<string, object> parameters = new Dictionary<string, object>();
 
         List<string> conditions = new List<string>();
-        conditions.Add($@"(fp.[{ColId_State}]=@{ColId_State} OR fp.[{ColId_State}]=@{ColId_State2} OR fp.[{ColId_State}]=@{ColId_State3})");
+        conditions.Add($@"(fp.[{ColId_State}]=@{ColId_State} OR fp.[{ColId_State}]=@{ColId_State2} OR fp.[{ColId_State}]=@{ColId_State3} OR fp.[{ColId_State}]={(byte)eFileProcessingState.Canceled})");
         parameters.Add(ColId_State, state_Waiting);
         parameters.Add(ColId_State2, state_Error);
         parameters.Add(ColId_State3, state_Done);
@@ -180,7 +180,7 @@ public static class FileProcessingBO
         Dictionary<string, object> parameters = new Dictionary<string, object>();
 
         List<string> conditions = new List<string>();
-        conditions.Add($@"(NOT (fp.[{ColId_State}]=@{ColId_State} OR fp.[{ColId_State}]=@{ColId_State2} OR fp.[{ColId_State}]=@{ColId_State3}))");
+        conditions.Add($@"(NOT (fp.[{ColId_State}]=@{ColId_State} OR fp.[{ColId_State}]=@{ColId_State2} OR fp.[{ColId_State}]=@{ColId_State3} OR fp.[{ColId_State}]={(byte)eFileProcessingState.Canceled}))");
         parameters.Add(ColId_State, state_Waiting);
         parameters.Add(ColId_State2, state_Error);
         parameters.Add(ColId_State3, state_Done);

@@ -1,6 +1,7 @@
 using RENBERA.SQLiteDatabase.Layer;
 using System;
 using System.Data;
+using System.IO;
 
 namespace RENBERA.PDFSignerPlus.Classes.Other
 {
@@ -37,13 +38,36 @@ namespace RENBERA.PDFSignerPlus.Classes.Other
         #endregion
 
         /// <summary>
+        /// Připojení k výchozí databázi: bez nastaveného souboru je to LTVCoreDB.db v %LOCALAPPDATA%\Renbera\PDFSigner+
+        /// (vedle profilů a logů), při prvním použití založená ze šablony a zmigrovaná
+        /// </summary>
+        private static string Connection
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    if (_connection == null)
+                    {
+                        string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Renbera", "PDFSigner+", "LTVCoreDB.db");
+                        SQLiteDBManipulator.CreateEmptyIfNotExist(file);
+                        SQLiteDBManipulator.CheckVersionAndUpdate(file);
+                        DefaultDBFile = file;
+                    }
+                    return _connection;
+                }
+            }
+        }
+        private static readonly object _lock = new object();
+
+        /// <summary>
         /// Создать контекст и подключиться
         /// </summary>
         /// <param name="open">Открывать подключение сразу</param>
         /// <returns></returns>
         public static DBContext Create( bool open = true )
         {
-            return CreateContext(_connection, open);
+            return CreateContext(Connection, open);
         }
 
 
@@ -53,7 +77,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Other
         /// <param name="level">Уровень блокировки транзакции</param>
         /// <returns></returns>
         public static DBContext CreateWithTransact( IsolationLevel level = IsolationLevel.ReadCommitted ) {
-            return new DBContext( _connection, level );
+            return new DBContext( Connection, level );
         }
 
 

@@ -6,18 +6,14 @@ using RENBERA.Shared.Helpers;
 using RENBERA.PDFSignerPlus.Utils;
 using RENBERA.SQLiteDatabase.Layer;
 using RENBERA.SQLiteDatabase.Layer.BO;
-using RENBERA.PDFSignerPlus.Classes.Settings.SettingsLT;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings;
 using RENBERA.PDFSignerPlus.Classes.Other;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES;
-using RENBERA.SQLiteDatabase.Layer.VO.Settings;
 using RENBERA.SQLiteDatabase.Layer.VO.ArchivationTasks;
 using RENBERA.SQLiteDatabase.Layer.VO.FileProcessingVOs;
 using RENBERA.SQLiteDatabase.Layer.VO.FileProcessingLogVOs;
 using System.Windows;
-using RENBERA.PDFSignerPlus.Classes.Settings.ApplicationOption;
 using RENBERA.PDFSignerPlus.Classes.Tools;
-using RENBERA.SQLiteDatabase.Layer.VO.StatisticVOs;
 using System.IO;
 using RENBERA.Signing.Logs;
 

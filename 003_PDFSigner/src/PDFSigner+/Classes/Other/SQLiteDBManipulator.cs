@@ -1,11 +1,7 @@
-using RENBERA.PDFSignerPlus.Classes.Model;
 using RENBERA.PDFSignerPlus.Properties;
 using RENBERA.PDFSignerPlus.Utils;
-using RENBERA.Services.Api.Database;
-using RENBERA.Shared.SQLiteSql;
 using RENBERA.SQLiteDatabase.Layer;
 using RENBERA.SQLiteDatabase.Layer.BO;
-using RENBERA.SQLiteDatabase.Layer.Helpers;
 using nsoftware.SecureBlackbox;
 using SimpleInjector;
 using System;
@@ -43,7 +39,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Other {
             Dictionary<int, MigrationSource> migrationFromMap = migrace.ToDictionary(x => x.VersionFrom, x => x);
 
             using(DBContext db = SQLiteContextFactory.Create_ByFileDb_WithTransaction(fileName, 10, IsolationLevel.ReadCommitted, true)) {
-                DatabaseSettingsEO databaseSetting = DatabaseSettingsBO.Get(db, db.Trans);
+                var databaseSetting = DatabaseSettingsBO.Get(db, db.Trans);
                     
                 int currentVersion = databaseSetting.Version;
                 while(migrationFromMap.ContainsKey(currentVersion)) {

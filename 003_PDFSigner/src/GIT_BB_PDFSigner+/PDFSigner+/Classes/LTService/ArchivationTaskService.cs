@@ -175,7 +175,7 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService
                     pfVO.LastDoneState = eFileProcessingState.New;
                     pfVO.WasSuccessfull = true;
 
-                    FileProcessingBO.Insert(db, pfVO, dbTrans: db.Trans);
+                    FileProcessingBO.Insert(db, pfVO, trans: db.Trans);
                 }
 
                 db.Trans.Commit();
@@ -196,13 +196,13 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService
         private IEnumerable<FileProcessingVO> Get_ATaskActiveFiles(long aTaskId)
         {
             using (DBContext db = SQLiteContextFactory.CreateWithTransact(IsolationLevel.ReadCommitted))
-                return FileProcessingBO.GetAll_NotDone(db, aTaskId, dbTrans: db.Trans);
+                return FileProcessingBO.GetAll_NotDone(db, aTaskId, trans: db.Trans);
         }
 
         private FileProcessingVO Get_ATaskFile(long aFileId)
         {
             using (DBContext db = SQLiteContextFactory.CreateWithTransact(IsolationLevel.ReadCommitted))
-                return FileProcessingBO.Get(db, aFileId, dbTrans: db.Trans);
+                return FileProcessingBO.Get(db, aFileId, trans: db.Trans);
         }
 
         private eFileProcessingState GetNextState(eFileProcessingState state)
@@ -250,7 +250,7 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService
                 {
                     if (er.Skip)
                     {
-                        FileProcessingBO.Update_LastDoneState(db, fileDbId, newState, dbTrans: db.Trans);
+                        FileProcessingBO.Update_LastDoneState(db, fileDbId, newState, trans: db.Trans);
                     }
                     else
                     {
@@ -421,7 +421,7 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService
                     string currentFile = string.Empty;
 
                     if (nextState == eFileProcessingState.Started)
-                        currentFile = Path.Combine(_atConfig.OutputFolder, execFileVO.OriginalFilename);
+                        currentFile = Path.Combine(_atConfig.InputFolder, execFileVO.OriginalFilename);
                     else
                         currentFile = Path.Combine(_atConfig.WorkingFolder, execFileVO.WorkingFilename);
 

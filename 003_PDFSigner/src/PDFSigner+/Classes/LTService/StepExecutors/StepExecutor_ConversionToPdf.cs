@@ -5,8 +5,7 @@ using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings;
 using RENBERA.Shared.Helpers;
 using RENBERA.PDFSignerPlus.Classes.Tools;
 using RENBERA.PDFSignerPlus.Utils;
-using GemBox.Pdf.Content.Text.RichText.Transformations;
-using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileMapping;
+using static RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileMapping;
 
 namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
 {
@@ -106,7 +105,7 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
 
         string Convert_DocToPdfA(string inputFullName, Classes.Settings.ProfileSettings.PAdES.ProfilePAdESVO signProfile)
         {
-            GemBox.Document.PdfConformanceLevel pdfLevel = ConversionPdfTypeMap.MapByKey(signProfile.SignSettings.ConversionPdfType);
+            global::GemBox.Document.PdfConformanceLevel pdfLevel = ConversionPdfTypeMap.MapByKey(signProfile.SignSettings.ConversionPdfType);
 
             string outputFullName = FileHelper.FindNotExist_FileName(inputFullName + ".pdf");
 

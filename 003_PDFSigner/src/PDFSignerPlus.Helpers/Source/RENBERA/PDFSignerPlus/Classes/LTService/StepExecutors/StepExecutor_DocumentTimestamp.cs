@@ -105,7 +105,7 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
 
             var signSettings = new SignSettings();
             signSettings.OcspCrlSettings.Init_MandatoryOCSPOnly();
-            LTService.Helpers.ObjectMappings.Map(tspSettings.TSPData, signSettings.TSP_Settings);
+            Helpers.ObjectMappings.Map(tspSettings.TSPData, signSettings.TSP_Settings);
             signSettings.TSP_Settings.IncludeTSP = true;
             signSettings.HashAlgorithm = SignSettings.eHashAlgorithm.sha256;
 

@@ -42,7 +42,7 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
             string workingFilenameFull = Path.Combine(atConfig.WorkingFolder, fileVO.WorkingFilename ?? string.Empty);
             base.CheckExistenceFile(workingFilenameFull);
 
-            string outFilenameFull = Path.Combine(atConfig.OutputFolder, fileVO.OriginalFilename);
+            string outFilenameFull = Path.Combine(atConfig.OutputFolder, Path.ChangeExtension(fileVO.OriginalFilename, Path.GetExtension(workingFilenameFull)));
             outFilenameFull = FileHelper.FindNotExist_FileName(outFilenameFull);
             File.Copy(workingFilenameFull, outFilenameFull);
 

@@ -158,7 +158,7 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
                 {
                     throw new StepPermanentException("Not all signatures has TSP");
                 }
-                else if (canFillRes == CanFillOcspCRL.Eligible)
+                else if (canFillRes != CanFillOcspCRL.Eligible)
                 {
                     return true;
                 }
