@@ -74,4 +74,22 @@ public class QCAAndVersionTests
         string log = Path.Combine(AppTestEnv.Root, "Renbera", "PDFSigner+", "log", "global.log");
         Assert.Contains("nenalezeno", File.ReadAllText(log));
     }
+
+    [Theory]
+    [InlineData(200, "3.3.0", "new 3.3.0")]
+    [InlineData(200, "3.2.0", "actual")]
+    [InlineData(500, "3.3.0", "error")]
+    public async Task VersionChecker_CallsTheMatchingAnswer(int status, string served, string expected)
+    {
+        RENBERA.PDFSignerPlus.SimpleInjectorConfiguration.Init();
+        string xml = $"<Version><CurrentVersion>{served}</CurrentVersion><LastCompatibleVersion>2.0.31</LastCompatibleVersion><Link>http://127.0.0.1/setup.exe</Link></Version>";
+        string answer = null;
+        await WithVersionServer(status, xml, async () =>
+        {
+            await VersionChecker.Current.CheckNewVersion(x => answer = "new " + x.CurrentVersion, () => answer = "actual", () => answer = "error");
+            return 0;
+        });
+
+        Assert.Equal(expected, answer);
+    }
 }

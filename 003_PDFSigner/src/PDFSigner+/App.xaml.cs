@@ -17,6 +17,7 @@ using RENBERA.PDFSignerPlus.Classes.Settings;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES;
 using RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings;
+using RENBERA.PDFSignerPlus.Classes.WPF;
 using RENBERA.PDFSignerPlus.Helpers;
 using RENBERA.PDFSignerPlus.Helpers.Messages;
 using RENBERA.PDFSignerPlus.Utils;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System;
 using System.Runtime.InteropServices;
 using RENBERA.PDFSignerPlus.ViewModel.Windows;
-using RENBERA.PDFSignerPlus.ViewModel.Windows.Tools;
 using System.Windows.Controls.Primitives;
 
 namespace RENBERA.PDFSignerPlus.Views

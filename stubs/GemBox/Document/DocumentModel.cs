@@ -1,6 +1,6 @@
 // Stand-in for GemBox.Document (not available here): Word -> PDF without a layout engine. Load reads the paragraphs
 // of a .docx (WordprocessingML in the zip); Save writes them as plain text paragraphs into a PDF (iTextSharp.LGPLv2.Core,
-// standard Helvetica in CP1250 for Czech letters). Other formats (.doc, .rtf) are refused; the PDF/A level is not applied.
+// standard Helvetica in CP1250 for Czech letters). .doc is refused (.rtf: DocumentModelXps.cs); the PDF/A level is not applied.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,7 @@ namespace GemBox.Document
         public PdfConformanceLevel ConformanceLevel { get; set; }
     }
 
-    public class DocumentModel
+    public partial class DocumentModel
     {
         static readonly XNamespace W = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
 
@@ -25,6 +25,8 @@ namespace GemBox.Document
 
         public static DocumentModel Load(string path)
         {
+            if (string.Equals(Path.GetExtension(path), ".rtf", StringComparison.OrdinalIgnoreCase))
+                return LoadRtf(path);
             var model = new DocumentModel();
             try
             {

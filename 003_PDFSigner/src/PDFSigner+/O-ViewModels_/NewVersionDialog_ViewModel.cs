@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using RENBERA.PDFSignerPlus.Classes;
+using RENBERA.PDFSignerPlus.Classes.WPF;
 using RENBERA.PDFSignerPlus.Helpers;
 using RENBERA.PDFSignerPlus.Utils;
 using RENBERA.PDFSignerPlus.ViewModel.New;

@@ -12,7 +12,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
-using RENBERA.PDFSignerPlus.Model;
 
 #pragma warning disable CS1591
 

@@ -12,5 +12,13 @@ namespace RENBERA.PDFSignerPlus.Utils
         {
             WeakReferenceMessenger.Default.Send(new ShowMessageDialogMessage() { Message = message });
         }
+
+        /// <summary>
+        /// Hláška s vlastním titulkem okna
+        /// </summary>
+        public static void Show_InfoDialog(string title, string message)
+        {
+            WeakReferenceMessenger.Default.Send(new ShowMessageDialogMessage() { Message = message, Title = title, UseCustomTitle = true });
+        }
     }
 }

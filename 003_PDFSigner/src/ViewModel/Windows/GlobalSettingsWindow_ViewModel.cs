@@ -52,8 +52,8 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows
             this.Init_Commands();
             this.Form_ProxySettings.Value = new ProxySettings();
             this.Form_ProxySettings.Value.Enable.Value = true;
-            Form_ProxySettings.Value.AuthType.Add(new WpfComboSourceItem<int>((int)ProxySettingsVO.eAuthType.AuthStandard, "Bez authentizace"));
-            Form_ProxySettings.Value.AuthType.Add(new WpfComboSourceItem<int>((int)ProxySettingsVO.eAuthType.AuthBasic, "Basic authentizace"));
+            Form_ProxySettings.Value.AuthType.Add(new WpfComboSourceItem<int>((int)ProxySettingsVO.eAuthType.NoAuth, "Bez authentizace"));
+            Form_ProxySettings.Value.AuthType.Add(new WpfComboSourceItem<int>((int)ProxySettingsVO.eAuthType.BasicAuth, "Basic authentizace"));
             Form_ProxySettings.Value.AuthType_SelectedItem.Value = Form_ProxySettings.Value.AuthType[0];
 
         }

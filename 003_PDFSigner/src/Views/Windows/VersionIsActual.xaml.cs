@@ -1,4 +1,3 @@
-using RENBERA.PDFSignerPlus.Resources;
 using RENBERA.PDFSignerPlus.ViewModel.Windows;
 using System.Windows;
 

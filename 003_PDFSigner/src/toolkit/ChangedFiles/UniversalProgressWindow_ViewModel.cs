@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using RENBERA.PDFSignerPlus.Utils.Mvvm;
 using RENBERA.PDFSignerPlus.UtilsMvvm;
 using RENBERA.PDFSignerPlus.ViewModel.New;

@@ -16,20 +16,30 @@ using RENBERA.PDFSignerPlus.Classes.Tools;
 using RENBERA.PDFSignerPlus.Enums;
 using RENBERA.PDFSignerPlus.Helpers;
 using RENBERA.PDFSignerPlus.ViewModel.Controls;
+#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
 using RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation;
+#endif
 using RENBERA.PDFSignerPlus.ViewModel.Dialogs;
 using RENBERA.PDFSignerPlus.ViewModel.New;
 using RENBERA.PDFSignerPlus.ViewModel.Windows;
+#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
 using RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT;
+using RENBERA.PDFSignerPlus.ViewModel.Windows.Tools;
+#endif
+#if !PENDING_STEP9 // okna profilů přijdou s krokem 9
 using RENBERA.PDFSignerPlus.ViewModel.Windows.Settings;
 using RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings;
-using RENBERA.PDFSignerPlus.ViewModel.Windows.Tools;
+#endif
 using RENBERA.PDFSignerPlus.Views;
 using RENBERA.PDFSignerPlus.Views.Dialogs;
 using RENBERA.PDFSignerPlus.Views.Windows;
+#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
 using RENBERA.PDFSignerPlus.Views.Windows.ArchivationLT;
-using RENBERA.PDFSignerPlus.Views.Windows.Settings.ProfileSettings;
 using RENBERA.PDFSignerPlus.Views.Windows.Tools;
+#endif
+#if !PENDING_STEP9 // okna profilů přijdou s krokem 9
+using RENBERA.PDFSignerPlus.Views.Windows.Settings.ProfileSettings;
+#endif
 using Microsoft.Win32;
 using SBBaseClasses;
 using SBX509;
@@ -45,7 +55,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using RENBERA.Signing;
 using RENBERA.Signing.Tools;
-using RENBERA.Signing.Dialogs;
 
 using SBUtils;
 using RENBERA.PDFSignerPlus.Utils;
@@ -56,16 +65,11 @@ using System.Windows.Input;
 using RENBERA.PDFSignerPlus.Properties;
 using RENBERA.PDFSignerPlus.Classes.ViewModelBOs.Globals;
 using Newtonsoft.Json;
-using Simple.ImageResizer.ImageProcessing.IconBuilding;
 using RENBERA.Signing.Helpers;
-using RENBERA.Signing.Logging;
 using RENBERA.PDFSignerPlus.Models.SignResultModels;
 using System.Windows.Media;
 using System.Diagnostics.CodeAnalysis;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileVOs;
-using RENBERA.PDFSignerPlus.Dialogs;
-using RENBERA.PDFSignerPlus.Views.Dialogs.VersionDialogs;
-using RENBERA.PDFSignerPlus.ViewModel.Windows.VersionDialogs;
 
 namespace RENBERA.PDFSignerPlus.ViewModel
 {
@@ -165,6 +169,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel
 
 
 
+#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
         private SignatureValidation_ViewModel _signatureValidation = new SignatureValidation_ViewModel();
         public SignatureValidation_ViewModel SignatureValidation
         {
@@ -175,6 +180,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel
                 this.OnPropertyChanged("SignatureValidation");
             }
         }
+#endif
 
         public class Message_DragAndDrop_Files
         {
@@ -362,7 +368,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel
         private void CheckShowChangeLog()
         {
             var verVO = GlobalSettings.Current.Get_VersionApp();
-            VersionNumber curVer = VersionManager.Current.AppVersion;
+            RENBERA.PDFSignerPlus.Classes.VersionNumber curVer = VersionManager.Current.AppVersion;
             int majorDif = curVer.Major - verVO.Major;
             int minorDif = curVer.Minor - verVO.Minor;
             bool showChangeLog = majorDif > 0 || (majorDif == 0 && minorDif > 0);
@@ -406,35 +412,42 @@ namespace RENBERA.PDFSignerPlus.ViewModel
         }
         private void Command_ArchivationDialog()
         {
+#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
             var viewModel = new ArchivationLTWindow_ViewModel();
             ArchivationLTWindow wnd = new ArchivationLTWindow(viewModel);
             WindowHelpers.SetOwners(wnd, viewModel, this.OwnerWindow);
             wnd.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
             wnd.ShowDialog();
+#endif
 
         }
 
         private void WindowToolSelect_viewModel_EventSelectedSplit(object sender, EventArgs e)
         {
+#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
             var toolSplitViewModel = new ToolSplitWindow_ViewModel();
             ToolSplitWindow toolSplitWindow = new ToolSplitWindow(toolSplitViewModel);
             toolSplitWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             WindowHelpers.SetOwners(toolSplitWindow, toolSplitViewModel, this.OwnerWindow);
             toolSplitWindow.ShowDialog();
+#endif
         }
 
         private void WindowToolSelect_viewModel_EventSelectedMerge(object sender, EventArgs e)
         {
+#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
             var toolMergeViewModel = new ToolMergeWindow_ViewModel();
             ToolMergeWindow toolMergeWindow = new ToolMergeWindow(toolMergeViewModel);
             toolMergeWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             WindowHelpers.SetOwners(toolMergeWindow, toolMergeViewModel, this.OwnerWindow);
             toolMergeWindow.ShowDialog();
+#endif
 
         }
 
         void Command_ShowCurrentProfileDialog()
         {
+#if !PENDING_STEP9 // okna profilů přijdou s krokem 9
             var profile = ProfileSettings.Current.GetActiveProfile();
             if (profile == null) return;
 
@@ -464,7 +477,9 @@ namespace RENBERA.PDFSignerPlus.ViewModel
             {
                 ShowEditProfileDialog_ZPMZ(profile.GetData<ProfileZPMZVO>(), allowSaveProfile);
             }
+#endif
         }
+#if !PENDING_STEP9 // okna profilů přijdou s krokem 9
 
         private bool CanEnableSave(ProfileWrapper profilew)
         {
@@ -567,13 +582,17 @@ namespace RENBERA.PDFSignerPlus.ViewModel
             }
         }
 
+#endif
+
         void Command_ShowListProfilesDialog()
         {
+#if !PENDING_STEP9 // okna profilů přijdou s krokem 9
             var vm = new ProfileSettingsViewModel();
             var window = new ProfileSettingsWindow(vm);
             WindowHelpers.SetOwners(window, vm, this.OwnerWindow);
             window.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
             window.ShowDialog();
+#endif
             Helper_UpdateInfoAboutSelectedCert();
         }
 
@@ -674,11 +693,13 @@ namespace RENBERA.PDFSignerPlus.ViewModel
                 var forward = new Message_StartSignFiles() { Files = msg.Content.Files };
                 _messenger.Send(new TokenMessage<Message_StartSignFiles>(MessageTokenId,forward));
             }
+#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
             else if (tab == eTabType.Validation)
             {
                 var forward = new SignatureValidation_ViewModel.Message_DragAndDrop_Files() { Files = msg.Content.Files };
                 _messenger.Send(new TokenMessage<SignatureValidation_ViewModel.Message_DragAndDrop_Files>(forward));
             }
+#endif
         }
 
         private void NotificationMessageReceived(MainViewModel vm, TokenMessage<Message_StartSignFiles> msg)

@@ -6,5 +6,7 @@ namespace RENBERA.PDFSignerPlus.Helpers.Messages
     public class ShowMessageDialogMessage
     {
         public string Message { get; set; }
+        public string Title { get; set; }
+        public bool UseCustomTitle { get; set; }
     }
 }
