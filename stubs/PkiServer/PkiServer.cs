@@ -98,6 +98,7 @@ namespace PkiServer
             {
                 gen.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.DigitalSignature | KeyUsage.NonRepudiation));
                 gen.AddExtension(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.id_kp_timeStamping));
+                server.AddRevocationAddresses(gen);
             });
             server.TsaCert = X509CertificateLoader.LoadPkcs12(server.ToPfx(server.tsaBc, server.tsaKey, "tsa"), "tsa");
 
@@ -114,15 +115,7 @@ namespace PkiServer
             BcCert cert = MakeCert(subject, key.Public, DateTime.UtcNow.AddDays(-1), 2, gen =>
             {
                 gen.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.DigitalSignature | KeyUsage.NonRepudiation));
-                gen.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[]
-                {
-                    new DistributionPoint(new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, CrlUrl))), null, null)
-                }));
-                gen.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(new[]
-                {
-                    new AccessDescription(AccessDescription.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, OcspUrl)),
-                    new AccessDescription(AccessDescription.IdADCAIssuers, new GeneralName(GeneralName.UniformResourceIdentifier, BaseUrl + "ca.cer"))
-                }));
+                AddRevocationAddresses(gen);
                 if (qualified)
                 {
                     // EU QC statements: QcCompliance, QcSSCD, QcType esign
@@ -133,6 +126,20 @@ namespace PkiServer
                 }
             });
             return ToPfx(cert, key, password);
+        }
+
+        // CRL and OCSP addresses (and the CA certificate) of this server, as a real CA names them in the certificates it issues
+        private void AddRevocationAddresses(Org.BouncyCastle.X509.X509V3CertificateGenerator gen)
+        {
+            gen.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[]
+            {
+                new DistributionPoint(new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, CrlUrl))), null, null)
+            }));
+            gen.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(new[]
+            {
+                new AccessDescription(AccessDescription.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, OcspUrl)),
+                new AccessDescription(AccessDescription.IdADCAIssuers, new GeneralName(GeneralName.UniformResourceIdentifier, BaseUrl + "ca.cer"))
+            }));
         }
 
         public void Revoke(X509Certificate2 cert)

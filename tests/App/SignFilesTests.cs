@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
@@ -176,6 +177,25 @@ public class SignFilesTests : IDisposable
         Assert.Equal(FileProtokol.eState.Successs, Run(profile, ProfileWrapper.ProfileType.ASIC, a, container).Single().State);
         using var zip2 = ZipFile.OpenRead(container);
         Assert.Equal(2, zip2.Entries.Count(x => x.FullName.StartsWith("META-INF/signature")));
+    }
+
+    [Fact]
+    public void ASiCE_WithTimestamp_CarriesSignerAndTsaRevocationData()
+    {
+        var profile = Profiles.Current.ASICManipulator.Get(Profiles.Current.ASICManipulator.AddDefaultProfile());
+        profile.SignSettings.TSP_Settings.IncludeTSP = true;
+        profile.SignSettings.TSP_Settings.TSPId = TSPs.Current.DefaultTspId;
+
+        Assert.Equal(FileProtokol.eState.Successs, Run(profile, ProfileWrapper.ProfileType.ASIC, NewFile("a.txt", "A")).Single().State);
+
+        using var zip = ZipFile.OpenRead(Directory.GetFiles(_dir, "*.ASICE").Single());
+        var signature = new MemoryStream();
+        zip.Entries.Single(x => x.FullName.StartsWith("META-INF/signature")).Open().CopyTo(signature);
+        var cms = new SignedCms();
+        cms.Decode(signature.ToArray());
+        var values = cms.SignerInfos[0].UnsignedAttributes.Cast<CryptographicAttributeObject>().Single(x => x.Oid.Value == "1.2.840.113549.1.9.16.2.24");
+        // OCSP odpovědi pro certifikát podepisujícího i TSA
+        Assert.Equal(2, Org.BouncyCastle.Asn1.Esf.RevocationValues.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(values.Values[0].RawData)).GetOcspVals().Length);
     }
 
     [Fact]

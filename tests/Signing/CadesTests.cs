@@ -1,4 +1,3 @@
-using System.Formats.Asn1;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -83,8 +82,7 @@ public class CadesTests
         var attrs = cms.SignerInfos[0].UnsignedAttributes.Cast<CryptographicAttributeObject>().ToDictionary(a => a.Oid.Value, a => a.Values[0].RawData);
         Assert.True(attrs.ContainsKey("1.2.840.113549.1.9.16.2.23"));
         // RevocationValues { ocspVals [1] SEQUENCE OF BasicOCSPResponse } - signer's and TSA's certificate answered by OCSP
-        AsnReader revocation = new AsnReader(attrs["1.2.840.113549.1.9.16.2.24"], AsnEncodingRules.DER).ReadSequence();
-        Assert.Equal(new Asn1Tag(TagClass.ContextSpecific, 1, true), revocation.PeekTag());
+        Assert.Equal(2, Org.BouncyCastle.Asn1.Esf.RevocationValues.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(attrs["1.2.840.113549.1.9.16.2.24"])).GetOcspVals().Length);
     }
 
     [Fact]

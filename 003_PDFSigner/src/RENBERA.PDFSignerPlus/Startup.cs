@@ -1,5 +1,6 @@
 using RENBERA.PDFSignerPlus.Classes;
 using RENBERA.PDFSignerPlus.Classes.GlobalSettings;
+using RENBERA.PDFSignerPlus.Classes.ManageLicences;
 using RENBERA.PDFSignerPlus.Classes.Settings;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings;
 using RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings;
@@ -66,7 +67,14 @@ namespace RENBERA.PDFSignerPlus
                 System.Console.Error.WriteLine("Licence for console signing is not valid (-l).");
                 return 1;
             }
+            return SignWithSettings(options);
+        }
 
+        /// <summary>
+        /// Podpis prikazu sign za kontrolou licence -l: nacte nastaveni a podepise soubor, vraci exit code
+        /// </summary>
+        internal static int SignWithSettings(ArgsOptions options)
+        {
             try
             {
                 // nastaveni se nacita jako v App.OnStartup: TSP, profily, globalni
@@ -77,6 +85,10 @@ namespace RENBERA.PDFSignerPlus
                 GlobalSettings.Current.Set_FileNameForSave(GlobalSettings.Get_Default_FileForSave());
                 GlobalSettings.Current.LoadSettings();
                 SettingsManager.AddDefaultProfileIfNotExist();
+                var licenceManager = SimpleInjectorConfiguration.GetInstance<ILicenceManager>();
+                var info = licenceManager.Get_ValidityInfo();
+                if (info.IsLicenceType(eLicenceType.PdfSignerPlus) || info.IsTrial)
+                    SettingsManager.AddProProfilesIfAnyExist();
 
                 if (!string.IsNullOrEmpty(options.CertFile))
                     Console.SignFile.Sign(options.FileName, options.CertFile, options.CertFilePass, true, options.ProfileName);
