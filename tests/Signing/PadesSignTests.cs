@@ -164,20 +164,21 @@ public class PadesSignTests
         using var doc = new SBPDF.TElPDFDocument();
         doc.Open(fs);
         Assert.Equal(1, ((SBPAdES.TElPDFAdvancedPublicKeySecurityHandler)doc.Signatures[0].Handler).TimestampCount);
-        Assert.NotEmpty(doc.DSS.OCSPResponses);
+        Assert.InRange(doc.DSS.OCSPResponses.Count, 2, 3); // podepisující a TSA (pro razítko dokumentu znovu, liší-li se odpověď)
         Assert.True(doc.DSS.Certificates.Count >= 3);
     }
 
-    /// <summary>Druhý podpis na stejné místo se posune dolů (ve směru čtení), mimo první a uvnitř stránky.</summary>
+    /// <summary>Druhý podpis na stejné místo se posune od horního rohu dolů (ve směru čtení), od spodního nahoru, mimo první a uvnitř stránky.</summary>
     [Theory]
-    [InlineData(595, 842, 0)]
-    [InlineData(595, 842, 90)]
-    public void Sign_AlreadySigned_BothVerify(float w, float h, int rotate)
+    [InlineData(595, 842, 0, SignLook_Position.RelativeCorner.LeftTop)]
+    [InlineData(595, 842, 90, SignLook_Position.RelativeCorner.LeftTop)]
+    [InlineData(595, 842, 0, SignLook_Position.RelativeCorner.LeftBottom)]
+    public void Sign_AlreadySigned_BothVerify(float w, float h, int rotate, SignLook_Position.RelativeCorner corner)
     {
         using var pki = PkiServer.PkiServer.Start();
         string pdf = PadesEnv.MakePdf((w, h, rotate));
         var settings = PadesEnv.Settings();
-        settings.SignLook = PadesEnv.Visible(SignLook_Position.RelativeCorner.LeftTop, 10, 10);
+        settings.SignLook = PadesEnv.Visible(corner, 0, 0);
 
         PadesEnv.Signer(settings).Sign(pdf, PadesEnv.Cert(pki));
         PadesEnv.Signer(settings).Sign(pdf, PadesEnv.Cert(pki, "CN=Druhý"), true);
@@ -185,7 +186,10 @@ public class PadesSignTests
         Assert.Equal(new[] { (false, true, false), (true, true, false) }, PadesEnv.Read(pdf));
         double[] first = PadesEnv.WidgetRect(pdf, 0), second = PadesEnv.WidgetRect(pdf, 1);
         // dolů na zobrazené stránce: bez otočení menší y, otočené o 90° větší x
-        Assert.True(rotate == 0 ? second[3] <= first[1] : second[0] >= first[2], "druhý podpis pod prvním");
+        if (corner == SignLook_Position.RelativeCorner.LeftBottom)
+            Assert.True(second[1] >= first[3], "druhý podpis nad prvním");
+        else
+            Assert.True(rotate == 0 ? second[3] <= first[1] : second[0] >= first[2], "druhý podpis pod prvním");
         Assert.True(second[0] >= 0 && second[1] >= 0 && second[2] <= w && second[3] <= h, "uvnitř stránky");
     }
 

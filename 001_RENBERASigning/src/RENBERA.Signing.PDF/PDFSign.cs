@@ -369,7 +369,11 @@ namespace RENBERA.Signing.PDF
             int rotation = document.get_PageInfos(pages.Min() - 1).Rotate;
             bool swap = rotation == 90 || rotation == 270;
             var sigArea = new Area_TD(props.OffsetXReal, props.OffsetYReal, swap ? props.HeightReal : props.WidthReal, swap ? props.WidthReal : props.HeightReal);
-            var newPosition = new SignaturePositionMaker().ComputeNewSignPosition(sigArea, rotation, pages, (pageInfos, visibleParts), SignaturePositionCalculatorD.Direction.Down);
+            // od spodniho rohu se volne misto hleda nahoru, od horniho dolu
+            var corner = _settings.SignLook.Position.PositionRelativeTo;
+            var direction = corner == SignLook_Position.RelativeCorner.LeftBottom || corner == SignLook_Position.RelativeCorner.RightBottom
+                ? SignaturePositionCalculatorD.Direction.Up : SignaturePositionCalculatorD.Direction.Down;
+            var newPosition = new SignaturePositionMaker().ComputeNewSignPosition(sigArea, rotation, pages, (pageInfos, visibleParts), direction);
             if (newPosition != null)
             {
                 props.OffsetXReal = newPosition.Value.OffsetX;

@@ -1,5 +1,6 @@
 using RENBERA.PDFSignerPlus.Classes;
 using RENBERA.PDFSignerPlus.Classes.GlobalSettings;
+using RENBERA.PDFSignerPlus.Classes.ManageLicences;
 using RENBERA.PDFSignerPlus.Classes.Settings;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings;
 using RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings;
@@ -66,17 +67,22 @@ namespace RENBERA.PDFSignerPlus
                 System.Console.Error.WriteLine("Licence for console signing is not valid (-l).");
                 return 1;
             }
+            return SignWithSettings(options);
+        }
 
+        /// <summary>
+        /// Podpis prikazu sign za kontrolou licence -l: nacte nastaveni a podepise soubor, vraci exit code
+        /// </summary>
+        internal static int SignWithSettings(ArgsOptions options)
+        {
             try
             {
-                // nastaveni se nacita jako v App.OnStartup: TSP, profily, globalni
-                TSPSettings.Current.Set_FileNameForSave(TSPSettings.Get_Default_FileForSave());
-                TSPSettings.Current.LoadSettings();
-                ProfileSettings.Current.Set_FileNameForSave(ProfileSettings.Get_Default_FileForSave());
-                ProfileSettings.Current.LoadSettings();
-                GlobalSettings.Current.Set_FileNameForSave(GlobalSettings.Get_Default_FileForSave());
-                GlobalSettings.Current.LoadSettings();
+                LoadSettings();
                 SettingsManager.AddDefaultProfileIfNotExist();
+                var licenceManager = SimpleInjectorConfiguration.GetInstance<ILicenceManager>();
+                var info = licenceManager.Get_ValidityInfo();
+                if (info.IsLicenceType(eLicenceType.PdfSignerPlus) || info.IsTrial)
+                    SettingsManager.AddProProfilesIfAnyExist();
 
                 if (!string.IsNullOrEmpty(options.CertFile))
                     Console.SignFile.Sign(options.FileName, options.CertFile, options.CertFilePass, true, options.ProfileName);
@@ -92,6 +98,19 @@ namespace RENBERA.PDFSignerPlus
 
             System.Console.WriteLine("Signed: " + options.FileName);
             return 0;
+        }
+
+        /// <summary>
+        /// Nastaveni se nacita jako v App.OnStartup: TSP, profily, globalni
+        /// </summary>
+        static void LoadSettings()
+        {
+            TSPSettings.Current.Set_FileNameForSave(TSPSettings.Get_Default_FileForSave());
+            TSPSettings.Current.LoadSettings();
+            ProfileSettings.Current.Set_FileNameForSave(ProfileSettings.Get_Default_FileForSave());
+            ProfileSettings.Current.LoadSettings();
+            GlobalSettings.Current.Set_FileNameForSave(GlobalSettings.Get_Default_FileForSave());
+            GlobalSettings.Current.LoadSettings();
         }
 
         internal static int RunArchService()
@@ -110,13 +129,7 @@ namespace RENBERA.PDFSignerPlus
 
                 try
                 {
-                    TSPSettings.Current.Set_FileNameForSave(TSPSettings.Get_Default_FileForSave());
-                    TSPSettings.Current.LoadSettings();
-                    ProfileSettings.Current.Set_FileNameForSave(ProfileSettings.Get_Default_FileForSave());
-                    ProfileSettings.Current.LoadSettings();
-                    GlobalSettings.Current.Set_FileNameForSave(GlobalSettings.Get_Default_FileForSave());
-                    GlobalSettings.Current.LoadSettings();
-
+                    LoadSettings();
                     new Classes.LTService.LTService().Run();
                 }
                 catch (Exception ex)
@@ -134,8 +147,7 @@ namespace RENBERA.PDFSignerPlus
         }
 
         /// <summary>
-        /// Okno aplikace (splash, App) ve vlastni metode, aby se typy WPF nacitaly jen tam.
-        /// Telo je v Startup.Window.cs, ktery prijde do buildu s App (krok 8).
+        /// Okno aplikace (splash, App) ve vlastni metode, aby se typy WPF nacitaly jen tam; telo je v Startup.Window.cs.
         /// </summary>
         static partial void StartWindow(string[] filesForSign);
 
