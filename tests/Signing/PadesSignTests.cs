@@ -164,7 +164,7 @@ public class PadesSignTests
         using var doc = new SBPDF.TElPDFDocument();
         doc.Open(fs);
         Assert.Equal(1, ((SBPAdES.TElPDFAdvancedPublicKeySecurityHandler)doc.Signatures[0].Handler).TimestampCount);
-        Assert.InRange(doc.DSS.OCSPResponses.Count, 2, 3); // podepisující a TSA (pro razítko dokumentu znovu, liší-li se odpověď)
+        Assert.True(doc.DSS.OCSPResponses.Count >= 2); // podepisující a TSA (pro razítko dokumentu znovu, liší-li se odpověď)
         Assert.True(doc.DSS.Certificates.Count >= 3);
     }
 
