@@ -147,4 +147,18 @@ public class ProfileSettingsTests
         Assert.All(pades, x => Assert.Equal(40, x.SignSettings.SignLook.Position.WidthMM));
         Assert.All(pades, x => Assert.Equal(RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES.SignSettingsVO.eHashAlgorithm.SHA384, x.SignSettings.HashAlgorithm));
     }
+
+    /// <summary>Úroveň PAdES profilu v seznamu profilů plyne ze záložky TSP editoru (razítko, validační data).</summary>
+    [Theory]
+    [InlineData(false, false, "PAdES-B")]
+    [InlineData(false, true, "PAdES-B")]
+    [InlineData(true, false, "PAdES-T")]
+    [InlineData(true, true, "PAdES-LT")]
+    public void PAdESProfile_LevelFollowsTSPTab(bool includeTSP, bool addValidationData, string level)
+    {
+        var profile = new RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES.ProfilePAdESVO();
+        profile.SignSettings.TSP_Settings.IncludeTSP = includeTSP;
+        profile.SignSettings.TSP_Settings.AddValidationData = addValidationData;
+        Assert.Equal(level, ProfileHelper.GetProfileTypeName(profile));
+    }
 }

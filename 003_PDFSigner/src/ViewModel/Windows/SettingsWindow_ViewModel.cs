@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using RENBERA.PDFSignerPlus.Helpers;
-#if !PENDING_STEP9 // záložky nastavení přijdou s krokem 9
 using RENBERA.PDFSignerPlus.ViewModel.Controls.Settings;
-#endif
 using RENBERA.PDFSignerPlus.ViewModel.New;
 
 namespace RENBERA.PDFSignerPlus.ViewModel.Windows
@@ -36,7 +34,6 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows
             }
         }
 
-#if !PENDING_STEP9 // záložky nastavení přijdou s krokem 9
         /// <summary>
         /// Viewmodel pro comboBox formular TSP
         /// </summary>
@@ -52,7 +49,6 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows
         /// Viewmodel for licence settings
         /// </summary>
         public PropertyModelViewMvvM<LicenceSettingsControl_ViewModel> Form_LicenceSettings { get; private set; } = new PropertyModelViewMvvM<LicenceSettingsControl_ViewModel>();
-#endif
 
         /// <summary>
         /// THe is of the main window
@@ -81,12 +77,10 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows
         /// </summary>
         public SettingsWindow_ViewModel() : base()
         {
-#if !PENDING_STEP9 // záložky nastavení přijdou s krokem 9
             this.Form_LogSettings.Value = new LogsSettingsControl_ViewModel();
             this.Form_ProxySettings.Value = new ProxySettingsControl_ViewModel();
             this.Form_TSPSettings.Value = new TSPSettingsListControl_ViewModel();
             this.Form_LicenceSettings.Value = new LicenceSettingsControl_ViewModel();
-#endif
             Commands_Init();
             this.SharedCommandsInit();
         }
@@ -123,7 +117,6 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows
         /// </summary>
         private void Command_WindowLoaded_Action()
         {
-#if !PENDING_STEP9 // záložky nastavení přijdou s krokem 9
             this.Form_TSPSettings.Value.OwnerWindow = this.OwnerWindow;
             this.Form_ProxySettings.Value.OwnerWindow = this.OwnerWindow;
             Form_LicenceSettings.Value.OwnerWindow = this.OwnerWindow;
@@ -134,7 +127,6 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows
             this.Form_TSPSettings.Value.InitControll();
             Form_ProxySettings.Value.publicAPI_LoadData();
             Form_LicenceSettings.Value.PublicAPI_Init();
-#endif
         }
 
         /// <summary>

@@ -26,10 +26,8 @@ using RENBERA.PDFSignerPlus.ViewModel.Windows;
 using RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT;
 using RENBERA.PDFSignerPlus.ViewModel.Windows.Tools;
 #endif
-#if !PENDING_STEP9 // okna profilů přijdou s krokem 9
 using RENBERA.PDFSignerPlus.ViewModel.Windows.Settings;
 using RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings;
-#endif
 using RENBERA.PDFSignerPlus.Views;
 using RENBERA.PDFSignerPlus.Views.Dialogs;
 using RENBERA.PDFSignerPlus.Views.Windows;
@@ -37,9 +35,7 @@ using RENBERA.PDFSignerPlus.Views.Windows;
 using RENBERA.PDFSignerPlus.Views.Windows.ArchivationLT;
 using RENBERA.PDFSignerPlus.Views.Windows.Tools;
 #endif
-#if !PENDING_STEP9 // okna profilů přijdou s krokem 9
 using RENBERA.PDFSignerPlus.Views.Windows.Settings.ProfileSettings;
-#endif
 using Microsoft.Win32;
 using SBBaseClasses;
 using SBX509;
@@ -447,7 +443,6 @@ namespace RENBERA.PDFSignerPlus.ViewModel
 
         void Command_ShowCurrentProfileDialog()
         {
-#if !PENDING_STEP9 // okna profilů přijdou s krokem 9
             var profile = ProfileSettings.Current.GetActiveProfile();
             if (profile == null) return;
 
@@ -477,9 +472,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel
             {
                 ShowEditProfileDialog_ZPMZ(profile.GetData<ProfileZPMZVO>(), allowSaveProfile);
             }
-#endif
         }
-#if !PENDING_STEP9 // okna profilů přijdou s krokem 9
 
         private bool CanEnableSave(ProfileWrapper profilew)
         {
@@ -582,17 +575,14 @@ namespace RENBERA.PDFSignerPlus.ViewModel
             }
         }
 
-#endif
 
         void Command_ShowListProfilesDialog()
         {
-#if !PENDING_STEP9 // okna profilů přijdou s krokem 9
             var vm = new ProfileSettingsViewModel();
             var window = new ProfileSettingsWindow(vm);
             WindowHelpers.SetOwners(window, vm, this.OwnerWindow);
             window.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
             window.ShowDialog();
-#endif
             Helper_UpdateInfoAboutSelectedCert();
         }
 

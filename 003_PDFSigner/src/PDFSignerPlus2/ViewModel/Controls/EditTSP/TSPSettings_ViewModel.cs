@@ -6,7 +6,6 @@ using RENBERA.PDFSignerPlus.Classes.Tools;
 using RENBERA.PDFSignerPlus.Utils;
 using RENBERA.PDFSignerPlus.ViewModel.New;
 using RENBERA.PDFSignerPlus.Views;
-using RENBERA.PDFSignerPlus.Views.Controls.EditTSP;
 using RENBERA.PDFSignerPlus.WPFHelpers.DataSources;
 using RENBERA.Shared.Helpers;
 using Microsoft.Win32;

@@ -51,6 +51,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.Settings
             this.Command_CreateNew = new RelayCommand(Command_CreateNew_Action);
             this.Command_Edit = new RelayCommand(Command_Edit_Action);
             this.Command_EditDoubleClick = new RelayCommand<MouseButtonEventArgs>(Command_EditDoubleClick_Action);
+            this.Command_LoadedWindow = new RelayCommand(InitControll);
         }
 
         private void Command_Delete_Action()

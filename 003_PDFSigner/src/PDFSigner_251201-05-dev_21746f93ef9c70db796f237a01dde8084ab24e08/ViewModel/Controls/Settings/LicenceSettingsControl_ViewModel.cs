@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using RENBERA.PDFSignerPlus.ViewModel.New;
+using Other = RENBERA.PDFSignerPlus.Classes.ViewModelBOs.Globals.Other;
 
 namespace RENBERA.PDFSignerPlus.ViewModel.Controls.Settings
 {

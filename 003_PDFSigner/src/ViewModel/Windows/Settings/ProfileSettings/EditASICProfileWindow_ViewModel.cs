@@ -6,14 +6,11 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 
-using RENBERA.PDFSignerPlus.Applogic;
 using RENBERA.PDFSignerPlus.Classes;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ASIC;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.CAdES;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ZPMZ;
-using RENBERA.PDFSignerPlus.DataStructures.Settings;
-using RENBERA.PDFSignerPlus.Language.En;
 using RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.ASIC;
 using RENBERA.PDFSignerPlus.Utils;
 

@@ -4,14 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 
-using RENBERA.PDFSignerPlus.Applogic;
 using RENBERA.PDFSignerPlus.Classes;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.CAdES;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ZPMZ;
-using RENBERA.PDFSignerPlus.DataStructures.Settings;
-using RENBERA.PDFSignerPlus.Language.En;
-using RENBERA.PDFSignerPlus.Language.Manipulators;
 using RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.ZPMZ;
 using RENBERA.PDFSignerPlus.Utils;
 using static System.Net.Mime.MediaTypeNames;

@@ -1,6 +1,3 @@
-using RENBERA.PDFSignerPlus.Data.Abstract.Service;
-using RENBERA.PDFSignerPlus.Data.Sourcecode;
-using RENBERA.PDFSignerPlus.Style;
 using RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.PAdES;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,3 @@
-using RENBERA.PDFSignerPlus.UI.Utils;
-using RENBERA.PDFSignerPlus.View.Utils;
 using RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings;
 using System;
 using System.Diagnostics;

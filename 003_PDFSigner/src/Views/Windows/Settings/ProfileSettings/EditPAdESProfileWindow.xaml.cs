@@ -1,6 +1,4 @@
-using RENBERA.PDFSignerPlus.UI.Utils;
 using RENBERA.PDFSignerPlus.Utils.Mvvm;
-using RENBERA.PDFSignerPlus.View.Utils;
 using RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings;
 using System.Windows.Controls;
 using System.Windows;

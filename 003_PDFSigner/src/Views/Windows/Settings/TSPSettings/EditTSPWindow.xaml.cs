@@ -1,5 +1,3 @@
-using RENBERA.PDFSignerPlus.View.Utils;
-
 namespace RENBERA.PDFSignerPlus.Views.Windows.Settings.TSPSettings
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using RENBERA.PDFSignerPlus.test;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings;
 using RENBERA.PDFSignerPlus.Enums;

@@ -17,7 +17,7 @@ namespace RENBERA.PDFSignerPlus.Views.Windows.Settings.ProfileSettings {
         }
 
         private void SettingTabs_SelectionChanged( object sender, System.Windows.Controls.SelectionChangedEventArgs e ) {
-            CommandHelper.Exec<EditCAdESProfileWindow_ViewModel>( DataContext, T => T.TabSelectionChangeCommand, e );
+            CommandHelper.Exec<EditZPMZProfileWindow_ViewModel>( DataContext, T => T.TabSelectionChangeCommand, e );
         }
 
         private void Hyperlink_RequestNavigate( object sender, RequestNavigateEventArgs e ) {

@@ -10,7 +10,6 @@ using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.XAdES;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ZPMZ;
 using RENBERA.PDFSignerPlus.Utils;
 using RENBERA.PDFSignerPlus.ViewModel.New;
-using RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettingsWindow;
 using RENBERA.PDFSignerPlus.Views;
 using RENBERA.PDFSignerPlus.Views.Windows.Settings.ProfileSettings;
 using System;
@@ -23,6 +22,7 @@ using System.Windows.Input;
 namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 {
 	using ProfileSettings = RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileSettings;
+	using SignSettingsVO = RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES.SignSettingsVO;
 
 	public class ProfileSettingsViewModel : CustomBaseWindowViewModel
 	{
@@ -124,6 +124,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 
 
 			Command_OnLoadWindow = new RelayCommand(Command_OnLoadWindow_Action);
+			Command_CloseWindow = new RelayCommand<System.Windows.Window>(Command_WindowCloseClick);
 
 			Command_Selected = new RelayCommand(Command_OnSelected_Action);
 

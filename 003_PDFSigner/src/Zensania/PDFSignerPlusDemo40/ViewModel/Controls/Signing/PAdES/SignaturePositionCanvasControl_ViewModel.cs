@@ -5,6 +5,7 @@ using RENBERA.PDFSignerPlus.Classes.WPF;
 using RENBERA.PDFSignerPlus.Helpers;
 using RENBERA.PDFSignerPlus.Utils.Mvvm;
 using RENBERA.PDFSignerPlus.UtilsMvvm;
+using RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.PAdES;
 using RENBERA.PDFSignerPlus.ViewModel.New;
 using GemBox.Pdf;
 using System;
@@ -49,7 +50,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.Signing.PAdES
 
         public class Message_Set_SignPositionVO
         {
-            public RelativeCorner RelativeCorner = new RelativeCorner();
+            public SignLookSettings_ViewModel.RelativeCorner RelativeCorner = new SignLookSettings_ViewModel.RelativeCorner();
             public int RelativeX = new int();
             public int RelativeY = new int();
             public int Width = new int();
