@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using RENBERA.PDFSignerPlus.ValidationDocument;
 
 using RENBERA.Signing.Tools.CertTypeDetector;
 using RENBERA.Signing.Validation.Cades;
@@ -13,10 +12,10 @@ using Microsoft.Win32;
 using System.IO;
 using RENBERA.Signing.Validation.Cades.VO;
 using RENBERA.PDFSignerPlus.Models.Controls.SignatureValidation;
-using RENBERA.SQLiteDatabase.VO;
 using RENBERA.PDFSignerPlus.Utils;
 using RENBERA.PDFSignerPlus.Helpers;
 using RENBERA.PDFSignerPlus.Classes.ManageLicences;
+using RENBERA.PDFSignerPlus.Classes.WPF;
 
 namespace RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation
 {
@@ -125,7 +124,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation
 
             //Vypne formulářové prvky pokud tomu tak je
 
-            var flags = SimpleInjectorConfiguration.GetInstance<Configurator.Settings.ISettingsAppFeatures>();
+            var flags = SimpleInjectorConfiguration.GetInstance<ISettingsAppFeatures>();
 
             #region Nastavení prvků dle licencí
             //Nastavení prvků dle verze licenční
@@ -280,7 +279,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation
                     model.Valid = item.ValidState == SBCAdES.TSBCAdESSignatureValidity.Valid;
 
                     //Řádek
-                    model.Subject = item.SigningCert.SubjectName.CommonName;
+                    model.Title = item.SigningCert.SubjectName.CommonName;
                     Validate_Cades_SetModelItem(model, item);
 
                     items.Add(model);

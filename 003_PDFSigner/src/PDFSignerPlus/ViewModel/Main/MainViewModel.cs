@@ -16,26 +16,20 @@ using RENBERA.PDFSignerPlus.Classes.Tools;
 using RENBERA.PDFSignerPlus.Enums;
 using RENBERA.PDFSignerPlus.Helpers;
 using RENBERA.PDFSignerPlus.ViewModel.Controls;
-#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
 using RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation;
-#endif
 using RENBERA.PDFSignerPlus.ViewModel.Dialogs;
 using RENBERA.PDFSignerPlus.ViewModel.New;
 using RENBERA.PDFSignerPlus.ViewModel.Windows;
-#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
 using RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT;
-using RENBERA.PDFSignerPlus.ViewModel.Windows.Tools;
-#endif
 using RENBERA.PDFSignerPlus.ViewModel.Windows.Settings;
 using RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings;
+using RENBERA.PDFSignerPlus.ViewModel.Windows.Tools;
 using RENBERA.PDFSignerPlus.Views;
 using RENBERA.PDFSignerPlus.Views.Dialogs;
 using RENBERA.PDFSignerPlus.Views.Windows;
-#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
 using RENBERA.PDFSignerPlus.Views.Windows.ArchivationLT;
-using RENBERA.PDFSignerPlus.Views.Windows.Tools;
-#endif
 using RENBERA.PDFSignerPlus.Views.Windows.Settings.ProfileSettings;
+using RENBERA.PDFSignerPlus.Views.Windows.Tools;
 using Microsoft.Win32;
 using SBBaseClasses;
 using SBX509;
@@ -165,7 +159,6 @@ namespace RENBERA.PDFSignerPlus.ViewModel
 
 
 
-#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
         private SignatureValidation_ViewModel _signatureValidation = new SignatureValidation_ViewModel();
         public SignatureValidation_ViewModel SignatureValidation
         {
@@ -176,7 +169,6 @@ namespace RENBERA.PDFSignerPlus.ViewModel
                 this.OnPropertyChanged("SignatureValidation");
             }
         }
-#endif
 
         public class Message_DragAndDrop_Files
         {
@@ -408,36 +400,30 @@ namespace RENBERA.PDFSignerPlus.ViewModel
         }
         private void Command_ArchivationDialog()
         {
-#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
             var viewModel = new ArchivationLTWindow_ViewModel();
             ArchivationLTWindow wnd = new ArchivationLTWindow(viewModel);
             WindowHelpers.SetOwners(wnd, viewModel, this.OwnerWindow);
             wnd.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
             wnd.ShowDialog();
-#endif
 
         }
 
         private void WindowToolSelect_viewModel_EventSelectedSplit(object sender, EventArgs e)
         {
-#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
             var toolSplitViewModel = new ToolSplitWindow_ViewModel();
             ToolSplitWindow toolSplitWindow = new ToolSplitWindow(toolSplitViewModel);
             toolSplitWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             WindowHelpers.SetOwners(toolSplitWindow, toolSplitViewModel, this.OwnerWindow);
             toolSplitWindow.ShowDialog();
-#endif
         }
 
         private void WindowToolSelect_viewModel_EventSelectedMerge(object sender, EventArgs e)
         {
-#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
             var toolMergeViewModel = new ToolMergeWindow_ViewModel();
             ToolMergeWindow toolMergeWindow = new ToolMergeWindow(toolMergeViewModel);
             toolMergeWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             WindowHelpers.SetOwners(toolMergeWindow, toolMergeViewModel, this.OwnerWindow);
             toolMergeWindow.ShowDialog();
-#endif
 
         }
 
@@ -683,13 +669,11 @@ namespace RENBERA.PDFSignerPlus.ViewModel
                 var forward = new Message_StartSignFiles() { Files = msg.Content.Files };
                 _messenger.Send(new TokenMessage<Message_StartSignFiles>(MessageTokenId,forward));
             }
-#if !PENDING_STEP10 // ověření, nástroje a archivace přijdou s krokem 10
             else if (tab == eTabType.Validation)
             {
                 var forward = new SignatureValidation_ViewModel.Message_DragAndDrop_Files() { Files = msg.Content.Files };
                 _messenger.Send(new TokenMessage<SignatureValidation_ViewModel.Message_DragAndDrop_Files>(forward));
             }
-#endif
         }
 
         private void NotificationMessageReceived(MainViewModel vm, TokenMessage<Message_StartSignFiles> msg)

@@ -5,8 +5,6 @@ using RENBERA.PDFSignerPlus.Classes.ViewModelBOs.ArchivationLT;
 using RENBERA.PDFSignerPlus.Classes.WPF;
 using RENBERA.PDFSignerPlus.Utils;
 using RENBERA.PDFSignerPlus.Views.Windows.ArchivationLT;
-using RENBERA.PDFSignerPlus.ViewModel.Sign.SignPDF;
-using RENBERA.PDFSignerPlus.ViewModel.Windows.TaskSignDetail;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -51,6 +49,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
             Command_EditALTTask = new RelayCommand(Command_EditALTTask_Action);
             Command_EditALTTaskDoubleClick = new RelayCommand<MouseButtonEventArgs>(Command_EditALTTaskDoubleClick_Action);
             Command_WindowLoaded = new RelayCommand(Command_WindowLoaded_Action);
+            Command_CloseWindow = new RelayCommand<Window>(Command_WindowCloseClick);
         }
         void Command_SetALTTaskActive_Checked_Action()
         {
@@ -63,7 +62,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
                     var helperCallRes = MethodCaller.Call_WithCatchExeption(() =>
                     {
                         windowModel.LoadTask(ataskItem.ALTTaskId);
-                    }, customError: $"Nastala chyba během načítání");
+                    }, message: $"Nastala chyba během načítání");
                     if (helperCallRes) return;
 
                     if (!SetALTTaskActive_ValidationBeforeActivation(windowModel)) { ataskItem.IsActiveALTTask.Value = false; return; }
@@ -84,7 +83,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
                     var helperCallRes = MethodCaller.Call_WithCatchExeption(() =>
                     {
                         windowModel.LoadTask(ataskItem.ALTTaskId);
-                    }, customError: $"Nastala chyba během načítání");
+                    }, message: $"Nastala chyba během načítání");
                     if (helperCallRes) return;
 
                     ArchivationLTTaskListWindowBO.ATask_SetActive(ataskItem.ALTTaskId, false);
@@ -184,7 +183,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
             var helperCallRes = MethodCaller.Call_WithCatchExeption(() =>
             {
                 windowModel.LoadTask(TaskId);
-            }, customError: $"Nastala chyba během načítání");
+            }, message: $"Nastala chyba během načítání");
             if (helperCallRes) return;
 
             window.ShowDialog();

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-using SingleInstanceApplicationUtils;
 using System.Windows.Input;
 
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -19,20 +18,10 @@ using RENBERA.PDFSignerPlus.Classes.Settings;
 using RENBERA.PDFSignerPlus.Views;
 using RENBERA.PDFSignerPlus.Classes.WPF;
 using RENBERA.PDFSignerPlus.UtilsMvvm;
-using RENBERA.ReviewerLib.Base;
 using RENBERA.Shared.Utils;
-using RENBERA.ReviewerLib.ViewModel;
-using RENBERA.ReviewerLib;
-using RENBERA.ReviewerLib.Classes;
 using Microsoft.Win32;
-using PDFSignerPlus.Reviewer;
-using RENBERA.PDFSignerPlus.Views.Windows.TaskSignDetail;
-using RENBERA.PDFSignerPlus.UtilsMvvm.CollectionDataItems;
-using RENBERA.PDFSignerPlus.ViewModel.Windows.TaskSignDetail;
 using RENBERA.PDFSignerPlus.Classes.ViewModelBOs.ArchivationLT;
 using RENBERA.PDFSignerPlus.Views.Windows.ArchivationLT;
-using RENBERA.PDFSignerPlus.Classes.PDFArchiver;
-using static RENBERA.PDFSignerPlus.ViewModel.Windows.TaskSignDetail.ATask_ViewModel;
 using RENBERA.PDFSignerPlus.ViewModel.Controls.ArchivationLT;
 
 namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT

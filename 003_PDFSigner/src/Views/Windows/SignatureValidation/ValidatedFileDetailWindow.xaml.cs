@@ -1,6 +1,7 @@
-using RENBERA.PDFSignerPlus.View.Utils;
+using RENBERA.PDFSignerPlus.Utils.Mvvm;
 using RENBERA.PDFSignerPlus.ViewModel.Windows.SignatureValidation;
 using RENBERA.PDFSignerPlus.WPFHelpers;
+using System.Windows.Controls;
 
 namespace RENBERA.PDFSignerPlus.Views.Windows.SignatureValidation
 {
@@ -19,6 +20,11 @@ namespace RENBERA.PDFSignerPlus.Views.Windows.SignatureValidation
         {
             this.DataContext = dataContext;
             InitializeComponent();
+        }
+
+        private void Signatures_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            CommandHelper.Exec<ValidatedFileDetailWindow_VM>(DataContext, T => T.Command_SignSelectChanged_Click);
         }
     }
 }

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using RENBERA.PDFSignerPlus.Helpers.FileFolder;
 using RENBERA.PDFSignerPlus.UtilsMvvm;
-using RENBERA.PDFSignerPlus.View.Utils;
 using RENBERA.PDFSignerPlus.ViewModel.New;
 using RENBERA.PDFSignerPlus.ViewModel.Windows.Tools;
 using System;

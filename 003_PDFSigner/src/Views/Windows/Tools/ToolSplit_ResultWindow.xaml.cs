@@ -1,4 +1,3 @@
-using RENBERA.PDFSignerPlus.View.Utils;
 using System.Windows;
 using System.Windows.Controls;
 

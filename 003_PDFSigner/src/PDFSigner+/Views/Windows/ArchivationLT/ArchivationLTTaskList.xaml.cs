@@ -23,5 +23,15 @@ namespace RENBERA.PDFSignerPlus.Views.Windows.ArchivationLT {
 
             viewModel.Command_EditALTTaskDoubleClick.Execute( e );
         }
+
+        private void CheckBoxActive_Click( object sender, RoutedEventArgs e ) {
+            if (DataContext is not ArchivationLTTaskListWindow_ViewModel viewModel) return;
+
+            // úloha řádku se zaškrtávátkem, ne jen vybraný řádek
+            var checkBox = (CheckBox)sender;
+            viewModel.ALTTaskList_SelectedItem = (ArchivationLTTaskListWindow_ViewModel.ALTTaskListItem)checkBox.DataContext;
+            var command = checkBox.IsChecked == true ? viewModel.Command_SetALTTaskActive_Checked : viewModel.Command_SetALTTaskActive_UnChecked;
+            if (command.CanExecute( null )) command.Execute( null );
+        }
     }
 }

@@ -256,7 +256,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.ArchivationLT
             Filter_TaskFileSelected.Value = false;
             Filter_TaskFileId.Value = null;
 
-            _refreshGridService.Run<object>((exc) => { LogServiceLT.Get().LogError($"Refresh archivation failed", exc); }, (x, y) => { LoadData(); }, null);
+            _refreshGridService.Run<object>((exc) => { LogServiceLT.Get().LogError($"Refresh archivation failed", exc); }, (x, y) => { Utils.Mvvm.DispatcherHelper.CheckInvokeOnUI(LoadData); }, null);
         }
 
         private void Command_Filter_Action()

@@ -1,5 +1,4 @@
 using RENBERA.PDFSignerPlus.Classes;
-using RENBERA.PDFSignerPlus.Classes.AStorages.ArchivationLT;
 using RENBERA.PDFSignerPlus.Classes.ViewModelBOs.ArchivationLT;
 using RENBERA.PDFSignerPlus.Classes.WPF;
 using RENBERA.PDFSignerPlus.ViewModel.New;

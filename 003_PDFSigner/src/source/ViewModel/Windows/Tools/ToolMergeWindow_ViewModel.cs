@@ -105,6 +105,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
         {
             var _itemIndex = Helper_FilesForSplit_Get_Index_ByOrder(order);
 
+            _fileDuplicitDetector.Remove(_Form_FilesForSplit[_itemIndex].FileFullFileName);
             _Form_FilesForSplit.RemoveAt(_itemIndex);
 
             Helper_FilesForSplit_Reindex();

@@ -229,7 +229,7 @@ namespace RENBERA.PDFSignerPlus.Classes.ViewModelBOs.Controls.ArchivationLT
                          cState,
                          viewModel.Filter_CurrentTaskResultOk.Value,
                          viewModel.Filter_CurrentTaskResultError.Value,
-                         aLimit: 1000,
+                         take: 1000, skip: null,
                          trans: db.Trans
                     );
                 }
@@ -240,39 +240,39 @@ namespace RENBERA.PDFSignerPlus.Classes.ViewModelBOs.Controls.ArchivationLT
                     {
                         totalCounts = FileProcessingLogBO.Get_GroupedForGridCount(
                             db,
-                            dateFrom: null,
-                            dateTo: null,
-                            archivationTaskId: aTaskId,
-                            processingFileId: viewModel.Filter_TaskFileId.Value,
-                            originalFileName: viewModel.Filter_FileName.Value,
-                            filterLastState: state,
-                            okLastState: viewModel.Filter_TaskResultOk.Value,
-                            errorLastState: viewModel.Filter_TaskResultError.Value,
-                            filterLastCurrState: cState,
-                            okLastCurrState: viewModel.Filter_CurrentTaskResultOk.Value,
-                            errorLastCurrState: viewModel.Filter_CurrentTaskResultError.Value,
-                            validFrom: viewModel.Filter_ValidFrom.Value?.ToUniversalTime(),
-                            validTo: ValidTo,
+                            utcFrom: null,
+                            utcTo: null,
+                            ataskId: aTaskId,
+                            taskFileId: viewModel.Filter_TaskFileId.Value,
+                            fileName: viewModel.Filter_FileName.Value,
+                            fplStateProcessing: state,
+                            resultOk: viewModel.Filter_TaskResultOk.Value,
+                            resultError: viewModel.Filter_TaskResultError.Value,
+                            fpCurrStateProcessing: cState,
+                            currResultOk: viewModel.Filter_CurrentTaskResultOk.Value,
+                            currResultError: viewModel.Filter_CurrentTaskResultError.Value,
+                            utcValidFrom: viewModel.Filter_ValidFrom.Value?.ToUniversalTime(),
+                            utcValidTo: ValidTo,
                             db.Trans
                         );
                     }
 
                     aResults = FileProcessingLogBO.Get_GroupedForGrid(
                          db,
-                         dateFrom: null,
-                         dateTo: null,
-                         archivationTaskId: aTaskId,
-                         processingFileId: viewModel.Filter_TaskFileId.Value,
-                         originalFileName: viewModel.Filter_FileName.Value,
-                         filterLastState: state,
-                         okLastState: viewModel.Filter_TaskResultOk.Value,
-                         errorLastState: viewModel.Filter_TaskResultError.Value,
-                         filterLastCurrState: cState,
-                         okLastCurrState: viewModel.Filter_CurrentTaskResultOk.Value,
-                         errorLastCurrState: viewModel.Filter_CurrentTaskResultError.Value,
-                         validFrom: viewModel.Filter_ValidFrom.Value?.ToUniversalTime(),
-                         validTo: ValidTo,
-                         aLimit: 1000,
+                         utcFrom: null,
+                         utcTo: null,
+                         ataskId: aTaskId,
+                         taskFileId: viewModel.Filter_TaskFileId.Value,
+                         fileName: viewModel.Filter_FileName.Value,
+                         fplStateProcessing: state,
+                         resultOk: viewModel.Filter_TaskResultOk.Value,
+                         resultError: viewModel.Filter_TaskResultError.Value,
+                         fpCurrStateProcessing: cState,
+                         currResultOk: viewModel.Filter_CurrentTaskResultOk.Value,
+                         currResultError: viewModel.Filter_CurrentTaskResultError.Value,
+                         utcValidFrom: viewModel.Filter_ValidFrom.Value?.ToUniversalTime(),
+                         utcValidTo: ValidTo,
+                         take: 1000, skip: null,
                          trans: db.Trans
                     );
                 }
@@ -362,7 +362,7 @@ namespace RENBERA.PDFSignerPlus.Classes.ViewModelBOs.Controls.ArchivationLT
         {
             using var db = SQLiteContextFactory.CreateWithTransact(IsolationLevel.ReadCommitted);
 
-            return FileProcessingBO.GetAll_States(db, processingFileIds, db.Trans).Select(x => (x.processingfileId, x.state, Helper_GetStateName(x.state))).ToArray();
+            return FileProcessingBO.GetAll_States(db, processingFileIds, db.Trans).Select(x => (x.ID, x.State, Helper_GetStateName(x.State))).ToArray();
         }
 
         #region workflows

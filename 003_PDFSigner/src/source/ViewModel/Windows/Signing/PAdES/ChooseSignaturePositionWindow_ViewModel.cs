@@ -7,7 +7,6 @@ using RENBERA.PDFSignerPlus.Helpers;
 using RENBERA.PDFSignerPlus.Utils.Mvvm;
 using RENBERA.PDFSignerPlus.ViewModel.Controls.Signing.PAdES;
 using RENBERA.PDFSignerPlus.ViewModel.New;
-using Tools = RENBERA.Signing.PDF.Tools;
 using GemBox.Pdf;
 using System;
 using System.Collections.Generic;
@@ -21,6 +20,8 @@ using RENBERA.PDFSignerPlus.Utils;
 
 namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Signing.PAdES
 {
+    using Tools = RENBERA.Signing.PDF.Tools;
+
     class ChooseSignaturePositionWindow_ViewModel : CustomBaseWindowViewModel
     {
         //      Počet prvních a posledních stránek, které se načtou při omezeném načítání
