@@ -1,6 +1,7 @@
 using RENBERA.Shared.Helpers;
 using System;
 using System.IO;
+using RENBERA.PDFSignerPlus.Helpers.FileFolder;
 
 namespace RENBERA.PDFSignerPlus.Classes
 {
@@ -14,7 +15,7 @@ namespace RENBERA.PDFSignerPlus.Classes
 
         public Register_AppData Get_Configuration()
         {
-            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Renbera", "PDFSigner+", "register.cfg");
+            string file = Helper_Paths.Get_AppDataPath("register.cfg");
             var json = new JsonHelper(false);
             if (File.Exists(file))
             {

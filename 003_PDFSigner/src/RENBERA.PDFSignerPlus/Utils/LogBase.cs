@@ -5,6 +5,7 @@ using log4net.Layout;
 using log4net.Repository.Hierarchy;
 using System;
 using System.IO;
+using RENBERA.PDFSignerPlus.Helpers.FileFolder;
 
 namespace RENBERA.PDFSignerPlus.Utils
 {
@@ -50,7 +51,7 @@ namespace RENBERA.PDFSignerPlus.Utils
 
         public static string Get_LogFolder()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Renbera", "PDFSigner+", "log");
+            return Helper_Paths.Get_AppDataPath("log");
         }
 
         public void LogDebug(string message, Exception ex = null) { _log.Debug(message, ex); }

@@ -1,7 +1,7 @@
 using RENBERA.SQLiteDatabase.Layer;
 using System;
 using System.Data;
-using System.IO;
+using RENBERA.PDFSignerPlus.Helpers.FileFolder;
 
 namespace RENBERA.PDFSignerPlus.Classes.Other
 {
@@ -49,7 +49,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Other
                 {
                     if (_connection == null)
                     {
-                        string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Renbera", "PDFSigner+", "LTVCoreDB.db");
+                        string file = Helper_Paths.Get_AppDataPath("LTVCoreDB.db");
                         SQLiteDBManipulator.CreateEmptyIfNotExist(file);
                         SQLiteDBManipulator.CheckVersionAndUpdate(file);
                         DefaultDBFile = file;

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Cryptography;
 using System.Text;
+using RENBERA.PDFSignerPlus.Helpers.FileFolder;
 
 namespace RENBERA.PDFSignerPlus.Classes.Tools
 {
@@ -15,7 +16,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Tools
     {
         static byte[] Key()
         {
-            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Renbera", "PDFSigner+", "secureit.key");
+            string file = Helper_Paths.Get_AppDataPath("secureit.key");
             if (!File.Exists(file))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(file));

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,14 @@ namespace RENBERA.PDFSignerPlus.Helpers.FileFolder
 {
     public static class Helper_Paths
     {
+        /// <summary>
+        /// Soubor nebo složka v datové složce aplikace %LOCALAPPDATA%\Renbera\PDFSigner+ (databáze, logy, údaje instalace)
+        /// </summary>
+        public static string Get_AppDataPath(string name)
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Renbera", "PDFSigner+", name);
+        }
+
         /// <summary>
         /// Plné cesty souborů: přetažené složky se rozbalí na všechny soubory v nich (i v podsložkách)
         /// </summary>
