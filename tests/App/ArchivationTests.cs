@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security;
 using System.Text;
 using System.Threading;
@@ -112,10 +113,11 @@ public class ArchivationTests : IDisposable
         return p.ExitCode;
     }
 
-    static string SignedPdf(PkiServer.PkiServer pki)
+    /// <summary>PDF podepsané s časovým razítkem (PAdES-T), nebo bez něj jako výchozím profilem (PAdES-B).</summary>
+    static string SignedPdf(PkiServer.PkiServer pki, bool withTsp = true)
     {
         string pdf = PadesEnv.MakePdf((595, 842, 0));
-        PadesEnv.Signer(PadesEnv.Settings(pki.TsaUrl)).Sign(pdf, PadesEnv.Cert(pki));
+        PadesEnv.Signer(PadesEnv.Settings(withTsp ? pki.TsaUrl : null)).Sign(pdf, PadesEnv.Cert(pki));
         return pdf;
     }
 
@@ -139,6 +141,7 @@ public class ArchivationTests : IDisposable
     public void ArchService_SignedUnsignedAndDocx_EachGoesThroughItsStepsToOutput()
     {
         File.Move(SignedPdf(_pki), Path.Combine(_in, "signed.pdf"));
+        File.Move(SignedPdf(_pki, withTsp: false), Path.Combine(_in, "default.pdf"));
         File.Move(PadesEnv.MakePdf((595, 842, 0)), Path.Combine(_in, "unsigned.pdf"));
         MakeDocx(Path.Combine(_in, "letter.docx"), "Dopis k archivaci");
         long taskId = NewTask();
@@ -153,13 +156,15 @@ public class ArchivationTests : IDisposable
         Assert.Equal(0, PDFSignerPlus.Startup.RunArchService());
         var all = new[] { eFileProcessingLogState.Started, eFileProcessingLogState.ConvertedToPdf, eFileProcessingLogState.SigningDone, eFileProcessingLogState.Validation,
             eFileProcessingLogState.TSPDone, eFileProcessingLogState.OcspCrlDone, eFileProcessingLogState.TimestampDone, eFileProcessingLogState.Done };
-        Assert.Equal(new[] { ("letter.docx", eFileProcessingState.Done), ("signed.pdf", eFileProcessingState.Done), ("unsigned.pdf", eFileProcessingState.Done) },
+        Assert.Equal(new[] { ("default.pdf", eFileProcessingState.Done), ("letter.docx", eFileProcessingState.Done), ("signed.pdf", eFileProcessingState.Done), ("unsigned.pdf", eFileProcessingState.Done) },
             Files(taskId).Select(x => (x.Name, x.State)));
         Assert.All(Files(taskId), x => Assert.Equal(all, x.Log));
 
-        Assert.Equal(new[] { "letter.pdf", "signed.pdf", "unsigned.pdf" }, Directory.GetFiles(_out).Select(Path.GetFileName).Order());
-        // původní a archivní podpis, razítko z kroku TSP a archivační razítko (PAdES-LTA), všechny platné
+        Assert.Equal(new[] { "default.pdf", "letter.pdf", "signed.pdf", "unsigned.pdf" }, Directory.GetFiles(_out).Select(Path.GetFileName).Order());
+        // původní a archivní podpis, razítko z kroku TSP a archivační razítko (PAdES-LTA), všechny platné;
+        // podpis bez vlastního razítka (PAdES-B) kryje razítko dokumentu z kroku TSP
         Assert.Equal(4, PadesEnv.Read(Path.Combine(_out, "signed.pdf")).Length);
+        Assert.Equal(4, PadesEnv.Read(Path.Combine(_out, "default.pdf")).Length);
         foreach (string file in Directory.GetFiles(_out))
             Assert.True(PadesEnv.Read(file) is var sigs && sigs.All(x => x.Valid) && sigs[^1].DocTs, file);
         Assert.True(PadesEnv.HasText(Path.Combine(_out, "letter.pdf"), "Dopis k archivaci"));
@@ -176,7 +181,7 @@ public class ArchivationTests : IDisposable
     {
         File.WriteAllText(Path.Combine(_in, "broken.pdf"), "%PDF-1.4 broken");
         File.Move(SignedPdf(_pki), Path.Combine(_in, "signed.pdf"));
-        long taskId = NewTask(sign: false, documentTimestamp: false);
+        long taskId = NewTask(documentTimestamp: false);
 
         // běží-li archivace (drží mutex), druhý archService skončí a soubory nechá být
         using (var held = new ManualResetEventSlim())
@@ -204,13 +209,23 @@ public class ArchivationTests : IDisposable
         using (var db = SQLiteContextFactory.CreateWithTransact())
         {
             var error = FileProcessingLogBO.GetAll(db, db.Trans).Single(x => x.FileProcessingId == FileId(taskId, "broken.pdf") && !x.WasSuccessfull);
-            Assert.Equal(eFileProcessingLogState.Validation, error.State);
+            Assert.Equal(eFileProcessingLogState.SigningDone, error.State);
             Assert.False(string.IsNullOrEmpty(error.ErrorMessage));
         }
 
         // příkaz z README (proces bez WPF): čekající soubor zůstává, jak je
         Assert.True(ArchServiceProcess(out string text) == 0, text);
         Assert.Equal(eFileProcessingState.TSPDone, Files(taskId).Single(x => x.Name == "signed.pdf").State);
+    }
+
+    [Fact]
+    public void FreshStart_ProfileUsedByTask_CantBeDeleted()
+    {
+        NewTask();
+        // nový start programu: databázi ještě nic neotevřelo
+        foreach (string field in new[] { "_defaultDBFile", "_connection" })
+            typeof(SQLiteContextFactory).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Assert.False(SettingsManager.CanProfileDelete(_profileId));
     }
 
     [Fact]

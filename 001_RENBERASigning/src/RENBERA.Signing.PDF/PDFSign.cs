@@ -125,7 +125,15 @@ namespace RENBERA.Signing.PDF
             using (var fs = new FileStream(pdfFile, FileMode.Open, FileAccess.ReadWrite))
             using (var document = new TElPDFDocument())
             {
-                document.Open(fs);
+                try
+                {
+                    document.Open(fs);
+                }
+                catch (Exception ex)
+                {
+                    // dokument, který nelze otevřít, opakování nespraví
+                    throw new PDFSignException(ex.Message, true, ex);
+                }
                 var existing = document.Signatures.ToArray();
                 var signature = document.get_Signatures(document.AddSignature());
                 signature.SigningTime = DateTime.UtcNow;
@@ -190,7 +198,8 @@ namespace RENBERA.Signing.PDF
         }
 
         /// <summary>
-        /// Lze doplnit data pro ověření? Všechny podpisy musí mít časové razítko starší než minDistance.
+        /// Lze doplnit data pro ověření? Všechny podpisy musí mít časové razítko (vlastní, nebo za nimi časové razítko dokumentu)
+        /// a poslední razítko musí být starší než minDistance.
         /// </summary>
         public CanFillOcspCRL CanFillRevocationData(string file, DateTime nowUtc, TimeSpan minDistance)
         {
@@ -198,8 +207,9 @@ namespace RENBERA.Signing.PDF
             using (var document = new TElPDFDocument())
             {
                 document.Open(fs);
-                var handlers = document.Signatures.Select(x => (TElPDFAdvancedPublicKeySecurityHandler)x.Handler).ToArray();
-                if (handlers.Length == 0 || handlers.Any(x => x.TimestampCount == 0))
+                var signatures = document.Signatures;
+                var handlers = signatures.Select(x => (TElPDFAdvancedPublicKeySecurityHandler)x.Handler).ToArray();
+                if (handlers.Length == 0 || handlers.Where((x, i) => x.TimestampCount == 0 && !signatures.Skip(i + 1).Any(y => y.IsDocumentTimestamp)).Any())
                 {
                     return CanFillOcspCRL.NotEligible_MissingTSP;
                 }
