@@ -38,8 +38,16 @@ namespace RENBERA.PDFSignerPlus.Classes.Other
         #endregion
 
         /// <summary>
-        /// Připojení k výchozí databázi: bez nastaveného souboru je to LTVCoreDB.db v %LOCALAPPDATA%\Renbera\PDFSigner+
-        /// (vedle profilů a logů), při prvním použití založená ze šablony a zmigrovaná
+        /// Soubor výchozí databáze: nastavený, jinak LTVCoreDB.db v %LOCALAPPDATA%\Renbera\PDFSigner+ vedle profilů a logů
+        /// (i dokud ji nic neotevřelo)
+        /// </summary>
+        public static string DBFile
+        {
+            get { return _defaultDBFile ?? Helper_Paths.Get_AppDataPath("LTVCoreDB.db"); }
+        }
+
+        /// <summary>
+        /// Připojení k výchozí databázi (DBFile), při prvním použití založené ze šablony a zmigrované
         /// </summary>
         private static string Connection
         {
@@ -49,7 +57,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Other
                 {
                     if (_connection == null)
                     {
-                        string file = Helper_Paths.Get_AppDataPath("LTVCoreDB.db");
+                        string file = DBFile;
                         SQLiteDBManipulator.CreateEmptyIfNotExist(file);
                         SQLiteDBManipulator.CheckVersionAndUpdate(file);
                         DefaultDBFile = file;

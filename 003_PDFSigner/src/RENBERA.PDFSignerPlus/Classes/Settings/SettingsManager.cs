@@ -8,7 +8,6 @@ using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.XAdES;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ZPMZ;
 using RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings;
 using RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings.TSPVOs;
-using RENBERA.PDFSignerPlus.Helpers.FileFolder;
 using RENBERA.Shared.Helpers;
 using RENBERA.Signing.PDF.Settings;
 using RENBERA.Signing.Sign.ASIC.Settings;
@@ -195,7 +194,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings
         static ArchivationTaskVO[] Get_ArchivationTasks()
         {
             // bez databáze LT archivace (té, kterou factory použije, i dosud neotevřené) nejsou žádné úlohy
-            if (!File.Exists(SQLiteContextFactory.DefaultDBFile ?? Helper_Paths.Get_AppDataPath("LTVCoreDB.db")))
+            if (!File.Exists(SQLiteContextFactory.DBFile))
             {
                 return Array.Empty<ArchivationTaskVO>();
             }
