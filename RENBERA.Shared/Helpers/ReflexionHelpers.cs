@@ -14,6 +14,7 @@ public static class ReflexionHelper
 {
     public static PropertyInfo GetPropertyInfo<T, TProp>(Expression<Func<T, TProp>> selector)
     {
-        return (PropertyInfo)((MemberExpression)selector.Body).Member;
+        Expression body = selector.Body is UnaryExpression convert ? convert.Operand : selector.Body;
+        return (PropertyInfo)((MemberExpression)body).Member;
     }
 }

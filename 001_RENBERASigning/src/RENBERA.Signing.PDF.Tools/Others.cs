@@ -40,7 +40,11 @@ namespace RENBERA.Signing.PDF.Tools
             {
                 return new Dimension_TD(0, 0);
             }
-            var img = ImageData.Read(File.ReadAllBytes(imageFile));
+            return GetImageDimensionsMM(ImageData.Read(File.ReadAllBytes(imageFile)));
+        }
+
+        internal static Dimension_TD GetImageDimensionsMM(ImageData img)
+        {
             return new Dimension_TD(img.Width * PDFUnitConvertor.CONST_InchMM / CONST_DefaultImageDPI, img.Height * PDFUnitConvertor.CONST_InchMM / CONST_DefaultImageDPI);
         }
     }

@@ -132,7 +132,7 @@ namespace RENBERA.Signing.PDF.WidgetSignature
 
             var textDim = new Dimension_TD(pos.AutomaticWidth ? textCalc.Compute_WidthMM() : pos.Width, pos.AutomaticHeight ? textCalc.Compute_HeightMM() : pos.Height);
             var size = SignatureSizeCalculator.Compute(_input.TextLines.Count > 0, new TextAreaDimension(textDim, pos.AutomaticWidth, pos.AutomaticHeight),
-                Others.GetImageDimensionsMM(_input.SigImg.BackgroundImageFile), imgPosition);
+                img != null ? Others.GetImageDimensionsMM(img) : Others.GetImageDimensionsMM(_input.SigImg.BackgroundImageFile), imgPosition);
             double w = pos.AutomaticWidth ? size.SignatureDimension.Width : pos.Width;
             double h = pos.AutomaticHeight ? size.SignatureDimension.Height : pos.Height;
 

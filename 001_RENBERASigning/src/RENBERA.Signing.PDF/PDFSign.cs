@@ -207,9 +207,9 @@ namespace RENBERA.Signing.PDF
             using (var document = new TElPDFDocument())
             {
                 document.Open(fs);
-                var signatures = document.Signatures;
-                var handlers = signatures.Select(x => (TElPDFAdvancedPublicKeySecurityHandler)x.Handler).ToArray();
-                if (handlers.Length == 0 || handlers.Where((x, i) => x.TimestampCount == 0 && !signatures.Skip(i + 1).Any(y => y.IsDocumentTimestamp)).Any())
+                var handlers = document.Signatures.Select(x => (TElPDFAdvancedPublicKeySecurityHandler)x.Handler).ToArray();
+                int lastDtsp = PDFHelpers.GetIndex_LastDTsp(Get_SignatureLayout(document));
+                if (handlers.Length == 0 || handlers.Where((x, i) => i > lastDtsp && x.TimestampCount == 0).Any())
                 {
                     return CanFillOcspCRL.NotEligible_MissingTSP;
                 }
@@ -260,8 +260,13 @@ namespace RENBERA.Signing.PDF
             using (var document = new TElPDFDocument())
             {
                 document.Open(fs);
-                return document.Signatures.Select(x => x.IsDocumentTimestamp ? eSignatureLayout.DocumentTsp : eSignatureLayout.PDFSignature).ToArray();
+                return Get_SignatureLayout(document);
             }
+        }
+
+        static eSignatureLayout[] Get_SignatureLayout(TElPDFDocument document)
+        {
+            return document.Signatures.Select(x => x.IsDocumentTimestamp ? eSignatureLayout.DocumentTsp : eSignatureLayout.PDFSignature).ToArray();
         }
 
         /// <summary>

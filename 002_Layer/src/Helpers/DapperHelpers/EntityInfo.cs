@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using RENBERA.Shared.Helpers;
 
 namespace RENBERA.SQLiteDatabase.Helpers.DapperHelpers
 {
@@ -35,8 +36,7 @@ namespace RENBERA.SQLiteDatabase.Helpers.DapperHelpers
 
         public string Get_CollumnName<TProp>(Expression<Func<T, TProp>> selector)
         {
-            Expression body = selector.Body is UnaryExpression convert ? convert.Operand : selector.Body;
-            return Get_CollumnName((PropertyInfo)((MemberExpression)body).Member);
+            return Get_CollumnName(ReflexionHelper.GetPropertyInfo(selector));
         }
 
         /// <summary>
