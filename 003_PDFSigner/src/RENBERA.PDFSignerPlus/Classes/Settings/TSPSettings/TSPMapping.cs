@@ -1,5 +1,5 @@
+using RENBERA.PDFSignerPlus.Classes.LTService.Helpers;
 using RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings.TSPVOs;
-using RENBERA.Shared.Helpers;
 using RENBERA.Signing;
 using System.IO;
 using CommonTSP = RENBERA.Signing.Sign.Common.Settings.TSP_Settings;
@@ -13,20 +13,6 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings
     /// </summary>
     internal static class TSPMapping
     {
-        static TypeMapper<TSPDataVO.eTSPLoginType, PdfTSP.eTSPLoginType> _pdfLoginType = new TypeMapper<TSPDataVO.eTSPLoginType, PdfTSP.eTSPLoginType>();
-        static TypeMapper<TSPDataVO.eHashAlgorithm, PdfTSP.eHashAlgorithm> _pdfHashAlgorithm = new TypeMapper<TSPDataVO.eHashAlgorithm, PdfTSP.eHashAlgorithm>();
-
-        static TSPMapping()
-        {
-            _pdfLoginType.Add(TSPDataVO.eTSPLoginType.None, PdfTSP.eTSPLoginType.None);
-            _pdfLoginType.Add(TSPDataVO.eTSPLoginType.LoginPass, PdfTSP.eTSPLoginType.LoginPass);
-            _pdfLoginType.Add(TSPDataVO.eTSPLoginType.Certificate, PdfTSP.eTSPLoginType.Certificate);
-            _pdfHashAlgorithm.Add(TSPDataVO.eHashAlgorithm.SHA1, PdfTSP.eHashAlgorithm.SHA1);
-            _pdfHashAlgorithm.Add(TSPDataVO.eHashAlgorithm.SHA256, PdfTSP.eHashAlgorithm.SHA256);
-            _pdfHashAlgorithm.Add(TSPDataVO.eHashAlgorithm.SHA384, PdfTSP.eHashAlgorithm.SHA384);
-            _pdfHashAlgorithm.Add(TSPDataVO.eHashAlgorithm.SHA512, PdfTSP.eHashAlgorithm.SHA512);
-        }
-
         public static void MapProfileTo_SignSettings(TSPVO tspVO, CommonTSP settings)
         {
             if (tspVO == null)
@@ -61,11 +47,11 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings
                 return;
             }
 
-            settings.LoginType = _pdfLoginType.MapByKey(tspVO.TSPData.LoginType);
+            settings.LoginType = ObjectMappings.SQLite_Sign_LoginTypeMap.MapByKey(tspVO.TSPData.LoginType);
             settings.TSP_Login = tspVO.TSPData.TSP_Login;
             settings.TSP_Pass = tspVO.TSPData.TSP_Pass;
             settings.TSP_Url = tspVO.TSPData.TSP_Url;
-            settings.TSP_HashAlgorithm = _pdfHashAlgorithm.MapByKey(tspVO.TSPData.TSP_HashAlgorithm);
+            settings.TSP_HashAlgorithm = ObjectMappings.SQLite_Sign_TSPHashAlgorithmMap.MapByKey(tspVO.TSPData.TSP_HashAlgorithm);
             settings.TSP_OIDPolicy = tspVO.TSPData.TSP_OIDPolicy;
 
             if (settings.LoginType == PdfTSP.eTSPLoginType.Certificate)

@@ -78,7 +78,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
 
         private void Command_RunArchivation_Action()
         {
-            string exePath = FileHelper.Get_FilePath_AssemblyRoot("RENBERA.PDFSignerPlus.exe");
+            string exePath = WinSchedulerManager.Get_ProgramFile();
             try
             {
                 System.Diagnostics.Process.Start(exePath, "archService");
