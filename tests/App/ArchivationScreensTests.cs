@@ -15,18 +15,13 @@ namespace RENBERA.Tests.App;
 [Collection("AppSettings")]
 public class ArchivationScreensTests
 {
-    static long AddFile(long taskId, eFileProcessingState state, FileProcessingLogVO log = null)
+    static void AddFile(long taskId, eFileProcessingState state, FileProcessingLogVO log)
     {
         using var db = SQLiteContextFactory.CreateWithTransact();
-        long fileId = FileProcessingBO.Insert(db, new FileProcessingVO { ArchivationTaskId = taskId, OriginalFilename = "a.pdf", State = state, CreateDateUtc = DateTime.UtcNow }, db.Trans);
-        if (log != null)
-        {
-            log.FileProcessingId = fileId;
-            log.CreateDateUtc = DateTime.UtcNow;
-            log.Id = FileProcessingLogBO.Insert(db, log, db.Trans);
-        }
+        log.FileProcessingId = FileProcessingBO.Insert(db, new FileProcessingVO { ArchivationTaskId = taskId, OriginalFilename = "a.pdf", State = state, CreateDateUtc = DateTime.UtcNow }, db.Trans);
+        log.CreateDateUtc = DateTime.UtcNow;
+        log.Id = FileProcessingLogBO.Insert(db, log, db.Trans);
         db.Trans.Commit();
-        return fileId;
     }
 
     [Fact]

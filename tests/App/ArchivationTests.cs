@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -95,24 +94,6 @@ public class ArchivationTests : IDisposable
         return id;
     }
 
-    /// <summary>Příkaz archService, jak ho spouští README (dotnet exec s headless.runtimeconfig.json).</summary>
-    static int ArchServiceProcess(out string text)
-    {
-        string root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "RENBERA.slnx")))
-            root = Path.GetDirectoryName(root);
-        string dll = Path.Combine(root, "003_PDFSigner", "bin", "Debug", "net10.0-windows", "RENBERA.PDFSignerPlus.dll");
-        var psi = new ProcessStartInfo("dotnet", $"exec --runtimeconfig \"{Path.Combine(root, "003_PDFSigner", "headless.runtimeconfig.json")}\" \"{dll}\" archService")
-        {
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-        };
-        using var p = Process.Start(psi);
-        text = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-        p.WaitForExit();
-        return p.ExitCode;
-    }
-
     /// <summary>PDF podepsané s časovým razítkem (PAdES-T), nebo bez něj jako výchozím profilem (PAdES-B).</summary>
     static string SignedPdf(PkiServer.PkiServer pki, bool withTsp = true)
     {
@@ -156,9 +137,10 @@ public class ArchivationTests : IDisposable
         Assert.Equal(0, PDFSignerPlus.Startup.RunArchService());
         var all = new[] { eFileProcessingLogState.Started, eFileProcessingLogState.ConvertedToPdf, eFileProcessingLogState.SigningDone, eFileProcessingLogState.Validation,
             eFileProcessingLogState.TSPDone, eFileProcessingLogState.OcspCrlDone, eFileProcessingLogState.TimestampDone, eFileProcessingLogState.Done };
+        var files = Files(taskId);
         Assert.Equal(new[] { ("default.pdf", eFileProcessingState.Done), ("letter.docx", eFileProcessingState.Done), ("signed.pdf", eFileProcessingState.Done), ("unsigned.pdf", eFileProcessingState.Done) },
-            Files(taskId).Select(x => (x.Name, x.State)));
-        Assert.All(Files(taskId), x => Assert.Equal(all, x.Log));
+            files.Select(x => (x.Name, x.State)));
+        Assert.All(files, x => Assert.Equal(all, x.Log));
 
         Assert.Equal(new[] { "default.pdf", "letter.pdf", "signed.pdf", "unsigned.pdf" }, Directory.GetFiles(_out).Select(Path.GetFileName).Order());
         // původní a archivní podpis, razítko z kroku TSP a archivační razítko (PAdES-LTA), všechny platné;
@@ -214,7 +196,8 @@ public class ArchivationTests : IDisposable
         }
 
         // příkaz z README (proces bez WPF): čekající soubor zůstává, jak je
-        Assert.True(ArchServiceProcess(out string text) == 0, text);
+        var (code, text) = StartupTests.RunAsReadme("archService");
+        Assert.True(code == 0, text);
         Assert.Equal(eFileProcessingState.TSPDone, Files(taskId).Single(x => x.Name == "signed.pdf").State);
     }
 
@@ -297,7 +280,7 @@ public class ArchivationTests : IDisposable
 }
 
 /// <summary>Zdroj času pro ExternalCurrentDatetime (RENBERA_TIME_URL): odpověď HTTP s hlavičkou Date posunutou o Offset.</summary>
-sealed class TimeServer : IDisposable
+sealed class TimeServer
 {
     readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
     public TimeSpan Offset;
@@ -325,6 +308,4 @@ sealed class TimeServer : IDisposable
         catch (SocketException) { }
         catch (ObjectDisposedException) { }
     }
-
-    public void Dispose() => _listener.Stop();
 }

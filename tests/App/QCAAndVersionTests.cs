@@ -3,11 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using RENBERA.PDFSignerPlus.Classes;
 using RENBERA.PDFSignerPlus.Utils;
+using RENBERA.Tests.Signing;
 using Xunit;
 
 namespace RENBERA.Tests.App;
@@ -34,10 +34,7 @@ public class QCAAndVersionTests
 
     static async Task<T> WithVersionServer<T>(int status, string body, Func<Task<T>> action)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = SigningPki.FreePort();
         using var listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();

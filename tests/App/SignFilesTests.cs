@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
-using System.Xml;
 using RENBERA.PDFSignerPlus.Classes.SignFiles;
 using RENBERA.PDFSignerPlus.Classes.Settings;
 using RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings;
@@ -154,9 +152,7 @@ public class SignFilesTests : IDisposable
         // obalující podpis je v souboru, oddělený vedle něj a původní soubor zůstává
         bool detached = kind == XAdESKind.External;
         Assert.Equal(detached, File.ReadAllText(xml) == "<doc><a>1</a></doc>");
-        var doc = new XmlDocument { PreserveWhitespace = true };
-        doc.Load(detached ? xml + ".XAdES" : xml);
-        Assert.Equal(1, XadesTests.VerifyAll(doc, uri => File.ReadAllBytes(Path.Combine(_dir, uri))));
+        Assert.Equal(1, XadesTests.VerifyAll(detached ? xml + ".XAdES" : xml));
     }
 
     [Fact]
@@ -193,9 +189,8 @@ public class SignFilesTests : IDisposable
         zip.Entries.Single(x => x.FullName.StartsWith("META-INF/signature")).Open().CopyTo(signature);
         var cms = new SignedCms();
         cms.Decode(signature.ToArray());
-        var values = cms.SignerInfos[0].UnsignedAttributes.Cast<CryptographicAttributeObject>().Single(x => x.Oid.Value == "1.2.840.113549.1.9.16.2.24");
         // OCSP odpovědi pro certifikát podepisujícího i TSA
-        Assert.Equal(2, Org.BouncyCastle.Asn1.Esf.RevocationValues.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(values.Values[0].RawData)).GetOcspVals().Length);
+        Assert.Equal(2, CadesTests.OcspCount(cms.SignerInfos[0]));
     }
 
     [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Xml;
 using RENBERA.Tests.Signing;
 using Xunit;
 
@@ -16,7 +15,7 @@ public class StartupTests
 
     static string FindRoot(string dir) => File.Exists(Path.Combine(dir, "RENBERA.slnx")) ? dir : FindRoot(Path.GetDirectoryName(dir));
 
-    static (int exitCode, string output) RunAsReadme(string args, string startupHook = null)
+    internal static (int exitCode, string output) RunAsReadme(string args, string startupHook = null)
     {
         var psi = new ProcessStartInfo("dotnet", $"exec --runtimeconfig \"{Path.Combine(Root, "003_PDFSigner", "headless.runtimeconfig.json")}\" \"{Program}\" {args}")
         {
@@ -74,8 +73,6 @@ public class StartupTests
         }
 
         Assert.True(code == 0, text);
-        var doc = new XmlDocument { PreserveWhitespace = true };
-        doc.Load(xml); // obalující podpis nahradí soubor
-        Assert.Equal(1, XadesTests.VerifyAll(doc, uri => File.ReadAllBytes(Path.Combine(dir, uri))));
+        Assert.Equal(1, XadesTests.VerifyAll(xml)); // obalující podpis nahradí soubor
     }
 }

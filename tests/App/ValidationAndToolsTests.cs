@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
@@ -37,12 +36,7 @@ public sealed class ValidatedFiles : IDisposable
         File.Copy(valid, changed);
         PadesEnv.ChangeByte(changed);
         string revoked = PadesEnv.MakePdf((595, 842, 0));
-        string pfx = Path.Combine(AppTestEnv.NewDir(), "revoked.pfx");
-        File.WriteAllBytes(pfx, Pki.IssueSignerPfx("CN=Odvolaný", "pass"));
-        var cert = new SBX509.TElX509Certificate();
-        cert.LoadFromFileAuto(pfx, "pass");
-        PadesEnv.Signer(PadesEnv.Settings()).Sign(revoked, cert);
-        Pki.Revoke(X509CertificateLoader.LoadPkcs12FromFile(pfx, "pass"));
+        PadesEnv.SignThenRevoke(Pki, revoked);
         Files = new[] { valid, changed, PadesEnv.MakePdf((595, 842, 0)), revoked };
 
         var validator = new ValidateFilesWithSigns();

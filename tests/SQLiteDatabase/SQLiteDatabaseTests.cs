@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using RENBERA.PDFSignerPlus.Classes.Other;
 using RENBERA.SQLiteDatabase.Layer;
 using RENBERA.SQLiteDatabase.Layer.BO;
 using RENBERA.SQLiteDatabase.Layer.VO.ArchivationTasks;
@@ -15,16 +16,17 @@ namespace RENBERA.Tests.SQLiteDatabase;
 public class SQLiteDatabaseTests : IDisposable
 {
     readonly string _dir = Path.Combine(Path.GetTempPath(), "renbera-db-" + Guid.NewGuid().ToString("N"));
+    readonly string _file;
     readonly DBContext _db;
     readonly DateTime _t0 = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
 
     public SQLiteDatabaseTests()
     {
         // jako aplikace: kopie prazdne sablony files\LTVCoreDB.db, pak skript Init
-        string file = Path.Combine(_dir, "LTVCoreDB.db");
+        _file = Path.Combine(_dir, "LTVCoreDB.db");
         Directory.CreateDirectory(_dir);
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "files", "LTVCoreDB.db"), file);
-        _db = new DBContext("Data Source=" + file + ";Version=3;");
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "files", "LTVCoreDB.db"), _file);
+        _db = new DBContext("Data Source=" + _file + ";Version=3;");
         _db.RunScript(Resource.Init);
     }
 
@@ -53,12 +55,7 @@ public class SQLiteDatabaseTests : IDisposable
         Assert.Equal(new[] { "Migrace_0000_0001" }, keys);
 
         DatabaseSettingsBO.Set_Version(_db, 0);
-        using (var trans = _db.db.BeginTransaction())
-        {
-            _db.RunScript(Resource.ResourceManager.GetString(keys[0]), trans);
-            DatabaseSettingsBO.Set_Version(_db, 1, trans);
-            trans.Commit();
-        }
+        SQLiteDBManipulator.CheckVersionAndUpdate(_file);
         Assert.Equal(1, DatabaseSettingsBO.Get(_db).Version);
     }
 

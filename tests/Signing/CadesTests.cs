@@ -34,6 +34,13 @@ public class CadesTests
         return cms;
     }
 
+    /// <summary>Počet odpovědí OCSP v RevocationValues { ocspVals [1] SEQUENCE OF BasicOCSPResponse } podepisujícího.</summary>
+    internal static int OcspCount(SignerInfo si)
+    {
+        var values = si.UnsignedAttributes.Cast<CryptographicAttributeObject>().Single(a => a.Oid.Value == "1.2.840.113549.1.9.16.2.24").Values[0];
+        return Org.BouncyCastle.Asn1.Esf.RevocationValues.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(values.RawData)).GetOcspVals().Length;
+    }
+
     [Theory]
     [InlineData(true, CadesSettings.eHashAlgorithm.SHA256, "2.16.840.1.101.3.4.2.1")]
     [InlineData(false, CadesSettings.eHashAlgorithm.SHA384, "2.16.840.1.101.3.4.2.2")]
@@ -81,8 +88,8 @@ public class CadesTests
         cms.CheckSignature(true);
         var attrs = cms.SignerInfos[0].UnsignedAttributes.Cast<CryptographicAttributeObject>().ToDictionary(a => a.Oid.Value, a => a.Values[0].RawData);
         Assert.True(attrs.ContainsKey("1.2.840.113549.1.9.16.2.23"));
-        // RevocationValues { ocspVals [1] SEQUENCE OF BasicOCSPResponse } - signer's and TSA's certificate answered by OCSP
-        Assert.Equal(2, Org.BouncyCastle.Asn1.Esf.RevocationValues.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(attrs["1.2.840.113549.1.9.16.2.24"])).GetOcspVals().Length);
+        // signer's and TSA's certificate answered by OCSP
+        Assert.Equal(2, OcspCount(cms.SignerInfos[0]));
     }
 
     [Fact]

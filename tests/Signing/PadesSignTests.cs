@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using RENBERA.Signing.Classes.Primitives;
@@ -62,6 +63,17 @@ internal static class PadesEnv
     public static PDFSign Signer(SignSettings s)
     {
         return new PDFSign(s, new PDFLog(), new CertValidationLog());
+    }
+
+    /// <summary>Podepíše PDF (PAdES-B) certifikátem "CN=Odvolaný" z lokální PKI a certifikát pak odvolá.</summary>
+    public static void SignThenRevoke(PkiServer.PkiServer pki, string pdf, bool qualified = false)
+    {
+        string pfx = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pfx");
+        File.WriteAllBytes(pfx, pki.IssueSignerPfx("CN=Odvolaný", "pass", qualified));
+        var cert = new TElX509Certificate();
+        cert.LoadFromFileAuto(pfx, "pass");
+        Signer(Settings()).Sign(pdf, cert);
+        pki.Revoke(X509CertificateLoader.LoadPkcs12FromFile(pfx, "pass"));
     }
 
     /// <summary>Obsahuje některý (rozbalený) stream PDF daný text (CP1250)?</summary>

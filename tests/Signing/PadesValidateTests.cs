@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using nsoftware.SecureBlackbox;
 using RENBERA.Signing.Enums.PDFVerifier;
 using RENBERA.Signing.Validation.Pades;
@@ -72,12 +70,7 @@ public class PadesValidateTests
     {
         using var pki = PkiServer.PkiServer.Start();
         string pdf = PadesEnv.MakePdf((595, 842, 0));
-        string pfx = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pfx");
-        File.WriteAllBytes(pfx, pki.IssueSignerPfx("CN=Odvolaný", "pass", true));
-        var cert = new SBX509.TElX509Certificate();
-        cert.LoadFromFileAuto(pfx, "pass");
-        PadesEnv.Signer(PadesEnv.Settings()).Sign(pdf, cert);
-        pki.Revoke(X509CertificateLoader.LoadPkcs12FromFile(pfx, "pass"));
+        PadesEnv.SignThenRevoke(pki, pdf, true);
 
         using var results = new PadesValidatorNew(new PadesValidatorNewSettings()).Validate(pdf, null, new ValidateSettingsVO(), null);
 

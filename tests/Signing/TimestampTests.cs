@@ -31,13 +31,13 @@ internal static class SigningPki
     }
 
     /// <summary>Port na 127.0.0.1, na kterém nic neposlouchá.</summary>
-    public static string ClosedUrl()
+    public static int FreePort()
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
         int port = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
-        return $"http://127.0.0.1:{port}/tsa";
+        return port;
     }
 }
 
@@ -68,7 +68,7 @@ public class TimestampTests
     public void Timestamp_ClosedPort_FailsWithLoggedError()
     {
         var log = new BaseLog();
-        var mts = new Timestamper(new TimestamperSettings { TSP_Settings = SigningPki.Tsp(SigningPki.ClosedUrl()) }, log);
+        var mts = new Timestamper(new TimestamperSettings { TSP_Settings = SigningPki.Tsp($"http://127.0.0.1:{SigningPki.FreePort()}/tsa") }, log);
         var started = DateTime.UtcNow;
 
         Assert.ThrowsAny<Exception>(() => mts.Timestamp(new byte[32], new MemoryStream()));

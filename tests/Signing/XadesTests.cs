@@ -25,7 +25,7 @@ public class XadesTests
     }
 
     /// <summary>Ověří všechny ds:Signature souboru (detached data hledá vedle souboru).</summary>
-    private static int VerifyAll(string file)
+    internal static int VerifyAll(string file)
     {
         var doc = new XmlDocument { PreserveWhitespace = true };
         doc.Load(file);
