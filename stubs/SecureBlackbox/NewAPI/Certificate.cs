@@ -2,7 +2,6 @@
 // handing on to System.Security.Cryptography.X509Certificates.
 using System;
 using System.Collections.Generic;
-using System.Formats.Asn1;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 
@@ -45,11 +44,7 @@ namespace nsoftware.SecureBlackbox
                 X509Extension ext = X509.Extensions["2.5.29.32"];
                 if (ext == null)
                     return string.Empty;
-                var oids = new List<string>();
-                AsnReader seq = new AsnReader(ext.RawData, AsnEncodingRules.DER).ReadSequence();
-                while (seq.HasData)
-                    oids.Add(seq.ReadSequence().ReadObjectIdentifier());
-                return string.Join("|", oids);
+                return string.Join("|", SBStrUtils.__Global.ReadFirstOids(ext.RawData));
             }
         }
 

@@ -2,7 +2,6 @@
 // (nsoftware.SecureBlackbox.CertificateStorage, CertificateManager, CertificateValidator), handing on to
 // X509Store and the certificate's own extensions.
 using System;
-using System.Formats.Asn1;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -118,11 +117,7 @@ namespace nsoftware.SecureBlackbox
             X509Extension ext = cert.Extensions[Oid];
             if (ext == null)
                 return Array.Empty<string>();
-            AsnReader seq = new AsnReader(ext.RawData, AsnEncodingRules.DER).ReadSequence();
-            var result = new System.Collections.Generic.List<string>();
-            while (seq.HasData)
-                result.Add(seq.ReadSequence().ReadObjectIdentifier());
-            return result.ToArray();
+            return SBStrUtils.__Global.ReadFirstOids(ext.RawData).ToArray();
         }
     }
 }

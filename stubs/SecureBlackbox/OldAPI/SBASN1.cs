@@ -92,6 +92,16 @@ namespace SBStrUtils
             return der.AsSpan(offset, length).ToArray();
         }
 
+        /// <summary>SEQUENCE OF SEQUENCE (DER): první OID každé položky, v pořadí.</summary>
+        internal static List<string> ReadFirstOids(byte[] extValue)
+        {
+            var oids = new List<string>();
+            AsnReader seq = new AsnReader(extValue, AsnEncodingRules.DER).ReadSequence();
+            while (seq.HasData)
+                oids.Add(seq.ReadSequence().ReadObjectIdentifier());
+            return oids;
+        }
+
         public static string OIDToStr(byte[] oidContent)
         {
             byte[] der = new byte[oidContent.Length + 2];

@@ -1,11 +1,10 @@
 // Stand-in for SecureBlackbox (not available here): old-API certificate-chain validation with OCSP/CRL
 // (SBCertValidator and the retriever/client types of SBOCSPClient, SBHTTPOCSPClient, SBCRL, SBCRLStorage, SBHTTPCRL,
 // SBCertRetriever, SBHTTPCertRetriever). The chain is built by X509Chain; revocation is checked here by
-// BouncyCastle OCSP/CRL over HttpClient, and the raw responses are kept for validation data (LTV).
+// BouncyCastle OCSP/CRL over the HttpClient shared with CmsTools, and the raw responses are kept for validation data (LTV).
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
@@ -42,7 +41,6 @@ namespace SBOCSPClient
     /// <summary>Surová odpověď OCSP (DER).</summary>
     public class TElOCSPResponse
     {
-        internal byte[] Data;
     }
 }
 
@@ -58,7 +56,6 @@ namespace SBCRL
     /// <summary>Surový CRL (DER).</summary>
     public class TElAbstractCRL
     {
-        internal byte[] Data;
     }
 }
 
@@ -143,8 +140,6 @@ namespace SBCertValidator
 
     public class TElX509CertificateValidator : IDisposable
     {
-        private static readonly HttpClient _http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
-
         internal readonly X509Certificate2Collection _extra = new X509Certificate2Collection();
         private readonly X509Certificate2Collection _trusted = new X509Certificate2Collection();
 
@@ -333,12 +328,7 @@ namespace SBCertValidator
             int error = 2003;
             try
             {
-                var id = new CertificateID(CertificateID.DigestSha1, bcCa, bcCert.SerialNumber);
-                var gen = new OcspReqGenerator();
-                gen.AddRequest(id);
-                var content = new ByteArrayContent(gen.Generate().GetEncoded());
-                content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/ocsp-request");
-                byte[] data = _http.PostAsync(url, content).Result.EnsureSuccessStatusCode().Content.ReadAsByteArrayAsync().Result;
+                byte[] data = nsoftware.SecureBlackbox.CmsTools.PostOcsp(url, bcCert, bcCa);
 
                 error = 2004;
                 var resp = new OcspResp(data);
@@ -351,7 +341,7 @@ namespace SBCertValidator
                 error = 2004;
                 SingleResp single = basic.Responses.First(x => x.GetCertID().SerialNumber.Equals(bcCert.SerialNumber));
                 UsedOCSPResponses.Add(data);
-                OnAfterOCSPResponseUse?.Invoke(this, cert, ca, new TElOCSPResponse { Data = data });
+                OnAfterOCSPResponseUse?.Invoke(this, cert, ca, new TElOCSPResponse());
                 object status = single.GetCertStatus();
                 Log("OCSP " + url + ": " + (status == null ? "good" : status.GetType().Name));
                 if (status is RevokedStatus)
@@ -386,9 +376,9 @@ namespace SBCertValidator
             int error = 1003;
             try
             {
-                byte[] data = _http.GetByteArrayAsync(url).Result;
+                byte[] data = nsoftware.SecureBlackbox.CmsTools.Http.GetByteArrayAsync(url).Result;
                 var crl = new X509CrlParser().ReadCrl(data);
-                var sbCrl = new TElAbstractCRL { Data = data };
+                var sbCrl = new TElAbstractCRL();
                 OnCRLRetrieved?.Invoke(this, cert, ca, TSBGeneralName.gnUniformResourceIdentifier, url, sbCrl);
                 error = 1001;
                 crl.Verify(bcCa.GetPublicKey());

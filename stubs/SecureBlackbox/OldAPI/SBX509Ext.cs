@@ -1,7 +1,6 @@
 // Stand-in for SecureBlackbox (not available here): old-API certificate extensions (SBX509Ext),
-// read from X509Certificate2.Extensions with System.Formats.Asn1.
+// read from X509Certificate2.Extensions (DER parsing in SBStrUtils).
 using System.Collections.Generic;
-using System.Formats.Asn1;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 
@@ -58,10 +57,8 @@ namespace SBX509Ext
         internal TElCertificatePoliciesExtension(byte[] value)
         {
             Value = value;
-            AsnReader seq = new AsnReader(value, AsnEncodingRules.DER).ReadSequence();
-            while (seq.HasData)
+            foreach (string oid in SBStrUtils.__Global.ReadFirstOids(value))
             {
-                string oid = seq.ReadSequence().ReadObjectIdentifier();
                 _policies.Add(new TElSinglePolicyInformation { PolicyIdentifier = SBStrUtils.__Global.StrToOID(oid) });
             }
         }

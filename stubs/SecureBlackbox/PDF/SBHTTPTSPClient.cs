@@ -7,6 +7,7 @@ using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Text;
+using nsoftware.SecureBlackbox;
 using SBBaseClasses;
 using SBPAdES;
 using SBX509;
@@ -15,9 +16,6 @@ namespace SBHTTPTSPClient
 {
     public class TElHTTPTSPClient
     {
-        /// <summary>Kód chyby časového razítka (stejný jako u nového API).</summary>
-        public const int ErrorTSP = 0x0001B001;
-
         public string URL { get; set; }
         public int HashAlgorithm { get; set; } = TElPDFAdvancedPublicKeySecurityHandler.SB_ALGORITHM_DGST_SHA256;
         /// <summary>OID požadované politiky razítka, nebo prázdné.</summary>
@@ -55,13 +53,13 @@ namespace SBHTTPTSPClient
                     HttpResponseMessage response = http.Send(message);
                     byte[] body = response.Content.ReadAsByteArrayAsync().Result;
                     if (!response.IsSuccessStatusCode)
-                        throw new ESecureBlackboxError(ErrorTSP, "TSA " + URL + " answered " + (int)response.StatusCode);
+                        throw new ESecureBlackboxError(SecureBlackboxException.ErrorTSP, "TSA " + URL + " answered " + (int)response.StatusCode);
                     return request.ProcessResponse(body, out _);
                 }
             }
             catch (Exception ex) when (ex is HttpRequestException || ex is CryptographicException || ex is System.Threading.Tasks.TaskCanceledException)
             {
-                throw new ESecureBlackboxError(ErrorTSP, "Time-stamp from " + URL + " failed: " + ex.Message, ex);
+                throw new ESecureBlackboxError(SecureBlackboxException.ErrorTSP, "Time-stamp from " + URL + " failed: " + ex.Message, ex);
             }
         }
     }

@@ -148,8 +148,7 @@ namespace SBPAdES
         {
             foreach (SignedCms ts in CmsTools.GetTimestamps(CMS.Cms.SignerInfos[0]))
             {
-                bool ok = Rfc3161TimestampToken.TryDecode(ts.Encode(), out Rfc3161TimestampToken token, out _)
-                    && token.VerifySignatureForSignerInfo(CMS.Cms.SignerInfos[0], out _);
+                bool ok = CmsTools.TimestampMatches(ts, CMS.Cms.SignerInfos[0]);
                 if (!ok && !IgnoreTimestampFailure)
                     return false;
             }
@@ -157,22 +156,18 @@ namespace SBPAdES
         }
 
         /// <summary>Ověří řetězec certifikátu; data pro ověření dokumentu (DSS) jsou validátoru k dispozici.</summary>
-        internal TElX509CertificateValidator ValidateChain(TElX509Certificate cert)
+        internal void ValidateChain(TElX509Certificate cert)
         {
             var validator = new TElX509CertificateValidator();
             OnCertValidatorPrepared?.Invoke(this, ref validator, cert);
             validator.ValidationMoment = ValidationMoment;
-            var pool = new TElMemoryCertStorage();
-            foreach (X509Certificate2 c in CMS.Cms.Certificates)
-                pool.Add(new TElX509Certificate(c), false);
+            validator._extra.AddRange(CMS.Cms.Certificates);
             foreach (byte[] c in _document?.DSS.Certificates ?? new List<byte[]>())
-                pool.Add(new TElX509Certificate(X509CertificateLoader.LoadCertificate(c)), false);
-            AddKnown(validator, pool);
+                validator._extra.Add(X509CertificateLoader.LoadCertificate(c));
             TSBCertificateValidity validity = TSBCertificateValidity.cvOk;
             int reason = 0;
             validator.Validate(cert, ref validity, ref reason);
             OnCertValidatorFinished?.Invoke(this, validator, cert, validity, reason);
-            return validator;
         }
 
         /// <summary>
@@ -186,10 +181,7 @@ namespace SBPAdES
             foreach (TElX509Certificate cert in certs)
             {
                 var validator = new TElX509CertificateValidator { CheckOCSP = checkOCSP, CheckCRL = checkCRL, MandatoryRevocationCheck = true, IgnoreSystemTrust = true };
-                var pool = new TElMemoryCertStorage();
-                foreach (X509Certificate2 c in CMS.Cms.Certificates)
-                    pool.Add(new TElX509Certificate(c), false);
-                AddKnown(validator, pool);
+                validator._extra.AddRange(CMS.Cms.Certificates);
                 TSBCertificateValidity validity = TSBCertificateValidity.cvOk;
                 int reason = 0;
                 validator.Validate(cert, ref validity, ref reason);
@@ -216,12 +208,6 @@ namespace SBPAdES
             if (TSPClient != null)
                 CmsTools.AddSignatureTimestamp(cms.SignerInfos[0], TSPClient.Timestamp);
             return cms.Encode();
-        }
-
-        private static void AddKnown(TElX509CertificateValidator validator, TElCustomCertStorage pool)
-        {
-            foreach (TElX509Certificate c in pool.Certificates)
-                validator._extra.Add(c.X509);
         }
 
         internal static string HashName(int algorithm)

@@ -42,7 +42,8 @@ namespace SBPDF
         public List<byte[]> OCSPResponses { get; } = new List<byte[]>();
         public List<byte[]> CRLs { get; } = new List<byte[]>();
 
-        internal bool IsEmpty { get { return Certificates.Count + OCSPResponses.Count + CRLs.Count == 0; } }
+        /// <summary>Počet všech položek (certifikáty, OCSP, CRL).</summary>
+        internal int Count => Certificates.Count + OCSPResponses.Count + CRLs.Count;
 
         internal byte[] Apply(byte[] data)
         {
@@ -130,7 +131,7 @@ namespace SBPDF
             Data = ms.ToArray();
             Reader = new PdfReader(Data);
             DSS = TElPDFDSS.Read(Reader);
-            _dssCount = DSS.Certificates.Count + DSS.OCSPResponses.Count + DSS.CRLs.Count;
+            _dssCount = DSS.Count;
             AcroFields fields = Reader.AcroFields;
             foreach (string name in fields.GetSignatureNames().OrderBy(fields.GetRevision))
                 _signatures.Add(new TElPDFSignature(this, name));
@@ -168,7 +169,7 @@ namespace SBPDF
         {
             if (!saveChanges)
                 return;
-            if (DSS.Certificates.Count + DSS.OCSPResponses.Count + DSS.CRLs.Count != _dssCount)
+            if (DSS.Count != _dssCount)
                 Data = DSS.Apply(Data);
             foreach (TElPDFSignature sig in _signatures.Where(x => x.IsNew))
                 Data = sig.Apply(Data);

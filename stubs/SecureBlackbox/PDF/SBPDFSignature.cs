@@ -124,6 +124,7 @@ namespace SBPDF
             var range = new MemoryStream();
             using (Stream rs = app.RangeStream)
             {
+                // RangeStream (iTextSharp) vrací na konci -1, ne 0 - proto ne Stream.CopyTo
                 var buffer = new byte[8192];
                 int n;
                 while ((n = rs.Read(buffer, 0, buffer.Length)) > 0)

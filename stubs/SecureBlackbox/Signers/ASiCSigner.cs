@@ -180,8 +180,7 @@ namespace nsoftware.SecureBlackbox
             string sigName = FreeName("META-INF/signature{0}.p7s");
             string manifestName = sigName.Replace("signature", "ASiCManifest").Replace(".p7s", ".xml");
             HashAlgorithmName hash = HashName(NewSignature.HashAlgorithm);
-            string digestUrl = hash == HashAlgorithmName.SHA1 ? SignedXml.XmlDsigSHA1Url : hash == HashAlgorithmName.SHA384 ? SignedXml.XmlDsigSHA384Url
-                : hash == HashAlgorithmName.SHA512 ? SignedXml.XmlDsigSHA512Url : SignedXml.XmlDsigSHA256Url;
+            string digestUrl = XmlDigestUrl(hash);
             byte[] manifest = Encoding.UTF8.GetBytes($"<?xml version=\"1.0\" encoding=\"UTF-8\"?><asic:ASiCManifest xmlns:asic=\"{NsAsic}\" xmlns:ds=\"{SignedXml.XmlDsigNamespaceUrl}\">"
                 + $"<asic:SigReference URI=\"{sigName}\" MimeType=\"application/pkcs7-signature\"/>"
                 + string.Concat(data.Select(f => $"<asic:DataObjectReference URI=\"{SecurityElement(f.Key)}\" MimeType=\"{mimeTypes[f.Key]}\">"

@@ -23,6 +23,9 @@ namespace nsoftware.SecureBlackbox
         public const string OidRevocationValues = "1.2.840.113549.1.9.16.2.24";
         public const string OidSigningCertificateV2 = "1.2.840.113549.1.9.16.2.47";
 
+        /// <summary>Sdílené HTTP spojení (30 s) pro OCSP a CRL - i pro TElX509CertificateValidator.</summary>
+        internal static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
         /// <summary>Dekóduje CMS; u odděleného podpisu s daty (jinak bez nich). Chyba = výjimka.</summary>
         public static SignedCms Decode(byte[] cms, byte[] detachedData)
         {
@@ -106,6 +109,12 @@ namespace nsoftware.SecureBlackbox
             }
         }
 
+        /// <summary>Razítko ts je platný RFC 3161 token a jeho podpis sedí na podpis info.</summary>
+        public static bool TimestampMatches(SignedCms ts, SignerInfo info)
+        {
+            return Rfc3161TimestampToken.TryDecode(ts.Encode(), out Rfc3161TimestampToken token, out _) && token.VerifySignatureForSignerInfo(info, out _);
+        }
+
         /// <summary>
         /// CAdES-X-L: certificate-values (certifikáty podpisu a razítek) a revocation-values (OCSP z AIA, CRL z CDP)
         /// jako nepodepsané atributy. Nedostupné OCSP/CRL se přeskočí (allowPartial), jinak výjimka.
@@ -124,18 +133,15 @@ namespace nsoftware.SecureBlackbox
 
             var crls = new List<byte[]>();
             var ocsps = new List<byte[]>();
-            using (var http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) })
+            foreach (X509Certificate2 cert in chains)
             {
-                foreach (X509Certificate2 cert in chains)
-                {
-                    X509Certificate2 issuer = chains.FirstOrDefault(x => x.SubjectName.RawData.SequenceEqual(cert.IssuerName.RawData) && x != cert);
-                    if (issuer == null)
-                        continue;
-                    bool ok = TryOcsp(http, cert, issuer, ocsps) || TryCrl(http, cert, crls);
-                    if (!ok && !allowPartial)
-                        throw new SecureBlackboxException(SecureBlackboxException.ErrorCMS, "No revocation information for " + cert.Subject);
-                    certDone?.Invoke(cert, issuer, ok);
-                }
+                X509Certificate2 issuer = chains.FirstOrDefault(x => x.SubjectName.RawData.SequenceEqual(cert.IssuerName.RawData) && x != cert);
+                if (issuer == null)
+                    continue;
+                bool ok = TryOcsp(cert, issuer, ocsps) || TryCrl(cert, crls);
+                if (!ok && !allowPartial)
+                    throw new SecureBlackboxException(SecureBlackboxException.ErrorCMS, "No revocation information for " + cert.Subject);
+                certDone?.Invoke(cert, issuer, ok);
             }
 
             var w = new AsnWriter(AsnEncodingRules.DER);
@@ -180,7 +186,7 @@ namespace nsoftware.SecureBlackbox
         }
 
         /// <summary>OCSP dotaz (BouncyCastle) na adresu z AIA; do seznamu jde BasicOCSPResponse.</summary>
-        private static bool TryOcsp(HttpClient http, X509Certificate2 cert, X509Certificate2 issuer, List<byte[]> ocsps)
+        private static bool TryOcsp(X509Certificate2 cert, X509Certificate2 issuer, List<byte[]> ocsps)
         {
             string url = cert.Extensions.OfType<X509AuthorityInformationAccessExtension>().SelectMany(x => x.EnumerateOcspUris()).FirstOrDefault();
             if (url == null)
@@ -189,13 +195,7 @@ namespace nsoftware.SecureBlackbox
             {
                 var bcCert = new Org.BouncyCastle.X509.X509Certificate(cert.RawData);
                 var bcIssuer = new Org.BouncyCastle.X509.X509Certificate(issuer.RawData);
-                var id = new CertificateID(CertificateID.HashSha1, bcIssuer, bcCert.SerialNumber);
-                var gen = new OcspReqGenerator();
-                gen.AddRequest(id);
-                var content = new ByteArrayContent(gen.Generate().GetEncoded());
-                content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/ocsp-request");
-                byte[] respBytes = http.PostAsync(url, content).Result.EnsureSuccessStatusCode().Content.ReadAsByteArrayAsync().Result;
-                var resp = new OcspResp(respBytes);
+                var resp = new OcspResp(PostOcsp(url, bcCert, bcIssuer));
                 if (resp.Status != OcspRespStatus.Successful)
                     return false;
                 var basic = (BasicOcspResp)resp.GetResponseObject();
@@ -210,8 +210,18 @@ namespace nsoftware.SecureBlackbox
             }
         }
 
+        /// <summary>OCSP žádost (CertID se SHA-1) metodou POST; vrátí surovou odpověď, HTTP chyba = výjimka.</summary>
+        internal static byte[] PostOcsp(string url, Org.BouncyCastle.X509.X509Certificate cert, Org.BouncyCastle.X509.X509Certificate issuer)
+        {
+            var gen = new OcspReqGenerator();
+            gen.AddRequest(new CertificateID(CertificateID.DigestSha1, issuer, cert.SerialNumber));
+            var content = new ByteArrayContent(gen.Generate().GetEncoded());
+            content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/ocsp-request");
+            return Http.PostAsync(url, content).Result.EnsureSuccessStatusCode().Content.ReadAsByteArrayAsync().Result;
+        }
+
         /// <summary>CRL z první HTTP adresy v CDP.</summary>
-        private static bool TryCrl(HttpClient http, X509Certificate2 cert, List<byte[]> crls)
+        private static bool TryCrl(X509Certificate2 cert, List<byte[]> crls)
         {
             System.Security.Cryptography.X509Certificates.X509Extension ext = cert.Extensions["2.5.29.31"];
             if (ext == null)
@@ -224,7 +234,7 @@ namespace nsoftware.SecureBlackbox
                 return false;
             try
             {
-                byte[] crl = http.GetByteArrayAsync(url).Result;
+                byte[] crl = Http.GetByteArrayAsync(url).Result;
                 new Org.BouncyCastle.X509.X509CrlParser().ReadCrl(crl);
                 crls.Add(crl);
                 return true;

@@ -5,7 +5,6 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
-using System.Security.Cryptography.X509Certificates;
 using nsoftware.SecureBlackbox;
 using SBCMS;
 using SBCertValidator;
@@ -108,8 +107,7 @@ namespace SBCAdES
             var tokens = CmsTools.GetTimestamps(info).ToList();
             for (int i = 0; i < tokens.Count; i++)
             {
-                bool tsValid = Rfc3161TimestampToken.TryDecode(tokens[i].Encode(), out Rfc3161TimestampToken token, out _)
-                    && token.VerifySignatureForSignerInfo(info, out X509Certificate2 _);
+                bool tsValid = CmsTools.TimestampMatches(tokens[i], info);
                 valid &= tsValid;
                 OnTimestampValidationResult?.Invoke(this, new TElCMSTimestamp(tokens[i]), i == tokens.Count - 1, tsValid,
                     tsValid ? TSBCertificateValidity.cvOk : TSBCertificateValidity.cvInvalid, 0);

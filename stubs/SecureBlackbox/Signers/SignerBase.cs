@@ -7,6 +7,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 
 namespace nsoftware.SecureBlackbox
 {
@@ -129,6 +130,12 @@ namespace nsoftware.SecureBlackbox
         {
             return h == HashAlgorithmName.SHA1 ? "1.3.14.3.2.26" : h == HashAlgorithmName.SHA384 ? "2.16.840.1.101.3.4.2.2"
                 : h == HashAlgorithmName.SHA512 ? "2.16.840.1.101.3.4.2.3" : "2.16.840.1.101.3.4.2.1";
+        }
+
+        internal static string XmlDigestUrl(HashAlgorithmName h)
+        {
+            return h == HashAlgorithmName.SHA1 ? SignedXml.XmlDsigSHA1Url : h == HashAlgorithmName.SHA384 ? SignedXml.XmlDsigSHA384Url
+                : h == HashAlgorithmName.SHA512 ? SignedXml.XmlDsigSHA512Url : SignedXml.XmlDsigSHA256Url;
         }
 
         /// <summary>

@@ -142,8 +142,7 @@ namespace nsoftware.SecureBlackbox
         {
             var cert = SigningX509();
             HashAlgorithmName hash = HashName(NewSignature.HashAlgorithm);
-            string digestUrl = hash == HashAlgorithmName.SHA1 ? SignedXml.XmlDsigSHA1Url : hash == HashAlgorithmName.SHA384 ? SignedXml.XmlDsigSHA384Url
-                : hash == HashAlgorithmName.SHA512 ? SignedXml.XmlDsigSHA512Url : SignedXml.XmlDsigSHA256Url;
+            string digestUrl = XmlDigestUrl(hash);
             string sigId = "Signature-" + Guid.NewGuid().ToString("N").Substring(0, 12);
 
             var signedXml = new XadesSignedXml(doc) { SigningKey = cert.GetRSAPrivateKey() };
