@@ -104,7 +104,7 @@ namespace RENBERA.Signing.Tools
                         Enum.GetName(territory.GetType(), territory),
                         "application/vnd.etsi.tsl+xml");
 
-                    return xmldoc.SelectSingleNode(xpath, nsManager).InnerText;
+                    return xmldoc.SelectSingleNode(xpath, nsManager)?.InnerText;
                 }
             }
             catch (WebException wex)
