@@ -202,6 +202,9 @@ namespace RENBERA.Signing
                 if (issuerCertIndex < 0)
                     return YesNowUnkownType.Unknown;
 
+                if (!cert.ValidateWithCA(twcs_ForIdentifyIssuer.Certificates[issuerCertIndex]))
+                    return YesNowUnkownType.No;
+
                 string issuerCertSha256 = SB_Utils.DigestToStr256(twcs_ForIdentifyIssuer.Certificates[issuerCertIndex].GetHashSHA256());
 
                 if (_QCAcerts_DiggestLookup.Contains(issuerCertSha256))
