@@ -76,7 +76,7 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
                 throw new Exception("Not supported validation document with document signature");
             }
             ValidationResultVO[] validResults = results.ValidResults;
-            if (validResults.Any(x => x.IsValid) == false)
+            if (validResults.Any(x => x.IsValid) == false || validResults.Any(x => x.IsValid == false))
             {
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < validResults.Length; i++)
