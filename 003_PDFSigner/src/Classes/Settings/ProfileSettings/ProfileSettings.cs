@@ -374,6 +374,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
             }
             catch
             { }
+            this._settings.Data = new ProfilesSettingsVO();
             this.SaveSettings();
         }
 
