@@ -105,7 +105,14 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService
                     return false;
                 }
 
-                CancelFile_Executor.CancelFile(fileId);
+                try
+                {
+                    CancelFile_Executor.CancelFile(fileId);
+                }
+                finally
+                {
+                    ml.ReleaseMutex();
+                }
             }
             return true;
         }
@@ -119,7 +126,14 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService
                     return false;
                 }
 
-                DeleteOldDone_Executor.Run(dateDiff);
+                try
+                {
+                    DeleteOldDone_Executor.Run(dateDiff);
+                }
+                finally
+                {
+                    ml.ReleaseMutex();
+                }
             }
             return true;
         }
