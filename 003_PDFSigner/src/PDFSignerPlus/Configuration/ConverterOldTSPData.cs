@@ -103,9 +103,18 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings
 
                 if (string.CompareOrdinal(tsp.TSPData.TSP_Url, data.TSP_Url) == 0)
                 {
-                    if ((tsp.TSPData.LoginType == TSPDataVO.eTSPLoginType.Certificate && data.LoginType == ProfileSettings.ProfileVOs.TSP_Settings.eTSPLoginType.Certificate) ||
+                    if (((tsp.TSPData.LoginType == TSPDataVO.eTSPLoginType.Certificate && data.LoginType == ProfileSettings.ProfileVOs.TSP_Settings.eTSPLoginType.Certificate) ||
                         (tsp.TSPData.LoginType == TSPDataVO.eTSPLoginType.LoginPass && data.LoginType == ProfileSettings.ProfileVOs.TSP_Settings.eTSPLoginType.LoginPass) ||
-                        (tsp.TSPData.LoginType == TSPDataVO.eTSPLoginType.None && data.LoginType == ProfileSettings.ProfileVOs.TSP_Settings.eTSPLoginType.None))
+                        (tsp.TSPData.LoginType == TSPDataVO.eTSPLoginType.None && data.LoginType == ProfileSettings.ProfileVOs.TSP_Settings.eTSPLoginType.None)) &&
+                        object.Equals(tsp.TSPData.TSP_Login, data.TSP_Login) &&
+                        object.Equals(tsp.TSPData.TSP_Pass, data.TSP_Pass) &&
+                        object.Equals(tsp.TSPData.TSP_OIDPolicy, data.TSP_OIDPolicy) &&
+                        object.Equals(tsp.TSPData.TSP_Store_CertFingerPrint_SHA256, data.TSP_Store_CertFingerPrint_SHA256) &&
+                        object.Equals(tsp.TSPData.TSP_CertificatePath, data.TSP_CertificatePath) &&
+                        object.Equals(tsp.TSPData.TSP_CertificatePassword, data.TSP_CertificatePassword) &&
+                        object.Equals(tsp.TSPData.TSP_CertFromStore, data.TSP_CertFromStore) &&
+                        object.Equals(tsp.TSPData.TSP_CertByPath, data.TSP_CertByPath) &&
+                        object.Equals(tsp.TSPData.TSP_HashAlgorithm, _TSPHashAlgorithmMap.MapByValue(data.TSP_HashAlgorithm)))
 
                         return tuple.tspId;
                 }
