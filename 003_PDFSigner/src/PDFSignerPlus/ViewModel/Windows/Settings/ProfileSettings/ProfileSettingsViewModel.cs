@@ -484,6 +484,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 				if (newProfile == true)
 				{
 					ProfileSettings.Current.ASICManipulator.DeleteProfile(profile.ProfileId);
+					ProfileSettings.Current.SaveSettings();
 					Refresh_ProfileLists();
 				}
 			}
@@ -519,6 +520,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 				if (newProfile == true)
 				{
 					ProfileSettings.Current.XAdESManipulator.DeleteProfile(profile.ProfileId);
+					ProfileSettings.Current.SaveSettings();
 					Refresh_ProfileLists();
 				}
 			}
@@ -554,6 +556,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 				if (newProfile == true)
 				{
 					ProfileSettings.Current.CAdESManipulator.DeleteProfile(profile.ProfileId);
+					ProfileSettings.Current.SaveSettings();
 					Refresh_ProfileLists();
 				}
 			}
@@ -590,6 +593,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 				if (newProfile == true)
 				{
 					ProfileSettings.Current.ZPMZManipulator.DeleteProfile(profile.ProfileId);
+					ProfileSettings.Current.SaveSettings();
 					Refresh_ProfileLists();
 				}
 			}
@@ -625,6 +629,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 				if (newProfile == true)
 				{
 					ProfileSettings.Current.ABOKManipulator.DeleteProfile(profile.ProfileId);
+					ProfileSettings.Current.SaveSettings();
 					Refresh_ProfileLists();
 				}
 			}
@@ -680,6 +685,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 				if (newProfile == true)
 				{
 					ProfileSettings.Current.PAdESManipulator.DeleteProfile(profile.ProfileId);
+					ProfileSettings.Current.SaveSettings();
 					Refresh_ProfileLists();
 				}
 			}
