@@ -238,7 +238,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 		private void Message_Set_SignPosition(SignPositionViewModel vm, TokenMessage<Message_Set_SignPositionVO> msg)
 		{
 			Message_Set_SignPositionVO m = msg.Content;
-			vm.SPCC.Set_SignPosition(SignaturePositionCanvasControl_ViewModel.RelativeCorner.LeftTop, m.RelativeX, m.RelativeY, m.Width, m.Height);
+			vm.SPCC.Set_SignPosition(RelativeCornerMap.MapByValue(m.RelativeCorner), m.RelativeX, m.RelativeY, m.Width, m.Height);
 		}
 
 		private void Refresh_Page_Visibility()
