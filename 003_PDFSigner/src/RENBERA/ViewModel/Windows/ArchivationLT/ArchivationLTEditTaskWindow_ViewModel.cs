@@ -203,7 +203,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
                 ATaskWasSaved = true;
             }, true, "Nasala chyba během ukládání");
 
-            if (window != null)
+            if (window != null && ATaskWasSaved)
                 window.Close();
         }
 
