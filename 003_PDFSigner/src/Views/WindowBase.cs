@@ -49,7 +49,7 @@ namespace RENBERA.PDFSignerPlus.Views
                             {
                                 if (!window.IsVisible)
                                 {
-                                    window.ShowDialog();
+                                    window.Show();
                                 }
 
 
