@@ -47,6 +47,11 @@ public partial class SignaturePositionCanvasControl
     {
         Point position = e.GetPosition(MyCanvas);
 
+        if (_leftButtonDown && e.LeftButton != MouseButtonState.Pressed)
+        {
+            MyCanvas_MouseLeftButtonUp(sender, null);
+        }
+
         if (_leftButtonDown)
         {
             if (_mouseOperation == TypeLeftClickAction.Move_Rectangle)
