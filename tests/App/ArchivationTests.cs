@@ -152,6 +152,15 @@ public class ArchivationTests : IDisposable
         Assert.True(PadesEnv.HasText(Path.Combine(_out, "letter.pdf"), "Dopis k archivaci"));
     }
 
+    static T InOtherThread<T>(Func<T> run)
+    {
+        T result = default;
+        var thread = new Thread(() => result = run());
+        thread.Start();
+        thread.Join();
+        return result;
+    }
+
     long FileId(long taskId, string name)
     {
         using var db = SQLiteContextFactory.CreateWithTransact();
@@ -163,6 +172,11 @@ public class ArchivationTests : IDisposable
     {
         File.WriteAllText(Path.Combine(_in, "broken.pdf"), "%PDF-1.4 broken");
         File.Move(SignedPdf(_pki), Path.Combine(_in, "signed.pdf"));
+        // jeden podpis porušený, druhý platný: neprojde kontrolou podpisů
+        string halfValid = SignedPdf(_pki);
+        PadesEnv.ChangeByte(halfValid);
+        PadesEnv.Signer(PadesEnv.Settings(_pki.TsaUrl)).Sign(halfValid, PadesEnv.Cert(_pki));
+        File.Move(halfValid, Path.Combine(_in, "half-valid.pdf"));
         long taskId = NewTask(documentTimestamp: false);
 
         // běží-li archivace (drží mutex), druhý archService skončí a soubory nechá být
@@ -183,16 +197,17 @@ public class ArchivationTests : IDisposable
             release.Set();
             running.Join();
         }
-        Assert.Equal(2, Directory.GetFiles(_in).Length);
+        Assert.Equal(3, Directory.GetFiles(_in).Length);
 
         Assert.Equal(0, PDFSignerPlus.Startup.RunArchService());
-        Assert.Equal(new[] { ("broken.pdf", eFileProcessingState.Error), ("signed.pdf", eFileProcessingState.TSPDone) }, Files(taskId).Select(x => (x.Name, x.State)));
-        Assert.Equal(new[] { "broken.pdf" }, Directory.GetFiles(_err).Select(Path.GetFileName));
+        Assert.Equal(new[] { ("broken.pdf", eFileProcessingState.Error), ("half-valid.pdf", eFileProcessingState.Error), ("signed.pdf", eFileProcessingState.TSPDone) }, Files(taskId).Select(x => (x.Name, x.State)));
+        Assert.Equal(new[] { "broken.pdf", "half-valid.pdf" }, Directory.GetFiles(_err).Select(Path.GetFileName).Order());
         using (var db = SQLiteContextFactory.CreateWithTransact())
         {
             var error = FileProcessingLogBO.GetAll(db, db.Trans).Single(x => x.FileProcessingId == FileId(taskId, "broken.pdf") && !x.WasSuccessfull);
             Assert.Equal(eFileProcessingLogState.SigningDone, error.State);
             Assert.False(string.IsNullOrEmpty(error.ErrorMessage));
+            Assert.Equal(eFileProcessingLogState.Validation, FileProcessingLogBO.GetAll(db, db.Trans).Single(x => x.FileProcessingId == FileId(taskId, "half-valid.pdf") && !x.WasSuccessfull).State);
         }
 
         // příkaz z README (proces bez WPF): čekající soubor zůstává, jak je
@@ -229,9 +244,11 @@ public class ArchivationTests : IDisposable
             Assert.Single(FileProcessingLogBO.Get_GroupedForGrid(db, null, null, taskId, null, null, null, false, false, null, false, false, null, null, 1, null, db.Trans));
         }
 
+        // mutex služby má otevřený i jiný běh; zrušení ho uvolní, běh v jiném vlákně ho dostane
+        using var waiting = new Mutex(false, LTService.MutexName_LTService);
         Assert.True(LTService.CancelFile(fileId));
         Assert.Equal(new[] { "signed.pdf" }, Directory.GetFiles(_err).Select(Path.GetFileName));
-        Assert.Equal(0, PDFSignerPlus.Startup.RunArchService());
+        Assert.Equal(0, InOtherThread(PDFSignerPlus.Startup.RunArchService));
         var file = Files(taskId).Single();
         Assert.Equal(eFileProcessingState.Canceled, file.State);
         Assert.Equal(eFileProcessingLogState.Canceled, file.Log[^1]);
@@ -245,7 +262,7 @@ public class ArchivationTests : IDisposable
         // smazání starých dokončených řádků (i zrušených) a zmenšení databáze
         Assert.True(LTService.DeleteOldDoneArchivation(TimeSpan.FromDays(1)));
         Assert.Single(Files(taskId));
-        Assert.True(LTService.DeleteOldDoneArchivation(TimeSpan.Zero));
+        Assert.True(InOtherThread(() => LTService.DeleteOldDoneArchivation(TimeSpan.Zero)));
         Assert.Empty(Files(taskId));
     }
 

@@ -114,13 +114,13 @@ public class ProfileSettingsTests
     {
         string dir = FreshSettings();
         Profiles ps = Profiles.Current;
-        ProfileOldVO Old(string name, bool tsp)
+        ProfileOldVO Old(string name, bool tsp, string login = "user")
         {
             var p = new ProfileOldVO() { ProfileId = Guid.NewGuid(), Name = name };
             p.SignSettings.TSP_Settings.IncludeTSP = tsp;
             p.SignSettings.TSP_Settings.TSP_Url = "http://127.0.0.1:1/tsa";
             p.SignSettings.TSP_Settings.LoginType = TSP_Settings.eTSPLoginType.LoginPass;
-            p.SignSettings.TSP_Settings.TSP_Login = "user";
+            p.SignSettings.TSP_Settings.TSP_Login = login;
             p.SignSettings.TSP_Settings.TSP_HashAlgorithm = TSP_Settings.eHashAlgorithm.SHA512;
             p.SignSettings.HashAlgorithm = SignSettingsVO.eHashAlgorithm.SHA384;
             p.SignSettings.SignLook.Position.WidthMM = 40;
@@ -129,6 +129,7 @@ public class ProfileSettingsTests
         ps.OldManipulator.Add(Old("Starý 1", true));
         ps.OldManipulator.Add(Old("Starý 2", true));
         ps.OldManipulator.Add(Old("Bez razítka", false));
+        ps.OldManipulator.Add(Old("Jiný účet", true, "jiny"));
         ps.SaveSettings();
         ps.LoadSettings();
 
@@ -136,14 +137,18 @@ public class ProfileSettingsTests
         new ConverterOldProfilesToNewPades().CheckAndConvert();
         ps.LoadSettings();
 
-        var tsp = TSPs.Current.Get_TSPs().Single(); // stejný server dvou profilů se převede jednou
+        // stejný server se stejným účtem dvou profilů se převede jednou, s jiným účtem zvlášť
+        var tsps = TSPs.Current.Get_TSPs().ToArray();
+        Assert.Equal(2, tsps.Length);
+        var tsp = tsps[0];
         Assert.Equal("Starý 1", tsp.tspTitle);
         var tspData = TSPs.Current.GetTSP(tsp.tspId).TSPData;
         Assert.Equal(("http://127.0.0.1:1/tsa", "user"), (tspData.TSP_Url, tspData.TSP_Login));
         Assert.Equal(RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings.TSPVOs.TSPDataVO.eHashAlgorithm.SHA512, tspData.TSP_HashAlgorithm);
         Assert.Equal(0, ps.OldManipulator.Count);
         var pades = ps.Get_Profiles().Select(x => ps.PAdESManipulator.Get(x.profileId)).ToArray();
-        Assert.Equal(new Guid?[] { tsp.tspId, tsp.tspId, null }, pades.Select(x => x.SignSettings.TSP_Settings.TSPId));
+        Assert.Equal(new Guid?[] { tsp.tspId, tsp.tspId, null, tsps[1].tspId }, pades.Select(x => x.SignSettings.TSP_Settings.TSPId));
+        Assert.Equal("jiny", TSPs.Current.GetTSP(tsps[1].tspId).TSPData.TSP_Login);
         Assert.All(pades, x => Assert.Equal(40, x.SignSettings.SignLook.Position.WidthMM));
         Assert.All(pades, x => Assert.Equal(RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES.SignSettingsVO.eHashAlgorithm.SHA384, x.SignSettings.HashAlgorithm));
     }
