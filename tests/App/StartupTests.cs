@@ -6,18 +6,18 @@ using Xunit;
 
 namespace RENBERA.Tests.App;
 
-/// <summary>Příkaz sign bez okna, jak ho spouští README: dotnet exec s headless.runtimeconfig.json, program z výstupu 003_PDFSigner.</summary>
+/// <summary>Příkaz sign bez okna, jak ho spouští README: dotnet exec s headless.runtimeconfig.json, program z výstupu RENBERA.PDFSignerPlus.</summary>
 public class StartupTests
 {
     static readonly string Root = FindRoot(AppContext.BaseDirectory);
     // bin/<konfigurace>/net10.0-windows/ testů odpovídá výstupu programu
-    static readonly string Program = Path.Combine(Root, "003_PDFSigner", Path.GetRelativePath(Path.Combine(Root, "tests"), AppContext.BaseDirectory), "RENBERA.PDFSignerPlus.dll");
+    static readonly string Program = Path.Combine(Root, "RENBERA.PDFSignerPlus", Path.GetRelativePath(Path.Combine(Root, "tests"), AppContext.BaseDirectory), "RENBERA.PDFSignerPlus.dll");
 
     static string FindRoot(string dir) => File.Exists(Path.Combine(dir, "RENBERA.slnx")) ? dir : FindRoot(Path.GetDirectoryName(dir));
 
     internal static (int exitCode, string output) RunAsReadme(string args, string startupHook = null)
     {
-        var psi = new ProcessStartInfo("dotnet", $"exec --runtimeconfig \"{Path.Combine(Root, "003_PDFSigner", "headless.runtimeconfig.json")}\" \"{Program}\" {args}")
+        var psi = new ProcessStartInfo("dotnet", $"exec --runtimeconfig \"{Path.Combine(Root, "RENBERA.PDFSignerPlus", "headless.runtimeconfig.json")}\" \"{Program}\" {args}")
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
