@@ -70,7 +70,7 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
             PadesValidatorNewSettings newValidSettings = new PadesValidatorNewSettings();
             GlobalSettings.GlobalSettings_Mapping.Map(GlobalSettings.GlobalSettings.Current.Get_Proxy(), newValidSettings.ProxySettings);
             PadesValidatorNew validator = new PadesValidatorNew(newValidSettings);
-            ValidationResults results = validator.Validate(fullFilename, (string)null, validateSettings, (Action<PadesValidatorNew.ValidationProgress>)null);
+            ValidationResults results = validator.Validate(fullFilename, null, validateSettings, null);
             if (results.GlobalResultState == ValidationResults.ResultState.NotSupported_Document_Sign)
             {
                 throw new Exception("Not supported validation document with document signature");

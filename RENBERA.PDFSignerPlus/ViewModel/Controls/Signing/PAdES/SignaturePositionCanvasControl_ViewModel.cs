@@ -22,11 +22,11 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.Signing.PAdES
     {
         public class Message_ChangeRectangleVO
         {
-            public eActionType ActionType = new eActionType();
-            public PointFloat LeftTop = new PointFloat();
-            public PointFloat RightDown = new PointFloat();
-            public bool WasChanged_Width = new bool();
-            public bool WasChanged_Height = new bool();
+            public eActionType ActionType;
+            public PointFloat LeftTop;
+            public PointFloat RightDown;
+            public bool WasChanged_Width;
+            public bool WasChanged_Height;
 
             public Message_ChangeRectangleVO(eActionType actionType, PointFloat leftTop, PointFloat rightDown, bool wasChanged_width, bool wasChanged_height)
             {
@@ -50,20 +50,20 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.Signing.PAdES
 
         public class Message_Set_SignPositionVO
         {
-            public SignLookSettings_ViewModel.RelativeCorner RelativeCorner = new SignLookSettings_ViewModel.RelativeCorner();
-            public int RelativeX = new int();
-            public int RelativeY = new int();
-            public int Width = new int();
-            public int Height = new int();
+            public SignLookSettings_ViewModel.RelativeCorner RelativeCorner;
+            public int RelativeX;
+            public int RelativeY;
+            public int Width;
+            public int Height;
         }
 
         public class SignPositionVO
         {
-            public RelativeCorner RelativeCorner = new RelativeCorner();
-            public int RelativeX = new int();
-            public int RelativeY = new int();
-            public int Width = new int();
-            public int Height = new int();
+            public RelativeCorner RelativeCorner;
+            public int RelativeX;
+            public int RelativeY;
+            public int Width;
+            public int Height;
 
             public bool IsEmpty { get { return Width <= 0 && Height <= 0; } }
             public bool IsNotEmpty { get { return !IsEmpty; } }
@@ -283,15 +283,15 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.Signing.PAdES
 
         public class CurrentFrameChange_EventArgs : EventArgs
         {
-            public bool WasChanged_Width = new bool();
-            public bool WasChanged_Height = new bool();
+            public bool WasChanged_Width;
+            public bool WasChanged_Height;
             public SignPositionVO SignPosition = new SignPositionVO();
         }
 
         public class DocumentDimensionChange_EventArgs : EventArgs
         {
-            public int Width = new int();
-            public int Height = new int();
+            public int Width;
+            public int Height;
         }
 
         public class Dimension : ObservableObject
