@@ -2,7 +2,7 @@ using RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.PAdES;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace RENBERA.PDFSignerPlus.Views.Controls.EditProfile.PAeDES
+namespace RENBERA.PDFSignerPlus.Views.Controls.EditProfile.PAdES
 {
     /// <summary>
     /// Logik für General_Settings.xaml
