@@ -271,11 +271,10 @@ namespace PkiServer
         private byte[] TimeStamp(byte[] query)
         {
             TimeStampRequest request = new TimeStampRequest(query);
-            TimeStampTokenGenerator tokenGen = new TimeStampTokenGenerator(tsaKey.Private, tsaBc, "2.16.840.1.101.3.4.2.1", DefaultTsaPolicy);
+            TimeStampTokenGenerator tokenGen = new TimeStampTokenGenerator(tsaKey.Private, tsaBc, TspAlgorithms.Sha256, DefaultTsaPolicy);
             tokenGen.SetCertificates(CollectionUtilities.CreateStore(new List<BcCert> { tsaBc, caBc }));
             TimeStampResponseGenerator respGen = new TimeStampResponseGenerator(tokenGen, TspAlgorithms.Allowed);
-            TimeStampResponse resp = respGen.Generate(request, BigInteger.ValueOf(Interlocked.Increment(ref tsaSerial)), DateTime.UtcNow);
-            return resp.GetEncoded();
+            return respGen.Generate(request, BigInteger.ValueOf(Interlocked.Increment(ref tsaSerial)), DateTime.UtcNow).GetEncoded();
         }
 
         private byte[] Ocsp(byte[] query)

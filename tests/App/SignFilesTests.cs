@@ -163,7 +163,7 @@ public class SignFilesTests : IDisposable
 
         Assert.Equal(FileProtokol.eState.Successs, Run(profile, ProfileWrapper.ProfileType.ASIC, a, b).Single().State);
 
-        string container = Path.Combine(_dir, Path.GetFileName(_dir) + ".ASICE");
+        string container = Path.Combine(_dir, Path.GetFileName(_dir) + SignFiles_ASIC.CONST_Default_AsiceExtension);
         var zip = ZipFile.OpenRead(container);
         Assert.Equal(new[] { "a.txt", "b.txt" }, zip.Entries.Select(x => x.FullName).Where(x => x.EndsWith(".txt")));
         Assert.Single(zip.Entries, x => x.FullName.StartsWith("META-INF/signature"));
@@ -184,7 +184,7 @@ public class SignFilesTests : IDisposable
 
         Assert.Equal(FileProtokol.eState.Successs, Run(profile, ProfileWrapper.ProfileType.ASIC, NewFile("a.txt", "A")).Single().State);
 
-        using var zip = ZipFile.OpenRead(Directory.GetFiles(_dir, "*.ASICE").Single());
+        using var zip = ZipFile.OpenRead(Directory.GetFiles(_dir, "*" + SignFiles_ASIC.CONST_Default_AsiceExtension).Single());
         var signature = new MemoryStream();
         zip.Entries.Single(x => x.FullName.StartsWith("META-INF/signature")).Open().CopyTo(signature);
         var cms = new SignedCms();

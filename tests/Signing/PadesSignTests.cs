@@ -76,7 +76,7 @@ internal static class PadesEnv
         pki.Revoke(X509CertificateLoader.LoadPkcs12FromFile(pfx, "pass"));
     }
 
-    /// <summary>Obsahuje některý (rozbalený) stream PDF daný text (CP1250)?</summary>
+    /// <summary>Obsahuje některý (rozbalený) stream PDF daný text (Latin-1)?</summary>
     public static bool HasText(string file, string text)
     {
         var reader = new PdfReader(file);
@@ -114,7 +114,7 @@ internal static class PadesEnv
         return doc.Signatures[index].WidgetRect;
     }
 
-    /// <summary>Podpisy souboru: (pokrývá celý soubor, sedí na data).</summary>
+    /// <summary>Podpisy souboru: (pokrývá celý soubor, sedí na data, je razítko dokumentu).</summary>
     public static (bool Whole, bool Valid, bool DocTs)[] Read(string file)
     {
         using var fs = File.OpenRead(file);

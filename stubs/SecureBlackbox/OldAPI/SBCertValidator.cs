@@ -38,7 +38,7 @@ namespace SBOCSPClient
         public TElHTTPTransportSettings HTTPClient { get; } = new TElHTTPTransportSettings();
     }
 
-    /// <summary>Surová odpověď OCSP (DER).</summary>
+    /// <summary>Odpověď OCSP (jen typ parametru událostí; data nenese).</summary>
     public class TElOCSPResponse
     {
     }
@@ -53,7 +53,7 @@ namespace SBHTTPOCSPClient
 
 namespace SBCRL
 {
-    /// <summary>Surový CRL (DER).</summary>
+    /// <summary>CRL (jen typ parametru událostí; data nenese).</summary>
     public class TElAbstractCRL
     {
     }
@@ -349,7 +349,7 @@ namespace SBCertValidator
                     OnOCSPError?.Invoke(this, cert, url, client, 2005);
                     return false;
                 }
-                return status == null ? true : (bool?)null;
+                return status == null ? true : null;
             }
             catch (Exception ex)
             {

@@ -1,9 +1,8 @@
 // Stand-in for SecureBlackbox (not available here): old-API start-up registrations (security handlers,
-// CRL/OCSP/certificate retriever factories). Nothing to register here: they do nothing. Partial, so that the
-// PDF part of the stand-in can add its members.
+// CRL/OCSP/certificate retriever factories). Nothing to register here: they do nothing.
 namespace SBPDF
 {
-    public static partial class __Global
+    public static class __Global
     {
         public static void Initialize() { }
         public static void RegisterSecurityHandler(object handlerClass) { }
@@ -13,7 +12,7 @@ namespace SBPDF
 
 namespace SBPDFSecurity
 {
-    public static partial class __Global
+    public static class __Global
     {
         public static void Initialize() { }
     }
@@ -29,7 +28,7 @@ namespace SBPDFSecurity
 
 namespace SBPAdES
 {
-    public static partial class __Global
+    public static class __Global
     {
         public static void Initialize() { }
     }

@@ -148,8 +148,7 @@ namespace SBPAdES
         {
             foreach (SignedCms ts in CmsTools.GetTimestamps(CMS.Cms.SignerInfos[0]))
             {
-                bool ok = CmsTools.TimestampMatches(ts, CMS.Cms.SignerInfos[0]);
-                if (!ok && !IgnoreTimestampFailure)
+                if (!CmsTools.TimestampMatches(ts, CMS.Cms.SignerInfos[0]) && !IgnoreTimestampFailure)
                     return false;
             }
             return true;

@@ -13,7 +13,6 @@ namespace SBPDF
     public class TElPDFSignature
     {
         private const int CONST_ContentsSize = 32768;
-        private readonly TElPDFDocument _document;
         internal readonly string FieldName;
         internal bool IsNew { get { return FieldName == null; } }
 
@@ -39,7 +38,6 @@ namespace SBPDF
 
         internal TElPDFSignature(TElPDFDocument document, string fieldName)
         {
-            _document = document;
             FieldName = fieldName;
             if (fieldName == null)
                 return;

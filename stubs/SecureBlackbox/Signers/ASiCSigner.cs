@@ -108,7 +108,7 @@ namespace nsoftware.SecureBlackbox
             _entries.Add(new KeyValuePair<string, byte[]>("META-INF/manifest.xml", Encoding.UTF8.GetBytes(
                 "<?xml version=\"1.0\" encoding=\"UTF-8\"?><manifest:manifest xmlns:manifest=\"urn:oasis:names:tc:opendocument:xmlns:manifest:1.0\">"
                 + "<manifest:file-entry manifest:full-path=\"/\" manifest:media-type=\"application/vnd.etsi.asic-e+zip\"/>"
-                + string.Concat(data.Select(f => $"<manifest:file-entry manifest:full-path=\"{SecurityElement(f.Key)}\" manifest:media-type=\"{mimeTypes[f.Key]}\"/>"))
+                + string.Concat(data.Select(f => $"<manifest:file-entry manifest:full-path=\"{System.Security.SecurityElement.Escape(f.Key)}\" manifest:media-type=\"{mimeTypes[f.Key]}\"/>"))
                 + "</manifest:manifest>")));
             if (!opened)
             {
@@ -132,11 +132,6 @@ namespace nsoftware.SecureBlackbox
             {
                 return false;
             }
-        }
-
-        private static string SecurityElement(string text)
-        {
-            return System.Security.SecurityElement.Escape(text);
         }
 
         /// <summary>XAdES s odkazy na soubory kontejneru do META-INF/signaturesN.xml.</summary>
@@ -183,7 +178,7 @@ namespace nsoftware.SecureBlackbox
             string digestUrl = XmlDigestUrl(hash);
             byte[] manifest = Encoding.UTF8.GetBytes($"<?xml version=\"1.0\" encoding=\"UTF-8\"?><asic:ASiCManifest xmlns:asic=\"{NsAsic}\" xmlns:ds=\"{SignedXml.XmlDsigNamespaceUrl}\">"
                 + $"<asic:SigReference URI=\"{sigName}\" MimeType=\"application/pkcs7-signature\"/>"
-                + string.Concat(data.Select(f => $"<asic:DataObjectReference URI=\"{SecurityElement(f.Key)}\" MimeType=\"{mimeTypes[f.Key]}\">"
+                + string.Concat(data.Select(f => $"<asic:DataObjectReference URI=\"{System.Security.SecurityElement.Escape(f.Key)}\" MimeType=\"{mimeTypes[f.Key]}\">"
                     + $"<ds:DigestMethod Algorithm=\"{digestUrl}\"/><ds:DigestValue>{Convert.ToBase64String(CryptographicOperations.HashData(hash, f.Value))}</ds:DigestValue></asic:DataObjectReference>"))
                 + "</asic:ASiCManifest>");
 

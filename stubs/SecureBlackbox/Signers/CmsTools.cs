@@ -223,7 +223,7 @@ namespace nsoftware.SecureBlackbox
         /// <summary>CRL z první HTTP adresy v CDP.</summary>
         private static bool TryCrl(X509Certificate2 cert, List<byte[]> crls)
         {
-            System.Security.Cryptography.X509Certificates.X509Extension ext = cert.Extensions["2.5.29.31"];
+            System.Security.Cryptography.X509Certificates.X509Extension ext = cert.Extensions[X509Extensions.CrlDistributionPoints.Id];
             if (ext == null)
                 return false;
             string url = CrlDistPoint.GetInstance(Asn1Object.FromByteArray(ext.RawData)).GetDistributionPoints()

@@ -189,8 +189,7 @@ namespace nsoftware.SecureBlackbox
                 signedXml.AddReference(reference);
             }
 
-            XmlElement qp = QualifyingProperties(cert, sigId, digestUrl);
-            signedXml.AddObject(new DataObject { Data = qp.SelectNodes(".") });
+            signedXml.AddObject(new DataObject { Data = QualifyingProperties(cert, sigId).SelectNodes(".") });
             var spRef = new Reference("#" + sigId + "-SignedProperties") { Type = "http://uri.etsi.org/01903#SignedProperties", DigestMethod = digestUrl };
             spRef.AddTransform(new XmlDsigExcC14NTransform());
             signedXml.AddReference(spRef);
@@ -244,7 +243,7 @@ namespace nsoftware.SecureBlackbox
         }
 
         /// <summary>xades:QualifyingProperties se SignedProperties (čas, certifikát, DataObjectFormat z Config).</summary>
-        private XmlElement QualifyingProperties(X509Certificate2 cert, string sigId, string digestUrl)
+        private XmlElement QualifyingProperties(X509Certificate2 cert, string sigId)
         {
             var d = new XmlDocument();
             Func<XmlNode, string, string, XmlElement> add = (parent, name, text) =>
