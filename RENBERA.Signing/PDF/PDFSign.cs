@@ -159,7 +159,7 @@ namespace RENBERA.Signing.PDF
                     var pages = Get_Pages(_settings.SignLook.Pages, document.PageCount);
                     var apply = new SignatureWidgetPropsApply(signature.WidgetProps, _sourceFontsToEmbeded);
                     apply.Set_VisibleOnPages(pages, document.PageCount);
-                    apply.Set(cert, _settings.SignLook, _settings.CompatibleWithPFDA, document, pages.Min());
+                    apply.Set(cert, _settings.SignLook, _settings.CompatibleWithPDFA, document, pages.Min());
                     if (findFreePosition)
                     {
                         MoveToFreePlace(document, signature.WidgetProps, pages, existing);

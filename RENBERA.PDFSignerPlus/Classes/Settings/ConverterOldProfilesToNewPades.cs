@@ -155,7 +155,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings
         {
             return new NewSign
             {
-                CompatibleWithPFDA = data.CompatibleWithPFDA,
+                CompatibleWithPDFA = data.CompatibleWithPDFA,
                 ConversionPdfToPdfType = _ConversionPdfToPdfTypeMap.get_MapByKey(data.ConversionPdfToPdfType),
                 ConversionPdfType = _ConversionPdfTypeMap.get_MapByKey(data.ConversionPdfType),
                 CreateBackupBeforeSign = data.CreateBackupBeforeSign,

@@ -32,7 +32,7 @@ namespace RENBERA.Signing.PDF.Settings
         public bool CreateBackupBeforeSign;
         public bool LockFormFields;
         public bool LockDocument;
-        public bool CompatibleWithPFDA;
+        public bool CompatibleWithPDFA;
         public bool EnableConversionDocToPdf_BeforeSign;
 
         public string SignReason;
@@ -55,7 +55,7 @@ namespace RENBERA.Signing.PDF.Settings
             CreateBackupBeforeSign = data.CreateBackupBeforeSign;
             LockFormFields = data.LockFormFields;
             LockDocument = data.LockDocument;
-            CompatibleWithPFDA = data.CompatibleWithPFDA;
+            CompatibleWithPDFA = data.CompatibleWithPDFA;
             EnableConversionDocToPdf_BeforeSign = data.EnableConversionDocToPdf_BeforeSign;
             SignReason = data.SignReason;
             SignLocation = data.SignLocation;

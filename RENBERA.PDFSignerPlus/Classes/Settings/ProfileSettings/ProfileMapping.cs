@@ -101,9 +101,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
         /// <returns></returns>
         public static SignSettings MapProfileTo_SignSettings(ProfilePAdESVO profile)
         {
-            SignSettings settings = new SignSettings();
-
-            return MapProfileTo_SignSettings(profile, settings);
+            return MapProfileTo_SignSettings(profile, new SignSettings());
         }
 
         public static SignSettings MapProfileTo_SignSettings(ProfilePAdESVO profile, SignSettings settings)
@@ -120,7 +118,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
             settings.CreateBackupBeforeSign = sig.CreateBackupBeforeSign;
             settings.LockFormFields = sig.LockFormFields;
             settings.LockDocument = sig.LockDocument;
-            settings.CompatibleWithPFDA = sig.CompatibleWithPFDA;
+            settings.CompatibleWithPDFA = sig.CompatibleWithPDFA;
 
             settings.HashAlgorithm = HashAlgorithmMap.MapByValue(sig.HashAlgorithm);
 

@@ -65,7 +65,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES
         /// verzich Adobe Readeru
         /// </summary>
         [JsonProperty(PropertyName = "CompatibleWithPFDA")]
-        public bool CompatibleWithPFDA { get; set; }
+        public bool CompatibleWithPDFA { get; set; }
 
         public SignSettingsVO()
         {
@@ -96,7 +96,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES
                 SignLocation = this.SignLocation,
                 EnableConversionPdfToPdf_BeforeSign = this.EnableConversionPdfToPdf_BeforeSign,
                 ConversionPdfToPdfType = this.ConversionPdfToPdfType,
-                CompatibleWithPFDA = this.CompatibleWithPFDA,
+                CompatibleWithPDFA = this.CompatibleWithPDFA,
 
                 SigType = this.SigType,
             };
@@ -118,7 +118,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES
             this.SignLocation = data.SignLocation;
             this.EnableConversionPdfToPdf_BeforeSign = data.EnableConversionPdfToPdf_BeforeSign;
             this.ConversionPdfToPdfType = data.ConversionPdfToPdfType;
-            this.CompatibleWithPFDA = data.CompatibleWithPFDA;
+            this.CompatibleWithPDFA = data.CompatibleWithPDFA;
             this.SigType = data.SigType;
 
         }

@@ -140,7 +140,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileVOs
         /// Vynutí použití algoritmu pro pdf signature bez algoritmických parametrů.
         /// </summary>
         [JsonProperty(PropertyName = "CompatibleWithPFDA")]
-        public bool CompatibleWithPFDA { get; set; }
+        public bool CompatibleWithPDFA { get; set; }
 
         public SignSettingsVO()
         {
@@ -169,7 +169,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileVOs
                 SignLocation = this.SignLocation,
                 EnableConversionPdfToPdf_BeforeSign = EnableConversionPdfToPdf_BeforeSign,
                 ConversionPdfToPdfType = ConversionPdfToPdfType,
-                CompatibleWithPFDA = CompatibleWithPFDA
+                CompatibleWithPDFA = CompatibleWithPDFA
             };
         }
 
@@ -192,7 +192,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileVOs
             this.SignLocation = data.SignLocation;
             this.EnableConversionPdfToPdf_BeforeSign = data.EnableConversionPdfToPdf_BeforeSign;
             this.ConversionPdfToPdfType = data.ConversionPdfToPdfType;
-            CompatibleWithPFDA = data.CompatibleWithPFDA;
+            CompatibleWithPDFA = data.CompatibleWithPDFA;
         }
 
         public enum eConversionPdfToPdfType

@@ -182,7 +182,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.PAdES
             }
 
             this.FormForcePKCS_PSS15.Value = ss.ForcePKCS_PSS15;
-            this.Form_CompatibileWithPDFA.Value = ss.CompatibleWithPFDA;
+            this.Form_CompatibileWithPDFA.Value = ss.CompatibleWithPDFA;
         }
 
         public void Set_ToProfile(ProfilePAdESVO profile)
@@ -209,7 +209,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.PAdES
             }
 
             ss.ForcePKCS_PSS15 = this.FormForcePKCS_PSS15.Value;
-            ss.CompatibleWithPFDA = this.Form_CompatibileWithPDFA.Value;
+            ss.CompatibleWithPDFA = this.Form_CompatibileWithPDFA.Value;
         }
 
         #endregion
