@@ -5,6 +5,7 @@ using RENBERA.Shared.Helpers;
 using RENBERA.Signing.Enums;
 using RENBERA.Signing.Tools;
 using SBCustomCertStorage;
+using SBPAdES;
 using SBUtils;
 using SBWinCertStorage;
 using SBX509;
@@ -97,7 +98,7 @@ namespace RENBERA.Signing
                 lookup.Criteria = 0x1000;
                 lookup.Options = 2;
                 lookup.CertificateHash = fingerprint;
-                lookup.CertificateHashAlgorithm = 0x7104;
+                lookup.CertificateHashAlgorithm = TElPDFAdvancedPublicKeySecurityHandler.SB_ALGORITHM_DGST_SHA256;
 
                 int idx = certStore.FindFirst(lookup);
                 if (idx < 0)
@@ -132,7 +133,7 @@ namespace RENBERA.Signing
                 lookup.Criteria = 0x1000;
                 lookup.Options = 2;
                 lookup.CertificateHash = fingerprint;
-                lookup.CertificateHashAlgorithm = 0x7101;
+                lookup.CertificateHashAlgorithm = TElPDFAdvancedPublicKeySecurityHandler.SB_ALGORITHM_DGST_SHA1;
 
                 int idx = certStore.FindFirst(lookup);
                 if (idx < 0)
@@ -214,14 +215,14 @@ namespace RENBERA.Signing
             }
             catch (Exception ex)
             {
-                string issName = string.Empty;
+                string subjectName = string.Empty;
                 try
                 {
-                    issName = CertHelper.Get_IssuerOrSubjectString(cert.SubjectName);
+                    subjectName = CertHelper.Get_IssuerOrSubjectString(cert.SubjectName);
                 }
                 catch { }
 
-                _logger.LogWarning("IsQualify detect fail. Subject: \"" + issName + "\"", ex);
+                _logger.LogWarning("IsQualify detect fail. Subject: \"" + subjectName + "\"", ex);
             }
 
             return YesNowUnkownType.Unknown;

@@ -33,7 +33,7 @@ namespace RENBERA.SQLiteDatabase.Helpers
 
         public static Guid? StringToNullGuid(string value)
         {
-            return Guid.TryParse(value, out Guid guid) ? guid : (Guid?)null;
+            return Guid.TryParse(value, out Guid guid) ? guid : null;
         }
     }
 }

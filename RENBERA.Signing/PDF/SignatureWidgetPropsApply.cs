@@ -63,7 +63,7 @@ namespace RENBERA.Signing.PDF
 
         WidgetInputData Create_WidgetInputData(TElX509Certificate certForSign, SignLook signLook, Dimension_TD documentDimension, int docRotate)
         {
-            var widgetInput = new WidgetInputData(documentDimension, Helper_GetDocRotate(docRotate))
+            return new WidgetInputData(documentDimension, Helper_GetDocRotate(docRotate))
             {
                 TextLines = TextLinesCreator.Create(new(certForSign), new(signLook)),
                 SigImg =
@@ -84,7 +84,6 @@ namespace RENBERA.Signing.PDF
                 }
 
             };
-            return widgetInput;
         }
         void Set_WVals_Texts(WidgetOutput wo, PDFUnitConvertor pdfUC)
         {

@@ -39,7 +39,7 @@ namespace RENBERA.Signing.Testing
 
                     int sigIdx = -1;
                     if (lastIndex && document.SignatureCount > 0)
-                        sigIdx = (int)document.SignatureCount - 1;
+                        sigIdx = document.SignatureCount - 1;
                     else if (document.SignatureCount > sigIndex)
                         sigIdx = sigIndex;
                     else
@@ -56,7 +56,7 @@ namespace RENBERA.Signing.Testing
                         if(handler.CMS.SignatureCount > 1)
                             throw new Exception("");
 
-                        ((SBCMS.TElCMSMessage)handler.CMS.get_Signatures(0).GetSignedCMSMessage()).Save(stream);
+                        handler.CMS.get_Signatures(0).GetSignedCMSMessage().Save(stream);
                         return stream.ToArray().ToHex();
                     }
                 }

@@ -31,7 +31,7 @@ namespace RENBERA.Signing.Testing
 
                         using (MemoryStream memStream = new MemoryStream())
                         {          
-                            ((SBCMS.TElCMSMessage)((SBPAdES.TElPDFAdvancedPublicKeySecurityHandler)signature.Handler).CMS.get_Signatures(0).GetSignedCMSMessage()).Save(memStream);
+                            ((SBPAdES.TElPDFAdvancedPublicKeySecurityHandler)signature.Handler).CMS.get_Signatures(0).GetSignedCMSMessage().Save(memStream);
 
                             cmsData = memStream.ToArray().ToHex();
                         }

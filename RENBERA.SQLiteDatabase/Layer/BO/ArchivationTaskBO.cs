@@ -29,8 +29,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
             {
                 var entity = _eiArchivationTask.FillFrom_DapperDynamic(new ArchivationTaskEntity(), obj);
 
-                var vo = new ArchivationTaskVO(entity);
-                vos.Add(vo);
+                vos.Add(new ArchivationTaskVO(entity));
             }
             return vos.ToArray();
         }
@@ -48,8 +47,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
                 return null;
 
             var entity = _eiArchivationTask.FillFrom_DapperDynamic(new ArchivationTaskEntity(), obj);
-            var vo = new ArchivationTaskVO(entity);
-            return vo;
+            return new ArchivationTaskVO(entity);
         }
 
         public static long Insert(DBContext db, ArchivationTaskVO data, IDbTransaction trans = null)

@@ -30,8 +30,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
                 return null;
 
             var entity = _eiDatabaseSettings.FillFrom_DapperDynamic(new DatabaseSettingsEntity(), obj);
-            var vo = new DatabaseSettingsVO(entity);
-            return vo;
+            return new DatabaseSettingsVO(entity);
         }
         #endregion
 

@@ -28,8 +28,8 @@ public static class FileProcessingBO
         List<FileProcessingVO> vos = new List<FileProcessingVO>();
         foreach (var row in q_res)
         {
-            dynamic? dynamicEntity = EntityInfos.eiFileProcessing.FillFrom_DapperDynamic(new FileProcessingEntity(), row);
-            FileProcessingVO vo = new FileProcessingVO(dynamicEntity);
+            var entity = EntityInfos.eiFileProcessing.FillFrom_DapperDynamic(new FileProcessingEntity(), row);
+            FileProcessingVO vo = new FileProcessingVO(entity);
             vos.Add(vo);
         }
 
@@ -49,8 +49,8 @@ public static class FileProcessingBO
         List<FileProcessingVO> vos = new List<FileProcessingVO>();
         foreach (var row in q_res)
         {
-            dynamic? dynamicEntity = EntityInfos.eiFileProcessing.FillFrom_DapperDynamic(new FileProcessingEntity(), row);
-            FileProcessingVO vo = new FileProcessingVO(dynamicEntity);
+            var entity = EntityInfos.eiFileProcessing.FillFrom_DapperDynamic(new FileProcessingEntity(), row);
+            FileProcessingVO vo = new FileProcessingVO(entity);
             vos.Add(vo);
         }
 
@@ -89,8 +89,8 @@ public static class FileProcessingBO
         List<FileProcessingVO> vos = new List<FileProcessingVO>();
         foreach (var row in q_res)
         {
-            dynamic? dynamicEntity = EntityInfos.eiFileProcessing.FillFrom_DapperDynamic(new FileProcessingEntity(), row);
-            FileProcessingVO vo = new FileProcessingVO(dynamicEntity);
+            var entity = EntityInfos.eiFileProcessing.FillFrom_DapperDynamic(new FileProcessingEntity(), row);
+            FileProcessingVO vo = new FileProcessingVO(entity);
             vos.Add(vo);
         }
 
@@ -132,8 +132,8 @@ public static class FileProcessingBO
         List<FileProcessingVO> vos = new List<FileProcessingVO>();
         foreach (var row in q_res)
         {
-            dynamic? dynamicEntity = EntityInfos.eiFileProcessing.FillFrom_DapperDynamic(new FileProcessingEntity(), row);
-            FileProcessingVO vo = new FileProcessingVO(dynamicEntity);
+            var entity = EntityInfos.eiFileProcessing.FillFrom_DapperDynamic(new FileProcessingEntity(), row);
+            FileProcessingVO vo = new FileProcessingVO(entity);
             vos.Add(vo);
         }
 
@@ -158,10 +158,8 @@ public static class FileProcessingBO
         if (q_res == null)
             return null;
 
-        dynamic dynamicEntity = EntityInfos.eiFileProcessing.FillFrom_DapperDynamic(new FileProcessingEntity(), q_res);
-        FileProcessingVO vo = new FileProcessingVO(dynamicEntity);
-
-        return vo;
+        var entity = EntityInfos.eiFileProcessing.FillFrom_DapperDynamic(new FileProcessingEntity(), q_res);
+        return new FileProcessingVO(entity);
     }
 
 

@@ -26,8 +26,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
       foreach (var row in rows)
       {
         var dbObj = EntityInfos.eiFileProcessingLog.FillFrom_DapperDynamic(new FileProcessingLogEntity(), row);
-        var VO = new FileProcessingLogVO(dbObj);
-        result.Add(VO);
+        result.Add(new FileProcessingLogVO(dbObj));
       }
       return result.ToArray();
     }
@@ -70,8 +69,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
       foreach (var row in rows)
       {
         var dbObj = EntityInfos.eiFileProcessingLog.FillFrom_DapperDynamic(new FileProcessingLogEntity(), row);
-        var VO = new FileProcessingLogVO(dbObj);
-        result.Add(VO);
+        result.Add(new FileProcessingLogVO(dbObj));
       }
       return result.ToArray();
     }
@@ -91,9 +89,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
         return null;
 
       var dbObj = EntityInfos.eiFileProcessingLog.FillFrom_DapperDynamic(new FileProcessingLogEntity(), row);
-      var VO = new FileProcessingLogVO(dbObj);      
-
-      return VO;
+      return new FileProcessingLogVO(dbObj);
     }
     #endregion Select
 
@@ -223,7 +219,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
       string logStateSuccessfullKey = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.WasSuccessfull);
       string fileStateSuccessfullKey = EntityInfos.eiFileProcessing.Get_CollumnName<byte>(x => x.WasSuccessfull);
 
-      string fileError = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.State);
+      string ColId_LogState = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.State);
 
       string currOriginalName = EntityInfos.eiFileProcessing.Get_CollumnName<string>(x => x.OriginalFilename);
 
@@ -265,8 +261,8 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
 
       if (fplStateProcessing != null)
       {
-        wheres.Add($"fpl.[{fileError}]=@{fileError}");
-        parameters.Add(new KeyValuePair<string, object>(fileError, (byte)fplStateProcessing.Value));
+        wheres.Add($"fpl.[{ColId_LogState}]=@{ColId_LogState}");
+        parameters.Add(new KeyValuePair<string, object>(ColId_LogState, (byte)fplStateProcessing.Value));
       }
 
       if (!(resultError == true && resultOk == true))
@@ -332,7 +328,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
                   INNER JOIN [{EntityInfos.eiFileProcessing.GetTableName()}] fp ON fpl.[{EntityInfos.eiFileProcessingLog.Get_CollumnName<long>(x=> x.FileProcessingId)}] = fp.[{EntityInfos.eiFileProcessing.Get_CollumnName<long>(x => x.Id)}]
                   INNER JOIN [{EntityInfos.eiArchivationTask.GetTableName()}] at ON fp.[{EntityInfos.eiFileProcessing.Get_CollumnName<long>(x => x.ArchivationTaskId)}] = at.[{EntityInfos.eiArchivationTask.Get_CollumnName<long>(x => x.Id)}]
                   {sWhere}
-                  ORDER BY fpl.[{EntityInfos.eiArchivationTask.Get_CollumnName<long>(x => x.Id)}] DESC 
+                  ORDER BY fpl.[{EntityInfos.eiFileProcessingLog.Get_CollumnName<long>(x => x.Id)}] DESC 
                   {sLimit}";
                     
 
@@ -344,8 +340,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
       foreach (var row in rows)
       {
         var dbObj = entityInfo.FillFrom_DapperDynamic(new FileProcessingLogListItem(), row);
-        var VO = new Get_ForGridResultVO(dbObj);
-        result.Add(VO);
+        result.Add(new Get_ForGridResultVO(dbObj));
       }
       return result.ToArray();
     }
@@ -367,7 +362,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
       string logStateSuccessfullKey = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.WasSuccessfull);
       string fileStateSuccessfullKey = EntityInfos.eiFileProcessing.Get_CollumnName<byte>(x => x.WasSuccessfull);
 
-      string fileError = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.State);
+      string ColId_LogState = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.State);
 
       string currOriginalName = EntityInfos.eiFileProcessing.Get_CollumnName<string>(x => x.OriginalFilename);
 
@@ -409,8 +404,8 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
 
       if (fplStateProcessing != null)
       {
-        wheres.Add($"fpl.[{fileError}]=@{fileError}");
-        parameters.Add(new KeyValuePair<string, object>(fileError, (byte)fplStateProcessing.Value));
+        wheres.Add($"fpl.[{ColId_LogState}]=@{ColId_LogState}");
+        parameters.Add(new KeyValuePair<string, object>(ColId_LogState, (byte)fplStateProcessing.Value));
       }
 
       if (!(resultError == true && resultOk == true))
@@ -457,7 +452,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
         sWhere = string.Join(" AND ", wheres);
       }
 
-      string query = string.Format($"SELECT COUNT(*) as count");
+      string query = "SELECT COUNT(*) as count";
       if (!String.IsNullOrEmpty(sWhere))
       {
         sWhere = "WHERE " + sWhere;
@@ -494,7 +489,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
       string logStateSuccessfullKey = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.WasSuccessfull);
       string fileStateSuccessfullKey = EntityInfos.eiFileProcessing.Get_CollumnName<byte>(x => x.WasSuccessfull);
 
-      string fileError = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.State);
+      string ColId_LogState = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.State);
 
       string currOriginalName = EntityInfos.eiFileProcessing.Get_CollumnName<string>(x => x.OriginalFilename);
 
@@ -549,8 +544,8 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
 
       if (fplStateProcessing != null)
       {
-        wheres.Add($"fpl.[{fileError}]=@{fileError}");
-        parameters.Add(new KeyValuePair<string, object>(fileError, (byte)fplStateProcessing.Value));
+        wheres.Add($"fpl.[{ColId_LogState}]=@{ColId_LogState}");
+        parameters.Add(new KeyValuePair<string, object>(ColId_LogState, (byte)fplStateProcessing.Value));
       }
 
       if (!(resultError == true && resultOk == true))
@@ -617,7 +612,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
                   INNER JOIN [{EntityInfos.eiFileProcessing.GetTableName()}] fp ON dfg.id = fp.[{EntityInfos.eiFileProcessing.Get_CollumnName<long>(x => x.Id)}]
                   INNER JOIN [{EntityInfos.eiArchivationTask.GetTableName()}] at ON fp.[{EntityInfos.eiFileProcessing.Get_CollumnName<long>(x => x.ArchivationTaskId)}] = at.[{EntityInfos.eiArchivationTask.Get_CollumnName<long>(x => x.Id)}]
                   {sWhere}
-                  ORDER BY fpl.[{EntityInfos.eiArchivationTask.Get_CollumnName<long>(x => x.Id)}] DESC 
+                  ORDER BY fpl.[{EntityInfos.eiFileProcessingLog.Get_CollumnName<long>(x => x.Id)}] DESC 
                   {sLimit}";
 
 
@@ -629,8 +624,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
       foreach (var row in rows)
       {
         var dbObj = entityInfo.FillFrom_DapperDynamic(new FileProcessingLogListItem(), row);
-        var VO = new Get_ForGridResultVO(dbObj);
-        result.Add(VO);
+        result.Add(new Get_ForGridResultVO(dbObj));
       }
       return result.ToArray();
     }
@@ -658,7 +652,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
       string logStateSuccessfullKey = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.WasSuccessfull);
       string fileStateSuccessfullKey = EntityInfos.eiFileProcessing.Get_CollumnName<byte>(x => x.WasSuccessfull);
 
-      string fileError = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.State);
+      string ColId_LogState = EntityInfos.eiFileProcessingLog.Get_CollumnName<byte>(x => x.State);
 
       string currOriginalName = EntityInfos.eiFileProcessing.Get_CollumnName<string>(x => x.OriginalFilename);
 
@@ -713,8 +707,8 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
 
       if (fplStateProcessing != null)
       {
-        wheres.Add($"fpl.[{fileError}]=@{fileError}");
-        parameters.Add(new KeyValuePair<string, object>(fileError, (byte)fplStateProcessing.Value));
+        wheres.Add($"fpl.[{ColId_LogState}]=@{ColId_LogState}");
+        parameters.Add(new KeyValuePair<string, object>(ColId_LogState, (byte)fplStateProcessing.Value));
       }
 
       if (!(resultError == true && resultOk == true))
@@ -761,7 +755,7 @@ namespace RENBERA.SQLiteDatabase.Layer.BO
         sWhere = string.Join(" AND ", wheres);
       }
 
-      string query = string.Format($"SELECT COUNT(*) as count");
+      string query = "SELECT COUNT(*) as count";
       if (!String.IsNullOrEmpty(sWhere))
       {
         sWhere = "WHERE " + sWhere;

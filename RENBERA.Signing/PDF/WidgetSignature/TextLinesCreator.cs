@@ -58,9 +58,7 @@ namespace RENBERA.Signing.PDF.WidgetSignature
                 result.wrapLimit = 0;
                 return result;
             }
-            string temp = string.Empty;
-
-            temp = i.CustomText;
+            string temp = i.CustomText;
             if (string.IsNullOrWhiteSpace(temp))
             {
                 temp = defaultStr;
@@ -88,11 +86,11 @@ namespace RENBERA.Signing.PDF.WidgetSignature
                 return (false, new FontItem(EmbededFonts.Get_Default(), 10, false, false), "", false, 0);
             }
             string temp = string.Empty;
-            if (i.EnumVal == 0)
+            if (i.EnumVal == (int)SignLook_Text.eTimeFormatLanguage.CZ)
             {
                 temp = DateTime.Now.ToString("HH:mm dd.MM.yyyy", System.Globalization.DateTimeFormatInfo.InvariantInfo);
             }
-            else if (i.EnumVal == 1)
+            else if (i.EnumVal == (int)SignLook_Text.eTimeFormatLanguage.En_GB)
             {
                 temp = DateTime.Now.ToString("HH:mm MM/dd/yyyy", System.Globalization.DateTimeFormatInfo.InvariantInfo);
             }

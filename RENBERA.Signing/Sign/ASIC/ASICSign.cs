@@ -129,7 +129,7 @@ namespace RENBERA.Signing.Sign.ASIC
                 signer.IgnoreChainValidationErrors = false;
                 signer.RevocationCheck = ASiCSignerRevocationChecks.crcNone;
                 signer.OnError += Signer_OnError;
-                signer.OnNotification += Mts_OnNotification;
+                signer.OnNotification += Signer_OnNotification;
                 signer.Extended = true;
 
                 if (!signInputStrem)
@@ -172,7 +172,7 @@ namespace RENBERA.Signing.Sign.ASIC
                 signer.IgnoreChainValidationErrors = false;
                 signer.RevocationCheck = ASiCSignerRevocationChecks.crcNone;
                 signer.OnError += Signer_OnError;
-                signer.OnNotification += Mts_OnNotification;
+                signer.OnNotification += Signer_OnNotification;
                 signer.Extended = true;
 
                 signer.Sign();
@@ -181,7 +181,7 @@ namespace RENBERA.Signing.Sign.ASIC
             }
         }
 
-        private void Mts_OnNotification(object sender, ASiCSignerNotificationEventArgs e)
+        private void Signer_OnNotification(object sender, ASiCSignerNotificationEventArgs e)
         {
             TSPServerCommon.TSPProcessNotificationEvents(e.EventID, e.EventParam, (x) => ((ASiCSigner)sender).Config(x), _settings.TSP_Settings, _settings.ProxySettings, _log);
 

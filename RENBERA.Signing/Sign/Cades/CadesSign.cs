@@ -371,7 +371,7 @@ namespace RENBERA.Signing.Sign.Cades
 
                 if (_settings.TSP_Settings.IncludeTSP)
                 {
-                    signer.OnNotification += Mts_OnNotification;
+                    signer.OnNotification += Signer_OnNotification;
                     RENBERA.Signing.Sign.Common.TSPConfiguration.SetTimestampAlg(_settings.TSP_Settings, (x) => signer.Config(x));
 
                     signer.TimestampServer = Common.TSPConfiguration.GetVirualTSPServer(_settings.TSP_Settings,
@@ -409,7 +409,7 @@ namespace RENBERA.Signing.Sign.Cades
 
                 if (_settings.TSP_Settings.IncludeTSP)
                 {
-                    signer.OnNotification += Mts_OnNotification;
+                    signer.OnNotification += Signer_OnNotification;
                     RENBERA.Signing.Sign.Common.TSPConfiguration.SetTimestampAlg(_settings.TSP_Settings, (x) => signer.Config(x));
 
                     signer.TimestampServer = Common.TSPConfiguration.GetVirualTSPServer(_settings.TSP_Settings,
@@ -430,7 +430,7 @@ namespace RENBERA.Signing.Sign.Cades
 
         }
 
-        private void Mts_OnNotification(object sender, CAdESSignerNotificationEventArgs e)
+        private void Signer_OnNotification(object sender, CAdESSignerNotificationEventArgs e)
         {
             Tools.NewAPI.TSPServerCommon.TSPProcessNotificationEvents(
                 e.EventID, e.EventParam,

@@ -40,8 +40,7 @@ namespace RENBERA.Signing.Sign.Common
         {
             if (tspS.IncludeTSP == true)
             {
-                string OIDPolicy_ = tspS.TSP_OIDPolicy;
-                return TSPServerCommon.CreateVirtualTSPUrl(digestAlg, OIDPolicy_);
+                return TSPServerCommon.CreateVirtualTSPUrl(digestAlg, tspS.TSP_OIDPolicy);
             }
             return null;
 

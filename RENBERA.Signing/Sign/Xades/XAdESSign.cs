@@ -474,7 +474,7 @@ namespace RENBERA.Signing.Sign.Xades
                 }
             }
         }
-        public void AddAnotherSign_Test_ening(Stream input, Stream output, Certificate cert)
+        public void AddAnotherSign_Test_Enveloping(Stream input, Stream output, Certificate cert)
         {
             using (XAdESSigner signer = new XAdESSigner())
             {

@@ -153,8 +153,8 @@ namespace RENBERA.Signing.Tools.CertTypeDetector
             bool CertPolicy_Zarucenny    = Check_CertPolicyOID(certPolicy, CONST_POSTSIGNUM_OId_CertPolicy_ZarucenyPodpis);
             bool CertPolicy_Kvalifikovany = Check_CertPolicyOID(certPolicy, CONST_POSTSIGNUM_OId_CertPolicy_KvalifikovanyPodpis);
 
-            bool CertPolicy_ZarucenyECT        = Check_CertPolicyOID(certPolicy, CONST_POSTSIGNUM_OId_CertPolicy_ZarucenyPecet);
-            bool CertPolicy_KvalifikovanyCECT = Check_CertPolicyOID(certPolicy, CONST_POSTSIGNUM_OId_CertPolicy_KvalifikovanyPecet);
+            bool CertPolicy_ZarucenyPecet        = Check_CertPolicyOID(certPolicy, CONST_POSTSIGNUM_OId_CertPolicy_ZarucenyPecet);
+            bool CertPolicy_KvalifikovanyPecet = Check_CertPolicyOID(certPolicy, CONST_POSTSIGNUM_OId_CertPolicy_KvalifikovanyPecet);
 
             //
             // Qualified statements
@@ -165,9 +165,9 @@ namespace RENBERA.Signing.Tools.CertTypeDetector
             bool Contains_KvalifikovanyPecet  = Helper_ContainsOid(qcStatements, CONST_POSTSIGNUM_OId_QC_ZarucenyPecet);
 
             Has_PublicKeyOnQualifyDevice = ContaintsResidesInQualifiedDevice;
-            Has_QualifySeal  = (CertPolicy_KvalifikovanyCECT | Contains_KvalifikovanyPecet);
+            Has_QualifySeal  = (CertPolicy_KvalifikovanyPecet | Contains_KvalifikovanyPecet);
             Has_QualifySignature = (CertPolicy_Kvalifikovany | Contains_KvalifikovanyPodpis);
-            Has_ZarucenaSeal = CertPolicy_ZarucenyECT;
+            Has_ZarucenaSeal = CertPolicy_ZarucenyPecet;
             Has_ZarucenaSignature = CertPolicy_Zarucenny;
             return true;
         }
@@ -186,8 +186,8 @@ namespace RENBERA.Signing.Tools.CertTypeDetector
             bool CertPolicy_Zarucenny      = Check_CertPolicyOID(certPolicy, CONST_ICA_OId_CertPolicy_ZarucenyPodpis);
             bool CertPolicy_Kvalifikovany = Check_CertPolicyOID(certPolicy, CONST_ICA_OId_CertPolicy_KvalifikovanyPodpis);
 
-            bool CertPolicy_Zarucenna_ECT        = Check_CertPolicyOID(certPolicy, CONST_ICA_OId_CertPolicy_ZarucenyPecet);
-            bool CertPolicy_KvalifikovannyCECT  = Check_CertPolicyOID(certPolicy, CONST_ICA_OId_CertPolicy_KvalifikovanyPecet);
+            bool CertPolicy_ZarucenyPecet        = Check_CertPolicyOID(certPolicy, CONST_ICA_OId_CertPolicy_ZarucenyPecet);
+            bool CertPolicy_KvalifikovanyPecet  = Check_CertPolicyOID(certPolicy, CONST_ICA_OId_CertPolicy_KvalifikovanyPecet);
 
             //
             // Qualified statements
@@ -198,9 +198,9 @@ namespace RENBERA.Signing.Tools.CertTypeDetector
             bool Contains_KvalifikovanyPecet  = Helper_ContainsOid(qcStatements, CONST_ICA_OId_QC_ZarucenyPecet);
 
             Has_PublicKeyOnQualifyDevice = ContaintsResidesInQualifiedDevice;
-            Has_QualifySeal  = (CertPolicy_KvalifikovannyCECT | Contains_KvalifikovanyPecet);
+            Has_QualifySeal  = (CertPolicy_KvalifikovanyPecet | Contains_KvalifikovanyPecet);
             Has_QualifySignature = (CertPolicy_Kvalifikovany | Contains_KvalifikovanyPodpis);
-            Has_ZarucenaSeal = CertPolicy_Zarucenna_ECT;
+            Has_ZarucenaSeal = CertPolicy_ZarucenyPecet;
             Has_ZarucenaSignature = CertPolicy_Zarucenny;
             return true;
         }
@@ -219,8 +219,8 @@ namespace RENBERA.Signing.Tools.CertTypeDetector
             bool CertPolicy_Zarucenny    = Check_CertPolicyOID(certPolicy, CONST_ELDENTITY_OId_CertPolicy_ZarucenyPodpis);
             bool CertPolicy_Kvalifikovany = Check_CertPolicyOID(certPolicy, CONST_ELDENTITY_OId_CertPolicy_KvalifikovanyPodpis);
 
-            bool CertPolicy_Zarucenna_ECT        = Check_CertPolicyOID(certPolicy, CONST_ELDENTITY_OId_CertPolicy_ZarucenyPecet);
-            bool CertPolicy_KvalifikovannyCECT  = Check_CertPolicyOID(certPolicy, CONST_ELDENTITY_OId_CertPolicy_KvalifikovanyPecet);
+            bool CertPolicy_ZarucenyPecet        = Check_CertPolicyOID(certPolicy, CONST_ELDENTITY_OId_CertPolicy_ZarucenyPecet);
+            bool CertPolicy_KvalifikovanyPecet  = Check_CertPolicyOID(certPolicy, CONST_ELDENTITY_OId_CertPolicy_KvalifikovanyPecet);
 
             //
             // Qualified statements
@@ -231,9 +231,9 @@ namespace RENBERA.Signing.Tools.CertTypeDetector
             bool Contains_KvalifikovanyPecet  = Helper_ContainsOid(qcStatements, CONST_ELDENTITY_OId_QC_ZarucenyPecet);
 
             Has_PublicKeyOnQualifyDevice = ContaintsResidesInQualifiedDevice;
-            Has_QualifySeal  = (CertPolicy_KvalifikovannyCECT | Contains_KvalifikovanyPecet);
+            Has_QualifySeal  = (CertPolicy_KvalifikovanyPecet | Contains_KvalifikovanyPecet);
             Has_QualifySignature = (CertPolicy_Kvalifikovany | Contains_KvalifikovanyPodpis);
-            Has_ZarucenaSeal = CertPolicy_Zarucenna_ECT;
+            Has_ZarucenaSeal = CertPolicy_ZarucenyPecet;
             Has_ZarucenaSignature = CertPolicy_Zarucenny;
             return true;
         }

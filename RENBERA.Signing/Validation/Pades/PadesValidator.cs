@@ -15,13 +15,13 @@ namespace RENBERA.Signing.Validation.Pades
 		/// <summary>
 		/// Signature verification.
 		/// </summary>
-		/// <param name="cadesData_fileName">CAdES-A сontainer .</param>
+		/// <param name="pdfFileName">PDF (PAdES) file.</param>
 		/// <param name="detatchContent_fileName">The contents of the container, if the container is DETATCH.</param>
 		/// <param name="settings">Validation settings.</param>
 		/// <returns></returns>
-		public ValidationResultVO[] Validate(string cadesData_fileName, string detatchContent_fileName, ValidateSettingsVO settings)
+		public ValidationResultVO[] Validate(string pdfFileName, string detatchContent_fileName, ValidateSettingsVO settings)
 		{
-			using (var cades_data = FileHelper.Get_FileReadOnlyStream(cadesData_fileName))
+			using (var pdfData = FileHelper.Get_FileReadOnlyStream(pdfFileName))
 			{
 				FileStream detatch_data = null;
 
@@ -31,7 +31,7 @@ namespace RENBERA.Signing.Validation.Pades
 
 				try
 				{
-					return Validate(cades_data, detatch_data, settings);
+					return Validate(pdfData, detatch_data, settings);
 				}
 				finally
 				{

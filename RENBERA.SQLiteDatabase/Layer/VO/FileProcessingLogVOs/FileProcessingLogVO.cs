@@ -75,7 +75,7 @@ namespace RENBERA.SQLiteDatabase.Layer.VO.FileProcessingLogVOs
             data.SignLog = SignLog;
             data.ValidationLog = ValidationLog;
 
-            data.DocumentValidToUtc = DocumentValidToUTC.HasValue ? DocumentValidToUTC.Value.DateTimeISO8601() : (string) null;
+            data.DocumentValidToUtc = DocumentValidToUTC.HasValue ? DocumentValidToUTC.Value.DateTimeISO8601() : null;
         }
 
     #endregion

@@ -22,7 +22,7 @@ namespace RENBERA.Signing.PDF.Tools.Signature
 
         public void Clear()
         {
-            _searchArray.AsSpan<byte>().Fill(0);
+            _searchArray.AsSpan<byte>().Fill(CONST_Free);
         }
 
         /// <summary>

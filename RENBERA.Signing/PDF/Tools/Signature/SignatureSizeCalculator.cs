@@ -361,8 +361,8 @@ namespace RENBERA.Signing.PDF.Tools.Signature
 
         //Help methods
         double Helper_Get_RatioToFitDimesions(double toFitWidth, double toFitHeight, double origWidth, double origHeight) {
-            var ratioWidth = (double)toFitWidth / (double)origWidth;
-            var ratioHeight = (double)toFitHeight / (double)origHeight;
+            var ratioWidth = toFitWidth / origWidth;
+            var ratioHeight = toFitHeight / origHeight;
             return Math.Min(ratioWidth, ratioHeight);
         }
     }

@@ -46,8 +46,7 @@ namespace RENBERA.Signing.Sign.Tools.NewAPI
                 sb.AppendFormat("&reqpolicy={0}", OIDPolicy);
             }
             // HashAlgoritm
-            String algoritmOID = _TSPHashAlgorithmToOIDMap.get_MapByKey(hashDigestAlgorithm);
-            sb.AppendFormat("&halg={0}", algoritmOID);
+            sb.AppendFormat("&halg={0}", _TSPHashAlgorithmToOIDMap.get_MapByKey(hashDigestAlgorithm));
 
             return sb.ToString();
         }
