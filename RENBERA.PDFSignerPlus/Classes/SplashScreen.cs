@@ -9,15 +9,13 @@ internal static class SplashScreen
     private static System.Windows.SplashScreen? _ss = default; 
     public static void Show()
     {
-        var imageName = "images/nacitani-obrazovky_smaller.png";
-
-        _ss = new System.Windows.SplashScreen(typeof(SplashScreen).Assembly, imageName);
+        _ss = new System.Windows.SplashScreen(typeof(SplashScreen).Assembly, "images/nacitani-obrazovky_smaller.png");
         _ss.Show(autoClose: true, topMost: true);
 
     }
 
     public static void Hide()
     {
-        _ss?.Close(new TimeSpan(0));
+        _ss?.Close(TimeSpan.Zero);
     }
 }

@@ -67,7 +67,7 @@ public class VersionManager
     {
         string readedVersionXml;
         if (_debugMode) {
-            readedVersionXml = await Helper_ReadFormFile(DebugFilePath);
+            readedVersionXml = await Helper_ReadFromFile(DebugFilePath);
         }
         else {
             readedVersionXml = await Helper_DownloadXML();
@@ -75,7 +75,7 @@ public class VersionManager
 
         VersionInfoXml versionInfoXml = Deserialize(readedVersionXml);
 
-        VersionInfo versionInfo = new()
+        return new VersionInfo
         {
             CurrentVersion = VersionNumber.Parse(versionInfoXml.CurrentVersion),
             LastCompatible = VersionNumber.Parse(versionInfoXml.LastCompatibleVersion),
@@ -83,8 +83,6 @@ public class VersionManager
             Link = versionInfoXml.Link,
             Note = versionInfoXml.Note
         };
-
-        return versionInfo;
     }
 
     private VersionInfoXml Deserialize(string data)
@@ -92,22 +90,20 @@ public class VersionManager
         var xmlSerializer = new XmlSerializer(typeof(VersionInfoXml));
         using (TextReader reader = new StringReader(data))
         {
-            var result = (VersionInfoXml)xmlSerializer.Deserialize(reader);
-            return result;
+            return (VersionInfoXml)xmlSerializer.Deserialize(reader);
         }
 
 
 
     }
 
-    private async Task<string> Helper_ReadFormFile(string filePath)
+    private async Task<string> Helper_ReadFromFile(string filePath)
     {
         using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
         {
             using (StreamReader sr = new StreamReader(fs, Encoding.UTF8))
             {
-                var content = await sr.ReadToEndAsync();
-                return content;
+                return await sr.ReadToEndAsync();
             }
         }
     }
@@ -212,7 +208,6 @@ public class VersionNumber : IComparable<VersionNumber>
                 return retval;
             }
 
-            retval = this.Build - other.Build;
-            return retval;
+            return this.Build - other.Build;
         }
     }

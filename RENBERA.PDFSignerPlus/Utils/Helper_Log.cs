@@ -15,7 +15,7 @@ namespace RENBERA.PDFSignerPlus.Utils
         public static void Log_CAdESSigning(LogItem[] items) { Write("CAdES", items); }
         public static void Log_ASICSigning(LogItem[] items) { Write("ASiC", items); }
         public static void Log_XAdESSigning(LogItem[] items) { Write("XAdES", items); }
-        public static void Log_ZMPZSigning(LogItem[] items) { Write("ZPMZ", items); }
+        public static void Log_ZPMZSigning(LogItem[] items) { Write("ZPMZ", items); }
 
         /// <summary>
         /// Log a chybový soubor konvertoru pdf2pdf (po neúspěšné konverzi) do daného logu.

@@ -80,16 +80,16 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService
 
         private void InitStepExecutors()
         {
-            bool isSignalMode = false;
+            bool isFakeMode = false;
 
-            _stepExecutors.Add(eFileProcessingState.Started, new StepExecutor_Start(isSignalMode));
-            _stepExecutors.Add(eFileProcessingState.ConvertedToPdf, new StepExecutor_ConversionToPdf(isSignalMode, ProfileSettings.Current));
-            _stepExecutors.Add(eFileProcessingState.TimestampDone, new StepExecutor_DocumentTimestamp(isSignalMode));
-            _stepExecutors.Add(eFileProcessingState.OcspCrlDone, new StepExecutor_FillOcspCrl(isSignalMode,  _serviceLTLogProxy));
-            _stepExecutors.Add(eFileProcessingState.TSPDone, new StepExecutor_FillTSP(isSignalMode));
-            _stepExecutors.Add(eFileProcessingState.SigningDone, new StepExecutor_SignFile(isSignalMode, ProfileSettings.Current));
-            _stepExecutors.Add(eFileProcessingState.Done, new StepExecutor_Done(isSignalMode));
-            _stepExecutors.Add(eFileProcessingState.Validation, new StepExecutor_Validation(isSignalMode));
+            _stepExecutors.Add(eFileProcessingState.Started, new StepExecutor_Start(isFakeMode));
+            _stepExecutors.Add(eFileProcessingState.ConvertedToPdf, new StepExecutor_ConversionToPdf(isFakeMode, ProfileSettings.Current));
+            _stepExecutors.Add(eFileProcessingState.TimestampDone, new StepExecutor_DocumentTimestamp(isFakeMode));
+            _stepExecutors.Add(eFileProcessingState.OcspCrlDone, new StepExecutor_FillOcspCrl(isFakeMode,  _serviceLTLogProxy));
+            _stepExecutors.Add(eFileProcessingState.TSPDone, new StepExecutor_FillTSP(isFakeMode));
+            _stepExecutors.Add(eFileProcessingState.SigningDone, new StepExecutor_SignFile(isFakeMode, ProfileSettings.Current));
+            _stepExecutors.Add(eFileProcessingState.Done, new StepExecutor_Done(isFakeMode));
+            _stepExecutors.Add(eFileProcessingState.Validation, new StepExecutor_Validation(isFakeMode));
         }
 
         public void DetectNewFiles()
@@ -120,13 +120,13 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService
             }
         }
 
-        private void ProcessOneFile(FileProcessingVO fileId)
+        private void ProcessOneFile(FileProcessingVO file)
         {
             eFileProcessingState nextState;
 
             do
             {
-                var internalFIle = Get_ATaskFile(fileId.Id);
+                var internalFIle = Get_ATaskFile(file.Id);
                 nextState = GetNextState(internalFIle.LastDoneState);
                 var stepExecutor = _stepExecutors[nextState];
                 ProcessedFileVO execFileVO = new ProcessedFileVO(internalFIle);
@@ -136,12 +136,12 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService
                 if (result.Wait)
                     break;
 
-                _udateResultState.Update(result, fileId.Id, nextState, execFileVO);
+                _udateResultState.Update(result, file.Id, nextState, execFileVO);
                 Trace_StateProcessingInfo(nextState, execFileVO, result);
 
                 if (result.IsError)
                 {
-                    LogServiceLT.Get().LogError($"Task \"{_aTask.Id}\" \"{_aTask.Title}\" TaskFile \"{fileId.Id}\" \"{internalFIle.OriginalFilename}\"  State \"{internalFIle.State}\" exception ", result.Exception);
+                    LogServiceLT.Get().LogError($"Task \"{_aTask.Id}\" \"{_aTask.Title}\" TaskFile \"{file.Id}\" \"{internalFIle.OriginalFilename}\"  State \"{internalFIle.State}\" exception ", result.Exception);
                     break;
                 }else
                     stepExecutor.AfterSuccessfullRun();

@@ -26,8 +26,6 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService
         public static string MutexName_LTService;
         static LTService()
         {
-            MutexName_LTService = string.Empty;
-
             MutexName_LTService = Utils.Other.CreateMutexName(applicationFolderDependency: true, guid: "aff55899-a326-4138-a35d-21bdb95f2cba", separateDBAndLang: true);
 
             _workingFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), CONST_PathName_WorkingFolder);

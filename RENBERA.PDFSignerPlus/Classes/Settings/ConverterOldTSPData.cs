@@ -112,9 +112,9 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings
                         object.Equals(tsp.TSPData.TSP_Store_CertFingerPrint_SHA256, data.TSP_Store_CertFingerPrint_SHA256) &&
                         object.Equals(tsp.TSPData.TSP_CertificatePath, data.TSP_CertificatePath) &&
                         object.Equals(tsp.TSPData.TSP_CertificatePassword, data.TSP_CertificatePassword) &&
-                        object.Equals(tsp.TSPData.TSP_CertFromStore, data.TSP_CertFromStore) &&
-                        object.Equals(tsp.TSPData.TSP_CertByPath, data.TSP_CertByPath) &&
-                        object.Equals(tsp.TSPData.TSP_HashAlgorithm, _TSPHashAlgorithmMap.MapByValue(data.TSP_HashAlgorithm)))
+                        tsp.TSPData.TSP_CertFromStore == data.TSP_CertFromStore &&
+                        tsp.TSPData.TSP_CertByPath == data.TSP_CertByPath &&
+                        tsp.TSPData.TSP_HashAlgorithm == _TSPHashAlgorithmMap.MapByValue(data.TSP_HashAlgorithm))
 
                         return tuple.tspId;
                 }

@@ -37,10 +37,10 @@ public class SignFilesWorker
 
     #region Events
 
-    public event EventHandler EventStart = new EventHandler((a, d) => { });
-    public event EventHandler<SignProgressEventArgs> EventProgress = new EventHandler<SignProgressEventArgs>((a, d) => { });
-    public event EventHandler EventEnd = new EventHandler((a, d) => { });
-    public event EventHandler<ExceptionEventArgs> EventRunException = new EventHandler<ExceptionEventArgs>((a, d) => { });
+    public event EventHandler EventStart = (sender, e) => { };
+    public event EventHandler<SignProgressEventArgs> EventProgress = (sender, e) => { };
+    public event EventHandler EventEnd = (sender, e) => { };
+    public event EventHandler<ExceptionEventArgs> EventRunException = (sender, e) => { };
 
     #region Event functions
 

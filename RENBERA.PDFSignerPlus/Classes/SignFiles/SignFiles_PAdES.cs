@@ -244,8 +244,8 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
                 }
 
                 // Smażu už LOG když je konverze ok.
-                FileHelper.DeleteFile_NoExeption((convertor.GetLogFileName()));
-                FileHelper.DeleteFile_NoExeption((convertor.GetErrorFileName()));
+                FileHelper.DeleteFile_NoExeption(convertor.GetLogFileName());
+                FileHelper.DeleteFile_NoExeption(convertor.GetErrorFileName());
 
                 return new StepResult(true, true, newFileName);
             }
@@ -451,10 +451,8 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
             List<(string Text, FontItem Font)> _LabelParts = TextLinesCreator.Create(new TextLinesCreator_CertData(certForSign), new TextLinesCreator_TextData(this._settings.SignLook));
             sizeCalculator.Set_Texts(_LabelParts);
 
-            double width = this._settings.SignLook.Position.WidthMM;
-            double height = this._settings.SignLook.Position.HeightMM;
-            width = sizeCalculator.Compute_WidthMM();
-            height = sizeCalculator.Compute_HeightMM();
+            double width = sizeCalculator.Compute_WidthMM();
+            double height = sizeCalculator.Compute_HeightMM();
 
             var imageDim = Others.GetImageDimensionsMM(this._settings.SignLook.BackgroundImageFile); //v mm
             TextAreaDimension _TextAreaDimension = new TextAreaDimension(new Dimension_TD(width, height), true, true);

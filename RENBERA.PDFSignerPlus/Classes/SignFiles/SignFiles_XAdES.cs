@@ -184,9 +184,9 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
             LogAppEvents.Get().LogInfo($"Start signing file \"{origFileName}\"");
             try
             {
-                string signedCardesFile = Sign(sourceFile, origFileName);
+                string signedXadesFile = Sign(sourceFile, origFileName);
 
-                return new StepResult(true, true, signedCardesFile);
+                return new StepResult(true, true, signedXadesFile);
             }
             catch (Exception e)
             {

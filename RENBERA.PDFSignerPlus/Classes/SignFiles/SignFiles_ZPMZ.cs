@@ -114,8 +114,8 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
         public void SaveAndFlushLog()
         {
             Utils.Helper_Log.Log(CertValid_Log.GetLog());
-            Utils.Helper_Log.Log_ZMPZSigning(CAdES_Log.GetLog());
-            Utils.Helper_Log.Log_ZMPZSigning(MessageTimestamp_Log.GetLog());
+            Utils.Helper_Log.Log_ZPMZSigning(CAdES_Log.GetLog());
+            Utils.Helper_Log.Log_ZPMZSigning(MessageTimestamp_Log.GetLog());
             CertValid_Log.Clear();
             CAdES_Log.Clear();
             MessageTimestamp_Log.Clear();
@@ -188,7 +188,7 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
 
             // pokud je nastaveno, tak pred podpisem konvertuji soubory dle filtru
             // po podpisu jimi nahradim puvodni soubory
-            var convertedPdfConversion = ConvertPdfsToPdfx(files);
+            var convertedPdfConversion = ConvertPdfsToPdfA(files);
             if (!convertedPdfConversion.Result)
             {
                 _fileProtokol.Add(new FileProtokol(FileProtokol.eState.Error, filesWithException, $"Selhala konverze souboru\n \"{convertedPdfConversion.FileWithException}\"", null));
@@ -453,7 +453,7 @@ namespace RENBERA.PDFSignerPlus.Classes.SignFiles
             return result;
         }
 
-        private (bool Result, List<(string, string)>ConvertedPdfs, string FileWithException) ConvertPdfsToPdfx(string[] files)
+        private (bool Result, List<(string, string)>ConvertedPdfs, string FileWithException) ConvertPdfsToPdfA(string[] files)
         {
             if (!_signProfile.SignSettings.EnableConversionPdfToPdfa_BeforeSign)
             {

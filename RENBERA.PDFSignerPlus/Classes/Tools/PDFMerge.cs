@@ -12,7 +12,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Tools
         /// <summary>
         /// Progress (po sloučení každého souboru)
         /// </summary>
-        public event EventHandler<ProgressEventArgs> EventProgressFileMerge = new EventHandler<ProgressEventArgs>((object sender, ProgressEventArgs e) => { });
+        public event EventHandler<ProgressEventArgs> EventProgressFileMerge = (sender, e) => { };
 
         private bool _cancel;
 

@@ -16,7 +16,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Tools
         /// <summary>
         /// Progress (po každé stránce)
         /// </summary>
-        public event EventHandler<ProgressEventArgs> EventProgressFileConvert = new EventHandler<ProgressEventArgs>((object sender, ProgressEventArgs e) => { });
+        public event EventHandler<ProgressEventArgs> EventProgressFileConvert = (sender, e) => { };
 
         private bool _cancel;
 

@@ -22,12 +22,12 @@ namespace RENBERA.PDFSignerPlus.Classes.ValidateSigns
         /// <summary>
         /// Start progress (before file validation)
         /// </summary>
-        public event EventHandler<ProgressEventArgs> EventProgressValidateFileBefore = new EventHandler<ProgressEventArgs>((object sender, ProgressEventArgs e) => { });
+        public event EventHandler<ProgressEventArgs> EventProgressValidateFileBefore = (sender, e) => { };
 
         /// <summary>
         /// Progress (before signature validation)
         /// </summary>
-        public event EventHandler<ProgressSigEventArgs> EventProgressValidateSigBefore = new EventHandler<ProgressSigEventArgs>((object sender, ProgressSigEventArgs e) => { });
+        public event EventHandler<ProgressSigEventArgs> EventProgressValidateSigBefore = (sender, e) => { };
         #endregion public
 
         private bool _cancel;

@@ -35,8 +35,8 @@ namespace RENBERA.PDFSignerPlus.Classes.GemBox.PDF
 
                 AddRowWithCell(document, table, "Datum podpisu", item.SignatureTime.ToLocalTime().ToShortDateString());
 
-                string tsa_time = string.IsNullOrWhiteSpace(item.TSPCN) ? "Není" : item.TSPCN;
-                AddRowWithCell(document, table, "Časové razítko", tsa_time);
+                string tsaName = string.IsNullOrWhiteSpace(item.TSPCN) ? "Není" : item.TSPCN;
+                AddRowWithCell(document, table, "Časové razítko", tsaName);
 
 
                 AddRowWithCell(document, table, "HASH dokumentu", item.TypeHashDocument);

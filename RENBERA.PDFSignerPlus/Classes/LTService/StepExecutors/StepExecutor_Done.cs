@@ -49,15 +49,13 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
             _fileDeleter.Add(workingFilenameFull);
 
 
-            var retFileVO = new ProcessedFileVO(fileVO)
+            return new ProcessedFileVO(fileVO)
             {
                 WorkingFilename = string.Empty,
                 OutputFilename = Path.GetFileName(outFilenameFull),
                 FileSize = FileHelper.Get_Filesize_NoExp(outFilenameFull),
                 DocumentValidToDate = Get_DocumentValidToDate(outFilenameFull)
             };
-
-            return retFileVO;
         }
     }
 }

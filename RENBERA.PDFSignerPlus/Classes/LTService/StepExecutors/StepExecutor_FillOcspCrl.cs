@@ -129,14 +129,12 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
 
             _fileDeleter.Add(workingFilenameFull);
 
-            var retFileVO = new ProcessedFileVO(fileVO)
+            return new ProcessedFileVO(fileVO)
             {
                 WorkingFilename = Path.GetFileName(newTempFilenameFull),
                 FileSize = FileHelper.Get_Filesize_NoExp(newTempFilenameFull),
                 DocumentValidToDate = Get_DocumentValidToDate(newTempFilenameFull)
             };
-
-            return retFileVO;
         }
 
         private bool CheckWaitBeforeFill(string fullFilename, AdditionalData additionalData)

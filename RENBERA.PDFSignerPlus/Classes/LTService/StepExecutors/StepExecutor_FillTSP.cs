@@ -74,7 +74,7 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
                 }
                 catch (SBPDF.EElPDFSignatureError ex)
                 {
-                    if ((ex).ErrorCode == 721178)
+                    if (ex.ErrorCode == 721178)
                     {
                         throw new StepPermanentException(ex.Message, ex);
                     }
@@ -88,14 +88,12 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
 
             _fileDeleter.Add(workingFilenameFull);
 
-            var retFileVO = new ProcessedFileVO(fileVO)
+            return new ProcessedFileVO(fileVO)
             {
                 WorkingFilename = Path.GetFileName(newTempFilenameFull),
                 FileSize = FileHelper.Get_Filesize_NoExp(newTempFilenameFull),
                 DocumentValidToDate = Get_DocumentValidToDate(newTempFilenameFull)
             };
-
-            return retFileVO;
         }
 
         private void RunAddTSP(string fullFilename, AdditionalData additionalData, Guid? tspId)

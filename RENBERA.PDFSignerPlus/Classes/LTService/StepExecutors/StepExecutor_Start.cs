@@ -58,15 +58,13 @@ namespace RENBERA.PDFSignerPlus.Classes.LTService.StepExecutors
 
             _fileDeleter.Add(inFilenameFull);
 
-            var retFileVO = new ProcessedFileVO(fileVO)
+            return new ProcessedFileVO(fileVO)
             {
                 BackupFilename = Path.GetFileName(backupFilenameFull),
                 WorkingFilename = Path.GetFileName(originalTempFilenameFull),
                 FileSize = FileHelper.Get_Filesize_NoExp(originalTempFilenameFull),
                 DocumentValidToDate = Get_DocumentValidToDate(originalTempFilenameFull)
             };
-
-            return retFileVO;
         }
 
         private void Check_FileIsSupported(string fileName)

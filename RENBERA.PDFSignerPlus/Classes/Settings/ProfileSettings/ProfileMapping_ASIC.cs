@@ -46,9 +46,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
         /// <returns></returns>
         public static ASICSettings MapProfileTo_SignSettings(ASIC.ProfileASICVO profile)
         {
-            ASICSettings settings = new ASICSettings();
-
-            return MapProfileTo_SignSettings(profile, settings);
+            return MapProfileTo_SignSettings(profile, new ASICSettings());
         }
 
         public static ASICSettings MapProfileTo_SignSettings(ASIC.ProfileASICVO profile, ASICSettings settings)

@@ -37,9 +37,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
         /// <returns></returns>
         public static CadesSettings MapProfileTo_SignSettings(CAdES.ProfileCAdESVO profile)
         {
-            CadesSettings settings = new CadesSettings();
-
-            return MapProfileTo_SignSettings(profile, settings);
+            return MapProfileTo_SignSettings(profile, new CadesSettings());
         }
 
         public static CadesSettings MapProfileTo_SignSettings(CAdES.ProfileCAdESVO profile, CadesSettings settings)

@@ -55,8 +55,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
 
         public static XAdESSettings MapProfileTo_SignSettings(ProfileXAdESVO profile)
         {
-            XAdESSettings cnv = new XAdESSettings();
-            return MapProfileTo_SignSettings(profile, cnv);
+            return MapProfileTo_SignSettings(profile, new XAdESSettings());
         }
         public static XAdESSettings MapProfileTo_SignSettings(ProfileXAdESVO profile, XAdESSettings settings)
         {

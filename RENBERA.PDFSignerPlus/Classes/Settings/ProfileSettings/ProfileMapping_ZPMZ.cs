@@ -39,8 +39,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
 
         public static MTspSettings MapProfileTo_SignSettingsMTsp(ProfileZPMZVO profile)
         {
-            MTspSettings cnv = new MTspSettings();
-            return MapProfileTo_SignSettings(profile, cnv);
+            return MapProfileTo_SignSettings(profile, new MTspSettings());
         }
         public static MTspSettings MapProfileTo_SignSettings(ProfileZPMZVO profile, MTspSettings settings)
         {
@@ -56,8 +55,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
 
         public static CadesSettings MapProfileTo_SignSettings(ProfileZPMZVO profile)
         {
-            CadesSettings cnv = new CadesSettings();
-            return MapProfileTo_SignSettings(profile, cnv);
+            return MapProfileTo_SignSettings(profile, new CadesSettings());
         }
         public static CadesSettings MapProfileTo_SignSettings(ProfileZPMZVO profile, CadesSettings settings)
         {

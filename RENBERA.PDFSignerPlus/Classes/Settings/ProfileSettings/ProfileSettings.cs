@@ -96,8 +96,8 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings
 
         public string SelectedCertSHA256Fingerprint
         {
-            get { return _settings.Data.SelectedCertTimepstampSHA256; }
-            set { _settings.Data.SelectedCertTimepstampSHA256 = value; }
+            get { return _settings.Data.SelectedCertSHA256Fingerprint; }
+            set { _settings.Data.SelectedCertSHA256Fingerprint = value; }
         }
 
         public static bool ProfileIsActive(ProfilesSettingsVO _settings, Guid profileId)

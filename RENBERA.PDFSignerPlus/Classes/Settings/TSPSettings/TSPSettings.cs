@@ -102,14 +102,12 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.TSPSettings
 
         public TSPVO GetTSP(string name)
         {
-            TSPVO rc = _Settings.TSPs.FirstOrDefault(x => string.Compare(x.Name, name, true) == 0);
-            return rc;
+            return _Settings.TSPs.FirstOrDefault(x => string.Compare(x.Name, name, true) == 0);
         }
 
         public TSPVO GetTSP(Guid id)
         {
-            TSPVO rc = _Settings.TSPs.FirstOrDefault(x => x.Id == id);
-            return rc;
+            return _Settings.TSPs.FirstOrDefault(x => x.Id == id);
         }
 
 

@@ -32,7 +32,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.PAdES
         public SignLook_Text()
         {
             Key     = eKey.Any;
-            EnumVal = 0;
+            EnumVal = (int)eTimeFormatLanguage.CZ;
         }
 
         public SignLook_Text Clone()

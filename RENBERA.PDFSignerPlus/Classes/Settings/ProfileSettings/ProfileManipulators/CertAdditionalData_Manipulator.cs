@@ -28,7 +28,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileManipula
 
         public CertAdditionalData Get(string hash)
         {
-            return _settings.Data.CertsAdditionalData.FirstOrDefault(x => string.Compare(x.CertTimepstampSHA256, hash) == 0);
+            return _settings.Data.CertsAdditionalData.FirstOrDefault(x => string.Compare(x.CertSHA256Fingerprint, hash) == 0);
         }
 
         public void Set(List<CertAdditionalData> data)
@@ -37,10 +37,10 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileManipula
             HashSet<string> list = new HashSet<string>();
             foreach (var item in data)
             {
-                if (list.Contains(item.CertTimepstampSHA256) == false)
+                if (list.Contains(item.CertSHA256Fingerprint) == false)
                 {
                     _settings.Data.CertsAdditionalData.Add(new CertAdditionalData(item));
-                    list.Add(item.CertTimepstampSHA256);
+                    list.Add(item.CertSHA256Fingerprint);
                 }
             }
 

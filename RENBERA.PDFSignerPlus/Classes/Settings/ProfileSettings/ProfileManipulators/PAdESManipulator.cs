@@ -103,7 +103,7 @@ public struct PAdESManipulator
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Title, FontSize = 10, CustomText = "Elektronicky podepsáno" });
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.CN, FontSize = 10 });
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Organization, FontSize = 10 });
-        texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Time, FontSize = 10, EnumVal = 0 });
+        texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Time, FontSize = 10, EnumVal = (int)SignLook_Text.eTimeFormatLanguage.CZ });
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Algorithm, FontSize = 10 });
         profileData.SignSettings.SignLook.Texts = texts.ToArray();
 
@@ -131,7 +131,7 @@ public struct PAdESManipulator
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Title, FontSize = 10, CustomText = "Elektronicky podepsáno" });
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.CN, FontSize = 10 });
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Organization, FontSize = 10 });
-        texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Time, FontSize = 10, EnumVal = 0 });
+        texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Time, FontSize = 10, EnumVal = (int)SignLook_Text.eTimeFormatLanguage.CZ });
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Algorithm, FontSize = 10 });
         profileData.SignSettings.SignLook.Texts = texts.ToArray();
         profileData.SignSettings.CreateBackupBeforeSign = true;
@@ -160,7 +160,7 @@ public struct PAdESManipulator
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Title, FontSize = 10, CustomText = "Elektronicky podepsáno" });
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.CN, FontSize = 10 });
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Organization, FontSize = 10 });
-        texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Time, FontSize = 10, EnumVal = 0 });
+        texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Time, FontSize = 10, EnumVal = (int)SignLook_Text.eTimeFormatLanguage.CZ });
         texts.Add(new SignLook_Text() { IsEnabled = true, Key = SignLook_Text.eKey.Algorithm, FontSize = 10 });
         profileData.SignSettings.SignLook.Texts = texts.ToArray();
         profileData.SignSettings.CreateBackupBeforeSign = true;

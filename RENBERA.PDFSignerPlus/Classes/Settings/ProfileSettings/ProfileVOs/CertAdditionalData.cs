@@ -8,7 +8,7 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileVOs
         /// Hash otisku certifikátu v hexadecimálním formátu
         /// </summary>
         [JsonProperty(PropertyName = "CertTimepstampSHA256")]
-        public string CertTimepstampSHA256;
+        public string CertSHA256Fingerprint;
 
         /// <summary>
         /// Poznámka
@@ -20,16 +20,16 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileVOs
         {
         }
 
-        public CertAdditionalData(string certTimestampSHA256, string note)
+        public CertAdditionalData(string certSHA256Fingerprint, string note)
         {
-            CertTimepstampSHA256 = certTimestampSHA256;
+            CertSHA256Fingerprint = certSHA256Fingerprint;
             Note = note;
         }
 
         public CertAdditionalData(CertAdditionalData data)
         {
             Note = data.Note;
-            CertTimepstampSHA256 = data.CertTimepstampSHA256;
+            CertSHA256Fingerprint = data.CertSHA256Fingerprint;
         }
     }
 }

@@ -13,10 +13,10 @@ namespace RENBERA.PDFSignerPlus.Classes.Settings.ProfileSettings.ProfileVOs
     public class ProfilesSettingsVO
     {
         /// <summary>
-        /// Aktuálně zvolený certifikát pro čas. značky identifikovaný jeho SHA256 thumbprint
+        /// Aktuálně zvolený podpisový certifikát identifikovaný jeho SHA256 thumbprint
         /// </summary>
         [JsonProperty(PropertyName = "SelectedCertTimepstampSHA256")]
-        public string SelectedCertTimepstampSHA256;
+        public string SelectedCertSHA256Fingerprint;
 
         /// <summary>
         /// Verze programu pro kterou je tato konfigurace uložena

@@ -168,19 +168,19 @@ namespace RENBERA.PDFSignerPlus.Classes.ViewModelBOs.Controls.ArchivationLT
                 var fileProcesingLookup = FileProcessingBO.GetAll(db, db.Trans).ToDictionary(x => x.Id, x => x);
 
                 // prvky filtrů
-                var state = (eFileProcessingLogState?)null;
+                eFileProcessingLogState? state = null;
                 if (viewModel.Filter_TaskState_SelectedItem.Value != null && viewModel.Filter_TaskState_SelectedItem.Value.Key >= 0)
                 {
-                    state = (eFileProcessingLogState)(byte)viewModel.Filter_TaskState_SelectedItem.Value.Key;
+                    state = (eFileProcessingLogState)viewModel.Filter_TaskState_SelectedItem.Value.Key;
                 }
 
-                var cState = (eFileProcessingState?)null;
+                eFileProcessingState? cState = null;
                 if (viewModel.Filter_CurrentTaskState_SelectedItem.Value != null && viewModel.Filter_CurrentTaskState_SelectedItem.Value.Key >= 0)
                 {
-                    cState = (eFileProcessingState)(byte)viewModel.Filter_CurrentTaskState_SelectedItem.Value.Key;
+                    cState = (eFileProcessingState)viewModel.Filter_CurrentTaskState_SelectedItem.Value.Key;
                 }
 
-                var aTaskId = (long?)null;
+                long? aTaskId = null;
                 if (viewModel.Filter_ArchivationTask_SelectedItem.Value != null && viewModel.Filter_ArchivationTask_SelectedItem.Value.Key >= 0)
                 {
                     aTaskId = viewModel.Filter_ArchivationTask_SelectedItem.Value?.Key;
