@@ -270,11 +270,9 @@ namespace RENBERA.PDFSignerPlus.ViewModel
 
             if (op.ShowDialog() == true)
             {
-                string file = op.FileName;
-
                 Message_StartSignFiles msg = new Message_StartSignFiles()
                 {
-                    Files = new string[] { file }
+                    Files = new string[] { op.FileName }
                 };
 
                 _messenger.Send(new TokenMessage<Message_StartSignFiles>(this.MessageTokenId,msg));
@@ -597,18 +595,18 @@ namespace RENBERA.PDFSignerPlus.ViewModel
         private void _pdfSignWorker_EventStart(object sender, EventArgs e)
         {
             FormActionsEnabled = false;
-            _messenger.Send(new NotificationMessage<Visibility>(_ProcessSignFiles_MessagTokenId, Visibility.Visible, "SetVisibility"));
+            _messenger.Send(new NotificationMessage<Visibility>(_ProcessSignFiles_MessagTokenId, Visibility.Visible, FileSignProgress_ViewModel.CONST_MessageAction_SetVisibility));
         }
 
         private void _pdfSignWorker_EventProgress(object sender, SignProgressEventArgs e)
         {
-            _messenger.Send(new NotificationMessage<int>(_ProcessSignFiles_MessagTokenId, e.Progress, "Set"));
+            _messenger.Send(new NotificationMessage<int>(_ProcessSignFiles_MessagTokenId, e.Progress, FileSignProgress_ViewModel.CONST_MessageAction_Set));
         }
 
         private void _pdfSignWorker_EventEnd(object sender, EventArgs e)
         {
             FormActionsEnabled = true;
-            _messenger.Send(new NotificationMessage<Visibility>(_ProcessSignFiles_MessagTokenId, Visibility.Collapsed, "SetVisibility"));
+            _messenger.Send(new NotificationMessage<Visibility>(_ProcessSignFiles_MessagTokenId, Visibility.Collapsed, FileSignProgress_ViewModel.CONST_MessageAction_SetVisibility));
             ShowSignProtokol();
         }
 
@@ -625,7 +623,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel
             LogGlobal.Get().LogError("Error in file signing core.", innerEx);
 
             GlobalDialogs.Show_InfoDialog("Nastala fatální chyba během podepisování");
-            _messenger.Send(new NotificationMessage<Visibility>(_ProcessSignFiles_MessagTokenId, Visibility.Collapsed, "SetVisibility"));
+            _messenger.Send(new NotificationMessage<Visibility>(_ProcessSignFiles_MessagTokenId, Visibility.Collapsed, FileSignProgress_ViewModel.CONST_MessageAction_SetVisibility));
         }
 
         private void ShowSignProtokol()
@@ -691,7 +689,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel
 
                     if(CheckAndSelectCertificate())
                     {
-                        _messenger.Send(new NotificationMessage<int>(_ProcessSignFiles_MessagTokenId, files.Length, "Init"));
+                        _messenger.Send(new NotificationMessage<int>(_ProcessSignFiles_MessagTokenId, files.Length, FileSignProgress_ViewModel.CONST_MessageAction_Init));
                         // Reset settings in worker
                         PDFSignWorker_UpdateSettings();
                         _pdfSignWorker.Run(files, _selectedCertificate);
@@ -729,8 +727,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel
             if (msg.Notification == CONST_MessageAction_SelectedCert)
             {
                 vm._selectedCertificate = new SignFilesWorker_Certificate(content.oldCert, content.newCrt);
-                var sha = CertHelper.GetSHA256Fingerprint(content.oldCert.Cert);
-                ProfileSettings.Current.SelectedCertSHA256Fingerprint = sha;
+                ProfileSettings.Current.SelectedCertSHA256Fingerprint = CertHelper.GetSHA256Fingerprint(content.oldCert.Cert);
                 ProfileSettings.Current.SaveSettings();
                 RunCertTypeDetection(_selectedCertificate.NapiCert);
                 vm.Helper_UpdateInfoAboutSelectedCert();
@@ -808,12 +805,10 @@ namespace RENBERA.PDFSignerPlus.ViewModel
                 {
                     _headerLinesInfo.Clear();
                     var cert = _selectedCertificate.Cert.Cert;
-                    var serialNumberArr = cert.SerialNumber.Reverse().ToArray();
 
                     this._headerLinesInfo.Cert_Line = $"{cert.SubjectName.CommonName} ";
 
-                    string pt = String.Empty;
-                    this._headerLinesInfo.Cert_Line2 = $"{pt} - {cert.IssuerName.CommonName}";
+                    this._headerLinesInfo.Cert_Line2 = $" - {cert.IssuerName.CommonName}";
                     if (cert.ValidFrom < DateTime.UtcNow && cert.ValidTo > DateTime.UtcNow)
                     {
                         var daysDif = (int)(cert.ValidTo.ToLocalTime() - DateTime.Now).TotalDays;
@@ -923,7 +918,6 @@ namespace RENBERA.PDFSignerPlus.ViewModel
             string langType = ProfileHelper.GetProfileTypeName(profile);
             this._headerLinesInfo.Profile_Line = "PROFIL: " + $"{langType} - {profile.Name}";
 
-            var signSettings = profile.SignSettings;
             this._headerLinesInfo.Profile_Line2 = $"";
         }
 
@@ -932,7 +926,6 @@ namespace RENBERA.PDFSignerPlus.ViewModel
             string langType = ProfileHelper.GetProfileTypeName(profile);
             this._headerLinesInfo.Profile_Line = "PROFIL: " + $"{langType} - {profile.Name}";
 
-            var signSettings = profile.SignSettings;
             this._headerLinesInfo.Profile_Line2 = $"";
         }
 

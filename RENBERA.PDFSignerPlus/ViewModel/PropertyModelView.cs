@@ -10,13 +10,13 @@ namespace RENBERA.PDFSignerPlus.ViewModel
 
         #region DEPENDENCY PROPERTIES
 
-        public static readonly DependencyProperty TestProperty =
+        public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register("Value", typeof(T), typeof(PropertyModelView<T>), new PropertyMetadata(default(T), (d, e) =>
 
             // On property changed
-            ((PropertyModelView<T>)d).TestChanged((T)e.OldValue, (T)e.NewValue)));
+            ((PropertyModelView<T>)d).ValueChanged((T)e.OldValue, (T)e.NewValue)));
 
-        private void TestChanged(T oldValue, T newValue)
+        private void ValueChanged(T oldValue, T newValue)
         {
             _Value = newValue;
         }
@@ -28,7 +28,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel
 
         public T Value
         {
-            get { return (T)GetValue(TestProperty); }
+            get { return (T)GetValue(ValueProperty); }
             set
             {
                 if (EqualityComparer<T>.Default.Equals(_Value, value))
@@ -37,7 +37,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel
                 }
 
 
-                SetValue(TestProperty, value);
+                SetValue(ValueProperty, value);
                 Refresh();
 
                 Action_WasSet?.Invoke();

@@ -18,7 +18,7 @@ namespace RENBERA.PDFSignerPlus.Views
             this.DataContext = dataContext;
             this.InitializeComponent();
         }
-        #region  HandlerLicenceListViewColumns
+        #region ListViewColumns
         private void ListView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             ListView listView = sender as ListView;

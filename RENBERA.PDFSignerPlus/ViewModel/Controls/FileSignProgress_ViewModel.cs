@@ -55,16 +55,14 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls
         {
             if (msg.Notification == CONST_MessageAction_Init)
             {
-                var totalFiles = msg.Content;
-                vm.TotalFiles = totalFiles;
+                vm.TotalFiles = msg.Content;
                 vm.ProcessedCountFiles = 0;
                 vm.Helper_UpdateIndicator();
                 return;
             }
             if (msg.Notification == CONST_MessageAction_Set)
             {
-                var processedCountFiles = msg.Content;
-                vm.ProcessedCountFiles = processedCountFiles;
+                vm.ProcessedCountFiles = msg.Content;
                 vm.Helper_UpdateIndicator();
                 return;
             }
@@ -73,15 +71,14 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls
         {
             if (msg.Notification == CONST_MessageAction_SetVisibility)
             {
-                var visibility = msg.Content;
-                vm.Visibility = visibility;
+                vm.Visibility = msg.Content;
                 return;
             }
         }
 
         private void CancelClick()
         {
-            _messenger.Send(new NotificationMessage(ParentTokenId, "CancelSigningFiles"));
+            _messenger.Send(new NotificationMessage(ParentTokenId, MainViewModel.CONST_MessageAction_CancelSigningFiles));
             CancelPending = true;
         }
         void Helper_UpdateIndicator()

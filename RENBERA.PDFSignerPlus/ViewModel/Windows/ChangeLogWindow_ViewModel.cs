@@ -81,8 +81,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows
                 this.Get_LoadedChangelog(dv);
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    FixedDocumentSequence doc = _xpsDocument.GetFixedDocumentSequence();
-                    dv.Document = doc;
+                    dv.Document = _xpsDocument.GetFixedDocumentSequence();
                     LoadingDocument.Value = false;
                 });
             });

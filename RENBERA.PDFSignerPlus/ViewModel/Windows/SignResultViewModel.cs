@@ -121,9 +121,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows
 
                 if (_saveOk is not null && _saveOk == true)
                 {
-                    string _finalFileName = saveFileDialog.FileName;
-
-                    SaveProtocolToFile(_finalFileName);
+                    SaveProtocolToFile(saveFileDialog.FileName);
                 }
             }
             catch (Exception e)

@@ -317,7 +317,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.ArchivationLT
 
             _enableOnchangeRefresh = false;
 
-            Filter_TaskFileId.Value = LogList_SelectedItem.Value.FileProcessingId.Value; ;
+            Filter_TaskFileId.Value = LogList_SelectedItem.Value.FileProcessingId.Value;
             Filter_TaskFileSelected.Value = true;
             Filter_FileName.Value = LogList_SelectedItem.Value.FileName.Value;
 
@@ -529,9 +529,9 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.ArchivationLT
             });
         }
 
-        private void UpdateSelectedRowsStates_UpdateLogList((long taskId, SQLiteDatabase.Layer.eFileProcessingState state, string stateName)[] result)
+        private void UpdateSelectedRowsStates_UpdateLogList((long processingFileId, SQLiteDatabase.Layer.eFileProcessingState state, string stateName)[] result)
         {
-            Dictionary<long, (long taskId, SQLiteDatabase.Layer.eFileProcessingState state, string stateName)> cache = result.ToDictionary(x => x.taskId, x => x);
+            Dictionary<long, (long processingFileId, SQLiteDatabase.Layer.eFileProcessingState state, string stateName)> cache = result.ToDictionary(x => x.processingFileId, x => x);
 
             foreach (var ltLogItem in LogList)
             {

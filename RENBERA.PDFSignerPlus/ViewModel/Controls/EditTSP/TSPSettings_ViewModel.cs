@@ -316,17 +316,17 @@ using RENBERA.Signing.Tools;
         private void Command_LoadCertFromStore_Action()
         {
             var viewModel = new SelectCertWindowViewModel();
-            var drawWindow = new SelectCertWindow(viewModel)
+            var selectCertWindow = new SelectCertWindow(viewModel)
             {
                 Title = "Vyberte certifikát",
                 WindowStartupLocation = WindowStartupLocation.CenterScreen
             };
 
-            WindowHelpers.SetOwners(drawWindow, viewModel, OwnerWindow);
+            WindowHelpers.SetOwners(selectCertWindow, viewModel, OwnerWindow);
 
-            drawWindow.Owner = this.OwnerWindow;
+            selectCertWindow.Owner = this.OwnerWindow;
 
-            if (drawWindow.ShowDialog() == true)
+            if (selectCertWindow.ShowDialog() == true)
             {
                 FormCertFromStore_SHA256_Fingerprint = viewModel.GetSelectedCerFingerprint();
             }
@@ -393,8 +393,8 @@ using RENBERA.Signing.Tools;
             this.FormOIDPolicy = data.TSP_OIDPolicy;
             this.FormCertFromStore_SHA256_Fingerprint = data.TSP_Store_CertFingerPrint_SHA256;
 
-            this.FormCertChooseFromStore = (bool)data.TSP_CertFromStore;
-            this.FormCertChoosePath = (bool)data.TSP_CertByPath;
+            this.FormCertChooseFromStore = data.TSP_CertFromStore;
+            this.FormCertChoosePath = data.TSP_CertByPath;
 
             var hashAlg =  HashAlgorithmMap.MapByKey(data.TSP_HashAlgorithm);
             this.FormeHashAlgorithm_SelectedItem = this.FormHashAlgorithm_SourceData
@@ -424,8 +424,7 @@ using RENBERA.Signing.Tools;
             data.TSP_HashAlgorithm = HashAlgorithmMap.MapByValue(this.FormeHashAlgorithm_SelectedItem.Key);
             data.TSP_OIDPolicy = this.FormOIDPolicy;
 
-            var loginType = Helper_MapFrom_CredentialType(this.FormCredentialType_SelectedItem.Key);
-            data.LoginType = loginType;
+            data.LoginType = Helper_MapFrom_CredentialType(this.FormCredentialType_SelectedItem.Key);
         }
 
         private static TSPCredentialType Helper_MapTo_CredentialType(TSPDataVO.eTSPLoginType data1)

@@ -24,8 +24,8 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.Settings
             Init_Commands();
             Form_ProxySettings.Value = new ProxySettings();
             Form_ProxySettings.Value.Enable.Value = true;
-            Form_ProxySettings.Value.AuthType.Add(new WpfComboSourceItem<int>(0, "Bez authentizace"));
-            Form_ProxySettings.Value.AuthType.Add(new WpfComboSourceItem<int>(1, "Basic authentizace"));
+            Form_ProxySettings.Value.AuthType.Add(new WpfComboSourceItem<int>((int)Classes.GlobalSettings.VOs.ProxySettingsVO.eAuthType.NoAuth, "Bez authentizace"));
+            Form_ProxySettings.Value.AuthType.Add(new WpfComboSourceItem<int>((int)Classes.GlobalSettings.VOs.ProxySettingsVO.eAuthType.BasicAuth, "Basic authentizace"));
             Form_ProxySettings.Value.AuthType_SelectedItem.Value = Form_ProxySettings.Value.AuthType[0];
         }
         private void Init_Commands()

@@ -75,11 +75,9 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation
                     });
 
 
-                var showSavedWindowTask = new Task(() =>
+                var validateTask = new Task(() =>
                 {
-                    var files_s = files.ToArray();
-
-                    var t_data = _validatePdfFiles.Run(files_s);
+                    var t_data = _validatePdfFiles.Run(files.ToArray());
                     System.Threading.Thread.Sleep(1000);
                     Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -89,7 +87,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation
                     });
                 });
 
-                showSavedWindowTask.ContinueWith((x) =>
+                validateTask.ContinueWith((x) =>
                 {
                     _messenger.Unregister<TokenMessage<UniversalProgressWindow_ViewModel.NM_Cancel>>(this);
                     LogGlobal.Get().LogError(x.Exception.Message, x.Exception);
@@ -97,7 +95,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation
                     Application.Current.Dispatcher.Invoke(() => { _progressWindow.Close(); });
                 }, TaskContinuationOptions.OnlyOnFaulted);
 
-                showSavedWindowTask.ContinueWith((x) =>
+                validateTask.ContinueWith((x) =>
                 {
                     _messenger.Unregister<TokenMessage<UniversalProgressWindow_ViewModel.NM_Cancel>>(this);
                 }, TaskContinuationOptions.OnlyOnRanToCompletion);
@@ -109,7 +107,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation
                         new TokenMessage<UniversalProgressWindow_ViewModel.NM_Init>(_progressWindow_TokenId,
                             new UniversalProgressWindow_ViewModel.NM_Init(totalFiles)));
 
-                    showSavedWindowTask.Start();
+                    validateTask.Start();
                 };
 
                 _progressWindow.ShowDialog();
@@ -200,8 +198,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation
             var res = f.ShowDialog();
             if (res.HasValue == true && res.Value == true)
             {
-                var file = f.FileName;
-                API_Invoke_DragDropFiles(new string[] { file });
+                API_Invoke_DragDropFiles(new string[] { f.FileName });
             }
 
             return;

@@ -264,7 +264,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.SignatureValidation
                     validationResult = sigValidatorCades.Validate(FormCadesTabData.FileName, detatchFile, new ValidateSettingsVO());
                 }
 
-                bool allValid = validationResult.All(x => x.ValidState == 0);
+                bool allValid = validationResult.All(x => x.ValidState == SBCAdES.TSBCAdESSignatureValidity.Valid);
 
 
                 FormValidCadesResult.Value = allValid.ToString();

@@ -118,14 +118,14 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
 
         private void Command_SelectInputFolder_Action()
         {
-            using (System.Windows.Forms.FolderBrowserDialog folderBrowserDialogOutPath = new System.Windows.Forms.FolderBrowserDialog())
+            using (System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog())
             {
-                folderBrowserDialogOutPath.SelectedPath = _lastSelectedFolder;
+                folderBrowserDialog.SelectedPath = _lastSelectedFolder;
 
-                if (folderBrowserDialogOutPath.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    FormModel_InputFolder.Value = folderBrowserDialogOutPath.SelectedPath;
-                    _lastSelectedFolder = folderBrowserDialogOutPath.SelectedPath;
+                    FormModel_InputFolder.Value = folderBrowserDialog.SelectedPath;
+                    _lastSelectedFolder = folderBrowserDialog.SelectedPath;
                 }
             }
         }
@@ -146,14 +146,14 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
 
         private void Command_SelectErrorFolder_Action()
         {
-            using (System.Windows.Forms.FolderBrowserDialog folderBrowserDialogOutPath = new System.Windows.Forms.FolderBrowserDialog())
+            using (System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog())
             {
-                folderBrowserDialogOutPath.SelectedPath = _lastSelectedFolder;
+                folderBrowserDialog.SelectedPath = _lastSelectedFolder;
 
-                if (folderBrowserDialogOutPath.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    FormModel_ErrorFolder.Value = folderBrowserDialogOutPath.SelectedPath;
-                    _lastSelectedFolder = folderBrowserDialogOutPath.SelectedPath;
+                    FormModel_ErrorFolder.Value = folderBrowserDialog.SelectedPath;
+                    _lastSelectedFolder = folderBrowserDialog.SelectedPath;
                 }
             }
         }
@@ -189,7 +189,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
 
             if (result.GetValueOrDefault())
             {
-                FormModel_SignBeforeArchivation.Store_FingerPrint_SHA256.Value = ((SelectCertWindowViewModel)window.DataContext).GetSelectedCerFingerprint();
+                FormModel_SignBeforeArchivation.Store_FingerPrint_SHA256.Value = model.GetSelectedCerFingerprint();
                 ArchivationLTEditTaskWindowBO.SetCertName(this, FormModel_SignBeforeArchivation.Store_FingerPrint_SHA256.Value);
             }
         }

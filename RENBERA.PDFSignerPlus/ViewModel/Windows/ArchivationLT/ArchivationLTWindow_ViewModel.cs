@@ -32,7 +32,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
         public ArchivationLog_ViewModel FormModel_ArchivationLog { get { return _formModel_ArchivationLog; } set { _formModel_ArchivationLog = value; OnPropertyChanged(nameof(FormModel_ArchivationLog)); } }
 
 
-        public ICommand Command_RunArchivation { get; private set; }
+        public ICommand Command_SchedulerSettings { get; private set; }
         public ICommand Command_ArchivationSettings { get; private set; }
         public ICommand Command_WindowLoaded { get; private set; }
         public ICommand Command_RefreshLog { get; private set; }
@@ -52,14 +52,14 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
         private void InitCommands()
         {
 
-            Command_RunArchivation = new RelayCommand(Command_RunArchivation_Action);
+            Command_SchedulerSettings = new RelayCommand(Command_SchedulerSettings_Action);
             Command_ArchivationSettings = new RelayCommand(Command_ArchivationSettings_Action);
             Command_WindowLoaded = new RelayCommand(Command_WindowLoaded_Action);
             Command_RefreshLog = new RelayCommand(Command_RefreshLog_Action);
             
         }
 
-        private void Command_RunArchivation_Action()
+        private void Command_SchedulerSettings_Action()
         {
             var windowModel = new ALTSchedulerSettings_ViewModel();
             var window = new ALTSchedulerSettings(windowModel);

@@ -42,8 +42,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.ArchivationLT
                 bool? result = saveFileDialog.ShowDialog();
                 if (result.HasValue && result.Value)
                 {
-                    var fileName = saveFileDialog.FileName;
-                    SaveProtocolToFile(fileName);
+                    SaveProtocolToFile(saveFileDialog.FileName);
                 }
             }
             catch (Exception ex)

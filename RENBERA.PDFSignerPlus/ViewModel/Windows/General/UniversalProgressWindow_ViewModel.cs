@@ -191,8 +191,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.General
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                int totalFilesCount = msg.Content.TotalCount;
-                vm.Form_TotalFiles = totalFilesCount;
+                vm.Form_TotalFiles = msg.Content.TotalCount;
                 vm.Form_ProcessedCountFiles = 0;
                 vm.Form_ProgressTextInfo = vm._progressTextAction(vm.Form_ProcessedCountFiles, vm.Form_TotalFiles);
                 vm.Helper_UpdateIndicator();
@@ -203,8 +202,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.General
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                int progressCount = msg.Content.ProgressCount;
-                vm.Form_ProcessedCountFiles = progressCount;
+                vm.Form_ProcessedCountFiles = msg.Content.ProgressCount;
                 vm.Form_ProgressTextInfo = vm._progressTextAction(vm.Form_ProcessedCountFiles, vm.Form_TotalFiles);
                 vm.Helper_UpdateIndicator();
             });

@@ -215,8 +215,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.SignatureValidation
 
             Form_SigDetail.SignCertificateValidity.Value = MapToSignCertValidity(data);
 
-            var tsp = string.IsNullOrWhiteSpace(data.TSPCN) ? "Není" : data.TSPCN;
-            Form_SigDetail.TSP.Value = tsp;
+            Form_SigDetail.TSP.Value = string.IsNullOrWhiteSpace(data.TSPCN) ? "Není" : data.TSPCN;
 
             Form_SigDetail.SignDateTime.Value = data.SignatureTime.ToLocalTime().ToShortDateString();
             if (data.SignatureTimeIsfromPC)

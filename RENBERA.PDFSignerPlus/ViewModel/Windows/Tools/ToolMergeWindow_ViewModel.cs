@@ -33,18 +33,18 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
 
         #region Properties
 
-        private ObservableCollection<FilesForSplit_Item> _Form_FilesForSplit;
-        public ObservableCollection<FilesForSplit_Item> Form_FilesForSplit
+        private ObservableCollection<FilesForMerge_Item> _Form_FilesForMerge;
+        public ObservableCollection<FilesForMerge_Item> Form_FilesForMerge
         {
-            get { return _Form_FilesForSplit; }
-            set { _Form_FilesForSplit = value; OnPropertyChanged(nameof(Form_FilesForSplit)); }
+            get { return _Form_FilesForMerge; }
+            set { _Form_FilesForMerge = value; OnPropertyChanged(nameof(Form_FilesForMerge)); }
         }
 
         public Int32 Form_TotalCountPages
         {
             get
             {
-                return Form_FilesForSplit.Sum(x => x.CountPages);
+                return Form_FilesForMerge.Sum(x => x.CountPages);
             }
         }
 
@@ -68,7 +68,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
         {
             MessageTokenId = Guid.NewGuid();
 
-            Form_FilesForSplit = new ObservableCollection<FilesForSplit_Item>();
+            Form_FilesForMerge = new ObservableCollection<FilesForMerge_Item>();
 
             SharedCommandsInit();
             InitCommands();
@@ -103,33 +103,33 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
 
         private void Command_ListFilesItem_Delete_Action(int order)
         {
-            var _itemIndex = Helper_FilesForSplit_Get_Index_ByOrder(order);
+            var _itemIndex = Helper_FilesForMerge_Get_Index_ByOrder(order);
 
-            _fileDuplicitDetector.Remove(_Form_FilesForSplit[_itemIndex].FileFullFileName);
-            _Form_FilesForSplit.RemoveAt(_itemIndex);
+            _fileDuplicitDetector.Remove(_Form_FilesForMerge[_itemIndex].FileFullFileName);
+            _Form_FilesForMerge.RemoveAt(_itemIndex);
 
-            Helper_FilesForSplit_Reindex();
+            Helper_FilesForMerge_Reindex();
 
-            Refresh_Form_FilesForSplit();
+            Refresh_Form_FilesForMerge();
 
             Refresh_Form_TotalCountPages();
         }
 
         private void Command_ListFilesItem_Up_Action(int order)
         {
-            var _itemIndex = Helper_FilesForSplit_Get_Index_ByOrder(order);
+            var _itemIndex = Helper_FilesForMerge_Get_Index_ByOrder(order);
 
             if (_itemIndex == 0) //first = nothing to move
                 return;
 
-            var _tmpItem = this._Form_FilesForSplit[_itemIndex - 1];
+            var _tmpItem = this._Form_FilesForMerge[_itemIndex - 1];
 
-            this._Form_FilesForSplit[_itemIndex - 1] = this._Form_FilesForSplit[_itemIndex];
-            this._Form_FilesForSplit[_itemIndex] = _tmpItem;
+            this._Form_FilesForMerge[_itemIndex - 1] = this._Form_FilesForMerge[_itemIndex];
+            this._Form_FilesForMerge[_itemIndex] = _tmpItem;
 
-            Helper_FilesForSplit_Reindex();
+            Helper_FilesForMerge_Reindex();
 
-            Refresh_Form_FilesForSplit();
+            Refresh_Form_FilesForMerge();
 
             //Nastevani destination folde = Prvni zaznam v seznamu
             if (_itemIndex == 1)
@@ -138,19 +138,19 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
 
         private void Command_ListFilesItem_Down_Action(int order)
         {
-            var _itemIndex = Helper_FilesForSplit_Get_Index_ByOrder(order);
+            var _itemIndex = Helper_FilesForMerge_Get_Index_ByOrder(order);
 
-            if (_itemIndex == _Form_FilesForSplit.Count - 1) //last = nothing to move
+            if (_itemIndex == _Form_FilesForMerge.Count - 1) //last = nothing to move
                 return;
 
-            var _tmpItem = this._Form_FilesForSplit[_itemIndex];
+            var _tmpItem = this._Form_FilesForMerge[_itemIndex];
 
-            this._Form_FilesForSplit[_itemIndex] = this._Form_FilesForSplit[_itemIndex + 1];
-            this._Form_FilesForSplit[_itemIndex + 1] = _tmpItem;
+            this._Form_FilesForMerge[_itemIndex] = this._Form_FilesForMerge[_itemIndex + 1];
+            this._Form_FilesForMerge[_itemIndex + 1] = _tmpItem;
 
-            Helper_FilesForSplit_Reindex();
+            Helper_FilesForMerge_Reindex();
 
-            Refresh_Form_FilesForSplit();
+            Refresh_Form_FilesForMerge();
 
             //Nastevani destination folde = Prvni zaznam v seznamu
             if (_itemIndex == 0)
@@ -177,7 +177,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
             {
                 Helper_AddFiles(openFileDialog.FileNames);
 
-                Helper_FilesForSplit_Reindex();
+                Helper_FilesForMerge_Reindex();
             }
         }
 
@@ -208,7 +208,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
                         GlobalDialogs.Show_InfoDialog("Není zadán cílový adresář");
                         return;
                     }
-                    if (Form_FilesForSplit.Count == 0)
+                    if (Form_FilesForMerge.Count == 0)
                     {
                         GlobalDialogs.Show_InfoDialog("Nejsou vybrány soubory k převodu");
                         return;
@@ -223,10 +223,10 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
                 //Inicializace Spliteru
                 _pdfMerge = new PDFMerge();
 
-                _pdfMerge.EventProgressFileMerge += PdfSplitter_EventProgressFileConvert;
+                _pdfMerge.EventProgressFileMerge += PdfMerge_EventProgressFileMerge;
                 _pdfMerge_ProgressCounter = 0;
 
-                int totalFiles = Form_FilesForSplit.Count;
+                int totalFiles = Form_FilesForMerge.Count;
 
 
                 _progressWindow = new UniversalProgressWindow();
@@ -245,7 +245,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
 
                 Task task = new Task(() =>
                 {
-                    var _files = _Form_FilesForSplit.Select(x => x.FileFullFileName).ToArray();
+                    var _files = _Form_FilesForMerge.Select(x => x.FileFullFileName).ToArray();
 
                     _pdfMerge.Run(_files, _finalFile);
 
@@ -306,7 +306,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
         private UniversalProgressWindow _progressWindow;
         private Guid _progressWindow_TokenId;
 
-        private void PdfSplitter_EventProgressFileConvert(object sender, PDFMerge.ProgressEventArgs e)
+        private void PdfMerge_EventProgressFileMerge(object sender, PDFMerge.ProgressEventArgs e)
         {
             _pdfMerge_ProgressCounter++;
 
@@ -334,14 +334,14 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
         {
             vm.Helper_AddFiles(msg.Content.Files);
 
-            vm.Helper_FilesForSplit_Reindex();
+            vm.Helper_FilesForMerge_Reindex();
         }
 
         #region Helper
 
-        private void Refresh_Form_FilesForSplit()
+        private void Refresh_Form_FilesForMerge()
         {
-            OnPropertyChanged(nameof(Form_FilesForSplit));
+            OnPropertyChanged(nameof(Form_FilesForMerge));
         }
 
         private void Refresh_Form_TotalCountPages()
@@ -365,9 +365,9 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
                 try
                 {
                     //Vyhodnoceni pro nastaveni default destination folder
-                    bool _setDefaultDestFolder = this._Form_FilesForSplit.Count == 0;
+                    bool _setDefaultDestFolder = this._Form_FilesForMerge.Count == 0;
 
-                    FilesForSplit_Item _fItem = new()
+                    FilesForMerge_Item _fItem = new()
                     {
                         FileFullFileName = _fileItem,
                         FileName = Path.GetFileName(_fileItem),
@@ -375,7 +375,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
                         CountPages = PdfInfo.PagesCount(_fileItem),
                     };
 
-                    _Form_FilesForSplit.Add(_fItem);
+                    _Form_FilesForMerge.Add(_fItem);
 
                     _fileDuplicitDetector.Add(_fileItem);
                     Refresh_Form_TotalCountPages();
@@ -395,25 +395,25 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
         private void Helper_SetDefaultDestFolder()
         {
             //Kontrola
-            if (_Form_FilesForSplit.Count == 0)
+            if (_Form_FilesForMerge.Count == 0)
                 return;
 
-            Form_DestDirectory = Path.GetDirectoryName(this._Form_FilesForSplit[0].FileFullFileName);
+            Form_DestDirectory = Path.GetDirectoryName(this._Form_FilesForMerge[0].FileFullFileName);
         }
 
         /// <summary>
         /// Nastavi radovani
         /// </summary>
-        private void Helper_FilesForSplit_Reindex()
+        private void Helper_FilesForMerge_Reindex()
         {
             //NOTE: Nastaveni radovani v list. Kvuli pohyb mezi pagingu, kdy je element na konci a zacatku
-            for (int index = 0; index < this._Form_FilesForSplit.Count; index++)
+            for (int index = 0; index < this._Form_FilesForMerge.Count; index++)
             {
-                var _itemFile = this._Form_FilesForSplit[index];
+                var _itemFile = this._Form_FilesForMerge[index];
 
                 _itemFile.Order = (index + 1);
 
-                _itemFile.IsLastElement = (index == this._Form_FilesForSplit.Count - 1);
+                _itemFile.IsLastElement = (index == this._Form_FilesForMerge.Count - 1);
                 _itemFile.IsFirstElement = (index == 0);
             }
         }
@@ -423,11 +423,11 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
         /// </summary>
         /// <param name="order"></param>
         /// <returns></returns>
-        private Int32 Helper_FilesForSplit_Get_Index_ByOrder(Int32 order)
+        private Int32 Helper_FilesForMerge_Get_Index_ByOrder(Int32 order)
         {
-            for (Int32 index = 0; index < this._Form_FilesForSplit.Count; index++)
+            for (Int32 index = 0; index < this._Form_FilesForMerge.Count; index++)
             {
-                if (this._Form_FilesForSplit[index].Order == order)
+                if (this._Form_FilesForMerge[index].Order == order)
                     return index;
             }
 
@@ -438,7 +438,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Tools
 
         #region Items
 
-        public class FilesForSplit_Item : ObservableObject
+        public class FilesForMerge_Item : ObservableObject
         {
             private Int32 _order;
             public Int32 Order

@@ -64,7 +64,7 @@ namespace RENBERA.PDFSignerPlus.Views.Windows.Tools
         }
 
 
-        #region  HandlerLicenceListViewColumns
+        #region ListViewColumns
         private void ListView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             ListView listView = sender as ListView;

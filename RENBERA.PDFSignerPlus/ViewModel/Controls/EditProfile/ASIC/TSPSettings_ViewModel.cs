@@ -95,13 +95,11 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.ASIC
             // SELECT TSP
             if (profile.SignSettings.TSP_Settings.TSPId != null)
             {
-                WpfComboSourceItem<Guid> value = FormModel_TSP_SourceData.FirstOrDefault(x => x.Key == profile.SignSettings.TSP_Settings.TSPId.Value);
-                this.FormModel_TSP_SelectedItem.Value = value;
+                this.FormModel_TSP_SelectedItem.Value = FormModel_TSP_SourceData.FirstOrDefault(x => x.Key == profile.SignSettings.TSP_Settings.TSPId.Value);
             }
             else
             {
-                WpfComboSourceItem<Guid> value = FormModel_TSP_SourceData.FirstOrDefault();
-                FormModel_TSP_SelectedItem.Value = value;
+                FormModel_TSP_SelectedItem.Value = FormModel_TSP_SourceData.FirstOrDefault();
             }
         }
         public void Set_ToProfile(ProfileASICVO profile)

@@ -211,8 +211,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.PAdES
 
 			if ( ofd.ShowDialog() == true)
 			{
-				string fileName = ofd.FileName;
-				_pdfFileName = fileName;
+				_pdfFileName = ofd.FileName;
 
 
 				var message					= new SignPositionViewModel.Message_Set_BGImageVO();
@@ -337,8 +336,8 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.PAdES
 		void Init_SignText_GridCombo()
 		{
 			Form_SignTextSettins_TimeCombo_SourceData = new ObservableCollection<WpfComboSourceItem<int>>();
-			Form_SignTextSettins_TimeCombo_SourceData.Add( new WpfComboSourceItem<int>( 0, "CZ" ) );
-			Form_SignTextSettins_TimeCombo_SourceData.Add( new WpfComboSourceItem<int>( 1, "EN" ) );
+			Form_SignTextSettins_TimeCombo_SourceData.Add( new WpfComboSourceItem<int>( (int)SignLook_Text.eTimeFormatLanguage.CZ, "CZ" ) );
+			Form_SignTextSettins_TimeCombo_SourceData.Add( new WpfComboSourceItem<int>( (int)SignLook_Text.eTimeFormatLanguage.En_GB, "EN" ) );
 		}
 
 		void Init_BGImagePosition_GridCombo()

@@ -140,13 +140,11 @@ public class TSPSettings_ViewModel : CustomBaseViewModel
         //GUID TSPu - vybrat odpovídající položku v comboboxu
         if (profile.SignSettings.TSP_Settings.TSPId != null)
         {
-            WpfComboSourceItem<Guid> defGuid = FormModel_TSP_SourceData.FirstOrDefault(x => x.Key == profile.SignSettings.TSP_Settings.TSPId);
-            FormModel_TSP_SelectedItem.Value = defGuid;
+            FormModel_TSP_SelectedItem.Value = FormModel_TSP_SourceData.FirstOrDefault(x => x.Key == profile.SignSettings.TSP_Settings.TSPId);
         }
         else
         {
-            WpfComboSourceItem<Guid> defGuid = FormModel_TSP_SourceData.FirstOrDefault();
-            FormModel_TSP_SelectedItem.Value = defGuid;
+            FormModel_TSP_SelectedItem.Value = FormModel_TSP_SourceData.FirstOrDefault();
         }
 
         FormModel_Add_ValidationData.Value = tspSettings.AddValidationData;

@@ -78,7 +78,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.XAdES
         }
         static void Init_SignKind()
         {
-            SignKindMap.Add(SignSettingsVO.eSignKind.Enveloped, eSignKind.Enveloped); ;
+            SignKindMap.Add(SignSettingsVO.eSignKind.Enveloped, eSignKind.Enveloped);
             SignKindMap.Add(SignSettingsVO.eSignKind.Enveloping, eSignKind.Enveloping);
             SignKindMap.Add(SignSettingsVO.eSignKind.External, eSignKind.External);
         }
@@ -132,8 +132,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.XAdES
 
         void Update_SignKindChange()
         {
-            var item = FormSignKind_SelectedItem;
-            FormIsSignKind_ExternalSelect.Value = item.Value.Key == eSignKind.External;
+            FormIsSignKind_ExternalSelect.Value = FormSignKind_SelectedItem.Value.Key == eSignKind.External;
             FormIsSignKind_ExternalSelect.Refresh();
         }
 

@@ -47,12 +47,12 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.XAdES
 
         private void Command_TSPDetail_Action()
         {
-            var nown = FormModel_TSP_SelectedItem.Value;
-            if (nown == null)
+            var selectedItem = FormModel_TSP_SelectedItem.Value;
+            if (selectedItem == null)
             {
                 return;
             }
-            var guid = nown.Key;
+            var guid = selectedItem.Key;
             var sel_TSP = TSPSettings.Current.GetTSP(guid);
             EditTSPWindowViewModel m = new EditTSPWindowViewModel();
             EditTSPWindow w = new EditTSPWindow(m);
@@ -72,13 +72,11 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.XAdES
             FormTSPIsEnabled = st.IncludeTSP;
             if (profile.SignSettings.TSP_Settings.TSPId != null)
             {
-                var ff = FormModel_TSP_SourceData.FirstOrDefault(x => x.Key == profile.SignSettings.TSP_Settings.TSPId.Value);
-                FormModel_TSP_SelectedItem.Value = ff;
+                FormModel_TSP_SelectedItem.Value = FormModel_TSP_SourceData.FirstOrDefault(x => x.Key == profile.SignSettings.TSP_Settings.TSPId.Value);
             }
             else
             {
-                var ff = FormModel_TSP_SourceData.FirstOrDefault();
-                FormModel_TSP_SelectedItem.Value = ff;
+                FormModel_TSP_SelectedItem.Value = FormModel_TSP_SourceData.FirstOrDefault();
             }
         }
         public void Set_ToProfile(ProfileXAdESVO profile)

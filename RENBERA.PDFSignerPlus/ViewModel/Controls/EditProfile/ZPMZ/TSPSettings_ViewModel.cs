@@ -109,15 +109,11 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Controls.EditProfile.ZPMZ
             this.FormTSPIsEnabled = tspSettings.IncludeTSP;
             if (profile.SignSettings.TSP_Settings.TSPId!=null)
             {
-                var tsp = this.FormModel_TSP_SourceData.FirstOrDefault(x => x.Key == profile.SignSettings.TSP_Settings.TSPId);
-
-                this.FormModel_TSP_SelectedItem.Value = tsp;
+                this.FormModel_TSP_SelectedItem.Value = this.FormModel_TSP_SourceData.FirstOrDefault(x => x.Key == profile.SignSettings.TSP_Settings.TSPId);
             }
             else
             {
-                var first = this.FormModel_TSP_SourceData.FirstOrDefault();
-
-                this.FormModel_TSP_SelectedItem.Value= first;
+                this.FormModel_TSP_SelectedItem.Value = this.FormModel_TSP_SourceData.FirstOrDefault();
 
 
             }

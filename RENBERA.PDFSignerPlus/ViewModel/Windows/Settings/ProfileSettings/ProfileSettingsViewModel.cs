@@ -159,14 +159,14 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 
 				if (setStandard == true)
 				{
-					Form_TabIndexSelected.Value = 0;
+					Form_TabIndexSelected.Value = (int)eTabType.Standard;
 				}
 				else
 				{
 					bool setSpecial = ProfileListSpecial.Any(x => x.IsActiveProfile.Value == true);
 					if (setSpecial == true)
 					{
-						Form_TabIndexSelected.Value = 1;
+						Form_TabIndexSelected.Value = (int)eTabType.Special;
 					}
 				}
 			}
@@ -184,8 +184,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 		{
 			if (pli != null)
 			{
-				Guid profileId = pli.ProfileId;
-				ProfileSettings.Current.SetActiveProfile(profileId);
+				ProfileSettings.Current.SetActiveProfile(pli.ProfileId);
 				ProfileSettings.Current.SaveSettings();
 
 				Refresh_ProfileLists();
@@ -206,9 +205,9 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 			{
 				Guid profileId = pli.ProfileId;
 
-				bool? isInUseByAnotherProfiles = SettingsManager.CanProfileDelete(profileId);
+				bool? canDelete = SettingsManager.CanProfileDelete(profileId);
 
-				if (isInUseByAnotherProfiles == false)
+				if (canDelete == false)
 				{
 					GlobalDialogs.Show_InfoDialog("Profil nelze smazat. Profil je používán jinde v aplikaci");
 					return;
@@ -653,19 +652,19 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 
 			if (newProfile == true)
 			{
-				ProfileHelper.ProfileType backasprofType = ProfileHelper.GetProfileType(profile);
+				ProfileHelper.ProfileType pAdESProfileType = ProfileHelper.GetProfileType(profile);
 
-				if (backasprofType == ProfileHelper.ProfileType.PAdES_BES)
+				if (pAdESProfileType == ProfileHelper.ProfileType.PAdES_BES)
 				{
 					epwvm.Set_FromProfileName(SettingsManager.MapDefaultProfileTitle.MapByKey(ProfileHelper.ProfileType.PAdES_BES));
 					epwvm.Set_FromNote(SettingsManager.MapDefaultProfileNote.MapByKey(ProfileHelper.ProfileType.PAdES_BES));
 				}
-				if (backasprofType == ProfileHelper.ProfileType.PAdES_T)
+				if (pAdESProfileType == ProfileHelper.ProfileType.PAdES_T)
 				{
 					epwvm.Set_FromProfileName(SettingsManager.MapDefaultProfileTitle.MapByKey(ProfileHelper.ProfileType.PAdES_T));
 					epwvm.Set_FromNote(SettingsManager.MapDefaultProfileNote.MapByKey(ProfileHelper.ProfileType.PAdES_T));
 				}
-				if (backasprofType == ProfileHelper.ProfileType.PAdES_LT)
+				if (pAdESProfileType == ProfileHelper.ProfileType.PAdES_LT)
 				{
 					epwvm.Set_FromProfileName(SettingsManager.MapDefaultProfileTitle.MapByKey(ProfileHelper.ProfileType.PAdES_LT));
 					epwvm.Set_FromNote(SettingsManager.MapDefaultProfileNote.MapByKey(ProfileHelper.ProfileType.PAdES_LT));
@@ -922,8 +921,7 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Settings.ProfileSettings
 
 		private void OrderList(List<ProfileListItem> list)
 		{
-			var order = list.OrderByDescending(x => x.LastUpdateTimestamp);
-			var orderAndList = order.ToList();
+			var orderAndList = list.OrderByDescending(x => x.LastUpdateTimestamp).ToList();
 
 
 			list.Clear();

@@ -286,18 +286,18 @@ namespace RENBERA.PDFSignerPlus.ViewModel.Windows.Signing.PAdES
                 int index = 0;
                 foreach (var i in bitmapGenerator.Get_PagesEnumerable(pagesInfo.Select(x => x.Number + 1).ToArray(), 128, ImageSaveFormat.Jpeg))
                 {
-                    var hashedImage = pagesInfo[index];
+                    var pageInfo = pagesInfo[index];
                     SignaturePositionCanvasControl_ViewModel childModel = new SignaturePositionCanvasControl_ViewModel();
                     childModel.ScaleByX = true;
                     childModel.ScaleFitTo.Width = 760;
-                    childModel.Set_DocumentSize(hashedImage.Width, hashedImage.Height);
+                    childModel.Set_DocumentSize(pageInfo.Width, pageInfo.Height);
                     childModel.Set_EnableBorder(true);
-                    childModel.Set_BGImage(i.Item2, i.Item3, hashedImage.Number + 1);
+                    childModel.Set_BGImage(i.Item2, i.Item3, pageInfo.Number + 1);
                     childModel.Event_CurrentFrameChange += this.Model_Event_CurrentFrameChange;
                     childModel.Event_EndMoving_FrameTooSmall += this.Model_Event_EndMoving_FrameTooSmall;
                     DispatcherHelper.CheckInvokeOnUI(() =>
                     {
-                        this.Form_Pages.Add(new PageViewData(hashedImage.Number + 1, childModel));
+                        this.Form_Pages.Add(new PageViewData(pageInfo.Number + 1, childModel));
                         this.Form_LoadingProgress.Step.Value = index + 1;
                     });
                     index++;

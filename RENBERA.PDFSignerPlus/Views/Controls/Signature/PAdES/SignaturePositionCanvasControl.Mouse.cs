@@ -32,9 +32,7 @@ public partial class SignaturePositionCanvasControl
         object sender,
         MouseButtonEventArgs e)
     {
-        Point position = e.GetPosition(MyCanvas);
-
-        _lastMousePosition = position;
+        _lastMousePosition = e.GetPosition(MyCanvas);
 
         _leftButtonDown = true;
         _mouseOperation = TypeLeftClickAction.Move_Rectangle;

@@ -70,7 +70,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private SignaturePositionCanvasControl_ViewModel.Message_ChangeRectangleVO MouseMove_Action_Stretch_Right(Point position, Point positionDiff)
     {
-        Point diffX = new(0, 0);
+        Point diffX = _zeroDiff;
         Point diffY = new(positionDiff.X, 0);
         return
             new SignaturePositionCanvasControl_ViewModel.Message_ChangeRectangleVO(
@@ -81,7 +81,7 @@ public partial class SignaturePositionCanvasControl : UserControl
     private SignaturePositionCanvasControl_ViewModel.Message_ChangeRectangleVO MouseMove_Action_Stretch_Left(Point position, Point positionDiff)
     {
         Point diffX = new(positionDiff.X, 0);
-        Point diffY = new(0, 0);
+        Point diffY = _zeroDiff;
         return
             new SignaturePositionCanvasControl_ViewModel.Message_ChangeRectangleVO(
                 SignaturePositionCanvasControl_ViewModel.Message_ChangeRectangleVO.eActionType.Set_Diff, diffX, diffY,
@@ -91,7 +91,7 @@ public partial class SignaturePositionCanvasControl : UserControl
     private SignaturePositionCanvasControl_ViewModel.Message_ChangeRectangleVO MouseMove_Action_Stretch_Top(Point position, Point positionDiff)
     {
         Point diffX = new(0, positionDiff.Y);
-        Point diffY = new(0, 0);
+        Point diffY = _zeroDiff;
         return
             new SignaturePositionCanvasControl_ViewModel.Message_ChangeRectangleVO(
                 SignaturePositionCanvasControl_ViewModel.Message_ChangeRectangleVO.eActionType.Set_Diff, diffX, diffY,
@@ -100,7 +100,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private SignaturePositionCanvasControl_ViewModel.Message_ChangeRectangleVO MouseMove_Action_Stretch_Bottom(Point position, Point positionDiff)
     {
-        Point diffX = new(0, 0);
+        Point diffX = _zeroDiff;
         Point diffY = new(0, positionDiff.Y);
         return
             new SignaturePositionCanvasControl_ViewModel.Message_ChangeRectangleVO(
@@ -119,8 +119,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private void SR_LeftTop_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        Point position = e.GetPosition(MyCanvas);
-        _lastMousePosition = position;
+        _lastMousePosition = e.GetPosition(MyCanvas);
 
         _leftButtonDown = true;
         _mouseOperation = TypeLeftClickAction.Move_LefTop;
@@ -128,8 +127,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private void SR_RightBottom_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        Point position = e.GetPosition(MyCanvas);
-        _lastMousePosition = position;
+        _lastMousePosition = e.GetPosition(MyCanvas);
 
         _leftButtonDown = true;
         _mouseOperation = TypeLeftClickAction.Move_RightBottom;
@@ -137,8 +135,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private void SR_RightTop_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        Point position = e.GetPosition(MyCanvas);
-        _lastMousePosition = position;
+        _lastMousePosition = e.GetPosition(MyCanvas);
 
         _leftButtonDown = true;
         _mouseOperation = TypeLeftClickAction.Move_RightTop;
@@ -146,8 +143,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private void SR_LeftBottom_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        Point position = e.GetPosition(MyCanvas);
-        _lastMousePosition = position;
+        _lastMousePosition = e.GetPosition(MyCanvas);
 
         _leftButtonDown = true;
         _mouseOperation = TypeLeftClickAction.Move_LeftBottom;
@@ -155,8 +151,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private void SR_Line_Left_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        Point position = e.GetPosition(MyCanvas);
-        _lastMousePosition = position;
+        _lastMousePosition = e.GetPosition(MyCanvas);
 
         _leftButtonDown = true;
         _mouseOperation = TypeLeftClickAction.Move_Line_Left;
@@ -164,8 +159,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private void SR_Line_Bottom_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        Point position = e.GetPosition(MyCanvas);
-        _lastMousePosition = position;
+        _lastMousePosition = e.GetPosition(MyCanvas);
 
         _leftButtonDown = true;
         _mouseOperation = TypeLeftClickAction.Move_Line_Bottom;
@@ -174,8 +168,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private void SR_Line_Right_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        Point position = e.GetPosition(MyCanvas);
-        _lastMousePosition = position;
+        _lastMousePosition = e.GetPosition(MyCanvas);
 
         _leftButtonDown = true;
         _mouseOperation = TypeLeftClickAction.Move_Line_Right;
@@ -183,8 +176,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private void SR_Line_Top_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        Point position = e.GetPosition(MyCanvas);
-        _lastMousePosition = position;
+        _lastMousePosition = e.GetPosition(MyCanvas);
 
         _leftButtonDown = true;
         _mouseOperation = TypeLeftClickAction.Move_Line_Top;
@@ -216,8 +208,7 @@ public partial class SignaturePositionCanvasControl : UserControl
 
     private Guid Helper_Get_ViewDataTokenId()
     {
-        CustomBaseViewModel model = (CustomBaseViewModel)DataContext;
-        return model.MessageTokenId;
+        return ((CustomBaseViewModel)DataContext).MessageTokenId;
     }
 
     private void Image_Unloaded(object sender, RoutedEventArgs e)
