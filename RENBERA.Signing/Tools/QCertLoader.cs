@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Xml;
 using System.Xml.XPath;
 using SBX509;
@@ -86,7 +89,8 @@ namespace RENBERA.Signing.Tools
             UK
         }
 
-        private string GetCertUrlForTerritory(EUTerritoryCode territory)
+        /// <param name="tslSigners">Doplní certifikáty, kterými podle seznamu EU (LOTL) smí být seznam území podepsán.</param>
+        private string GetCertUrlForTerritory(EUTerritoryCode territory, List<X509Certificate2> tslSigners)
         {
             string url = "https://ec.europa.eu/tools/lotl/eu-lotl.xml";
             try
@@ -104,7 +108,12 @@ namespace RENBERA.Signing.Tools
                         Enum.GetName(territory.GetType(), territory),
                         "application/vnd.etsi.tsl+xml");
 
-                    return xmldoc.SelectSingleNode(xpath, nsManager)?.InnerText;
+                    XmlNode location = xmldoc.SelectSingleNode(xpath, nsManager);
+                    if (location == null)
+                        return null;
+                    foreach (XmlNode node in location.ParentNode.SelectNodes("tsl:ServiceDigitalIdentities/tsl:ServiceDigitalIdentity/tsl:DigitalId/tsl:X509Certificate", nsManager))
+                        tslSigners.Add(X509CertificateLoader.LoadCertificate(Convert.FromBase64String(node.InnerText)));
+                    return location.InnerText;
                 }
             }
             catch (WebException wex)
@@ -124,13 +133,16 @@ namespace RENBERA.Signing.Tools
 
         public List<byte[]> GetCACertificates(EUTerritoryCode territory, string authorityOrganizationName)
         {
-            string url = GetCertUrlForTerritory(territory);
+            var tslSigners = new List<X509Certificate2>();
+            string url = GetCertUrlForTerritory(territory, tslSigners);
             if (!string.IsNullOrEmpty(url))
             {
                 try
                 {
-                    XmlDocument xmldoc = new XmlDocument();
+                    XmlDocument xmldoc = new XmlDocument { PreserveWhitespace = true };
                     xmldoc.Load(url);
+                    if (!IsSignedBy(xmldoc, tslSigners))
+                        throw new CertIQException("Podpis souboru obsahujícího certifikáty QCA se nepodařilo ověřit.");
                     return ReadCerts(xmldoc, authorityOrganizationName);
 
                 }
@@ -181,6 +193,21 @@ namespace RENBERA.Signing.Tools
             {
                 throw new Exception("Chyba při parsování XML obsahující certifikáty QCA", xpex);
             }
+        }
+
+        /// <summary>
+        /// Podpis celého seznamu (ds:Signature v kořeni) musí sedět s některým z certifikátů, které pro území uvádí LOTL.
+        /// </summary>
+        private static bool IsSignedBy(XmlDocument xmldoc, List<X509Certificate2> tslSigners)
+        {
+            XmlElement signature = xmldoc.DocumentElement["Signature", SignedXml.XmlDsigNamespaceUrl];
+            if (signature == null)
+                return false;
+            var signedXml = new SignedXml(xmldoc);
+            signedXml.LoadXml(signature);
+            string rootId = xmldoc.DocumentElement.GetAttribute("Id");
+            return signedXml.SignedInfo.References.Cast<Reference>().Any(x => x.Uri == "" || (rootId != "" && x.Uri == "#" + rootId))
+                && tslSigners.Any(x => signedXml.CheckSignature(x, true));
         }
 
         private List<byte[]> ReadCerts(XmlDocument xmldoc, string authorityOrganizationName)

@@ -32,7 +32,7 @@ public class PadesValidateTests
         Assert.NotEmpty(r.CertValidResults);
     }
 
-    /// <summary>PadesValidatorNew: PAdES-T platný se signatářem, razítkem a platností certifikátu; po změně bajtu neplatný.</summary>
+    /// <summary>PadesValidatorNew: PAdES-T platný se signatářem, razítkem, platností certifikátu a řetězci k důvěryhodné CA z nastavení; po změně bajtu neplatný.</summary>
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -45,9 +45,13 @@ public class PadesValidateTests
         if (changeByte)
             PadesEnv.ChangeByte(pdf);
         var progress = new List<(int, int, string)>();
+        var settings = new ValidateSettingsVO();
+        var ca = new SBX509.TElX509Certificate();
+        ca.LoadFromBuffer(pki.CaCert.RawData);
+        ((SBCustomCertStorage.TElMemoryCertStorage)settings.TrustedCerts).Add(ca, false);
 
         using var results = new PadesValidatorNew(new PadesValidatorNewSettings())
-            .Validate(pdf, null, new ValidateSettingsVO(), p => progress.Add((p.index, p.total, p.sigCert.Subject)));
+            .Validate(pdf, null, settings, p => progress.Add((p.index, p.total, p.sigCert.Subject)));
 
         Assert.Equal(ValidationResults.ResultState.OK, results.GlobalResultState);
         var r = Assert.Single(results.ValidResults);
@@ -61,6 +65,8 @@ public class PadesValidateTests
         Assert.InRange(r.SignedTime, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow);
         Assert.Equal((PDFSignatureTypes.pstPAdES, PAdESSignatureLevels.paslBaselineT, "SHA256"), (r.SignatureTypeNew, r.SignatureLevelNew, r.SignatureHash));
         Assert.Equal(2, r.CertValidResultsNew.Length);
+        // řetězce končí u CA z nastavení (TrustedCerts)
+        Assert.All(r.CertValidResultsNew, x => Assert.Equal(ChainValidities.cvtValid, x.ChainValidity));
         Assert.DoesNotContain(r.CertValidResultsNew[0].ChainValidityReasons, x => x == ChainValidationReasons.RevokedCert_Ocsp || x == ChainValidationReasons.RevokedCert_Clr);
     }
 

@@ -5,6 +5,7 @@ using RENBERA.Signing.Tools.CertTypeDetector;
 using RENBERA.Signing.Validation.Pades.VO;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace RENBERA.Signing.Validation.Pades
@@ -81,6 +82,15 @@ namespace RENBERA.Signing.Validation.Pades
             {
                 verifier.InputFile = file;
                 ProxyConfiguration.SetProxy(verifier.Proxy, _settings.ProxySettings);
+                // certifikáty z nastavení, kterým se při ověření řetězce důvěřuje (jako PadesValidator)
+                foreach (var cert in settings.TrustedCerts.Certificates)
+                {
+                    using (var der = new MemoryStream())
+                    {
+                        cert.SaveToStream(der);
+                        verifier.TrustedCertificates.Add(new Certificate(der.ToArray()));
+                    }
+                }
                 verifier.OnSignatureFound += (sender, e) => progress?.Invoke(new ValidationProgress
                 {
                     index = e.Index,

@@ -21,6 +21,12 @@ namespace nsoftware.SecureBlackbox
             X509 = cert;
         }
 
+        /// <summary>Načte certifikát z DER.</summary>
+        public Certificate(byte[] bytes)
+        {
+            X509 = X509CertificateLoader.LoadCertificate(bytes);
+        }
+
         /// <summary>Načte PFX/P12 i se soukromým klíčem; při chybě vyhodí výjimku.</summary>
         public Certificate(string path, string password)
         {

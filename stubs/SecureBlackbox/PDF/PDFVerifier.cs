@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using SBCertValidator;
+using SBCustomCertStorage;
 using SBPAdES;
 using SBPDF;
 using SBX509;
@@ -95,6 +96,8 @@ namespace nsoftware.SecureBlackbox
         public ProxySettings Proxy { get; } = new ProxySettings();
         /// <summary>Všechny podpisy dokumentu (naplněné před prvním OnSignatureFound), po Verify s výsledky.</summary>
         public List<PDFSignature> Signatures { get; } = new List<PDFSignature>();
+        /// <summary>Certifikáty, kterým se při ověření řetězců navíc důvěřuje.</summary>
+        public CertificateList TrustedCertificates { get; } = new CertificateList();
         /// <summary>Před ověřením každého podpisu.</summary>
         public event EventHandler<PDFVerifierSignatureFoundEventArgs> OnSignatureFound;
 
@@ -159,7 +162,7 @@ namespace nsoftware.SecureBlackbox
         }
 
         /// <summary>Podpis (s razítky) a řetězce certifikátů k času razítka (bez razítka k teď), s kontrolou OCSP a CRL.</summary>
-        private static void Validate(TElPDFSignature sig, PDFSignature result)
+        private void Validate(TElPDFSignature sig, PDFSignature result)
         {
             var handler = (TElPDFAdvancedPublicKeySecurityHandler)sig.Handler;
             if (handler.CMS == null)
@@ -172,6 +175,10 @@ namespace nsoftware.SecureBlackbox
             {
                 var current = chain = new PDFChainValidation { Certificate = new Certificate(cert.X509) };
                 validator.InitializeWinStorages();
+                var trusted = new TElMemoryCertStorage();
+                foreach (Certificate c in TrustedCertificates)
+                    trusted.Add(new TElX509Certificate(c.X509), false);
+                validator.AddTrustedCertificates(trusted);
                 validator.RevocationCheckPreference = TSBX509RevocationCheckPreference.rcpPreferOCSP;
                 // kódy odvolání podle SBCertValidator (OCSP 2005, CRL 1005)
                 validator.OnOCSPError += (s, c, location, client, code) => current.RevokedByOCSP |= code == 2005;
